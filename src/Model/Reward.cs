@@ -1,0 +1,69 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace QuateFen.Model
+{
+    /// <summary>
+    /// Table name is plural while the class is singular; the mapping follows the attribute.
+    /// </summary>
+    [Table("Rewards")]
+    public class Reward : NotifyBase
+    {
+        private int m_ID;
+
+        [Key]
+        public int ID
+        {
+            get { return m_ID; }
+            set { SetWithNotif(ref m_ID, value); }
+        }
+
+        private string m_Description;
+
+        /// <summary>
+        /// شرح المكافأة
+        /// </summary>
+        public string Description
+        {
+            get { return m_Description; }
+            set { SetWithNotif(ref m_Description, value); }
+        }
+
+        private decimal m_Amount;
+
+
+        /// <summary>
+        /// مبلغ المكافأة
+        /// </summary>
+        public decimal Amount
+        {
+            get { return m_Amount; }
+            set { SetWithNotif(ref m_Amount, value); }
+
+        }
+
+        private DateTime m_DateAdd;
+
+
+        /// <summary>
+        /// تاريخ المكافأة
+        /// </summary>
+        public DateTime DateAdd
+        {
+            get { return m_DateAdd; }
+            set { SetWithNotif(ref m_DateAdd, value); }
+        }
+
+        /// <summary>
+        /// Virtual so EF can lazy-load the worker; it may be null before loading.
+        /// </summary>
+        private Workers m_Worker;
+
+        public virtual Workers Worker
+        {
+            get { return m_Worker; }
+            set { SetWithNotif(ref m_Worker, value); }
+        }
+    }
+}

@@ -1,0 +1,70 @@
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace QuateFen.Model
+{
+    /// <summary>
+    /// نسبة بيع
+    /// </summary>
+    [Table("SalesRatios")]
+    public class SalesRatio : NotifyBase
+    {
+        private int m_ID;
+
+        [Key]
+        public int ID
+        {
+            get { return m_ID; }
+            set { SetWithNotif(ref m_ID, value); }
+        }
+
+        private string m_Description;
+
+        /// <summary>
+        /// شرح نسبة البيع
+        /// </summary>
+        public string Description
+        {
+            get { return m_Description; }
+            set { SetWithNotif(ref m_Description, value); }
+        }
+
+        private decimal m_Amount;
+
+
+        /// <summary>
+        /// مبلغ نسبة البيع
+        /// </summary>
+        public decimal Amount
+        {
+            get { return m_Amount; }
+            set { SetWithNotif(ref m_Amount, value); }
+
+        }
+
+        private DateTime m_DateAdd;
+
+
+        /// <summary>
+        /// تاريخ نسبة البيع
+        /// </summary>
+        public DateTime DateAdd
+        {
+            get { return m_DateAdd; }
+            set { SetWithNotif(ref m_DateAdd, value); }
+        }
+
+        /// <summary>
+        /// Stored as a fixed amount and not as a rate; nothing here derives it from any sales
+        /// figure.
+        /// </summary>
+        private Workers m_Worker;
+
+        public virtual Workers Worker
+        {
+            get { return m_Worker; }
+            set { SetWithNotif(ref m_Worker, value); }
+        }
+    }
+}
