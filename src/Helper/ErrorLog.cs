@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using QuateFen.Model.Enums;
 
 namespace QuateFen.Helper
 {

@@ -1,5 +1,4 @@
 using QuateFen.Model;
-using TORVIREL.Element;
 using System;
 using System.Linq;
 using System.Windows;

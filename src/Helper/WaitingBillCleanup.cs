@@ -3,7 +3,6 @@ using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
 using QuateFen.Model;
-using QuateFen.Model.Enums;
 
 namespace QuateFen.Helper
 {

@@ -1,5 +1,4 @@
 using System;
-using System.Data.SQLite.Linq;
 using System.Data.Entity.Design;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;

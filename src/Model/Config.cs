@@ -24,7 +24,7 @@ namespace QuateFen.Model
         public int Count_AddWating_Bill { set; get; }
         public int Count_AddWating_Delivery_Bill { set; get; }
         public int Active_Delivery { set; get; }
-        public decimal PointSoliq { set; get; }
+        public decimal PointTorvirel { set; get; }
         public string TargetResolution { set; get; }
 
 

@@ -1,4 +1,3 @@
-using QuateFen.Extensions;
 using QuateFen.Helper;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;

@@ -1,11 +1,9 @@
 using System.Data.Entity;
 using System.ComponentModel.DataAnnotations.Schema;
 using SQLite.CodeFirst;
-using SQLite.CodeFirst.Statement;
 using QuateFen.Helper;
 using System.Data.SQLite;
 using System.Data.Entity.Infrastructure;
-using QuateFen.Model.Coupoun;
 using QuateFen.Windows;
 
 namespace QuateFen.Model
@@ -14,6 +12,7 @@ namespace QuateFen.Model
     /// An EF6 context over a local SQLite file. One compiled model is shared across the whole
     /// process, and each instance opens its own connection.
     /// </summary>
+    [DbConfigurationType(typeof(SQLiteConfiguration))]
     public class MatrixEntities : DbContext
     {
         /// <summary>
@@ -401,7 +400,7 @@ namespace QuateFen.Model
         public DbSet<PeriodicInstallmentSalesReturns> PeriodicInstallmentSalesReturnss { get; set; }
 
         public DbSet<BillSuplierReturns> BillSuplierReturnss { get; set; }
-        public DbSet<BillItemSupplierReturns> BillItemSupplierReturnss { get; set; }
+        public DbSet<BillItemSuplierReturnes> BillItemSupplierReturnss { get; set; }
         public DbSet<BillPuReturns> BillPuReturnss { get; set; }
         public DbSet<BillItemPuReturns> BillItemPuReturnss { get; set; }
         public DbSet<PaymentPuReturns> PaymentPuReturnss { get; set; }

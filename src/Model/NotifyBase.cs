@@ -130,6 +130,12 @@ namespace QuateFen.Model
         }     
 
         /// <summary>
+        /// The same, naming the property by a lambda such as <c>() => Amount</c>.
+        /// </summary>
+        public void SetWithNotif<T>(ref T field, T val, System.Linq.Expressions.Expression<Func<T>> prop)
+            => SetWithNotif(ref field, val, (prop?.Body as System.Linq.Expressions.MemberExpression)?.Member.Name);
+
+        /// <summary>
         /// Handlers are not serialized, so relations must be re-registered after deserialization.
         /// </summary>
         [field: NonSerialized]          

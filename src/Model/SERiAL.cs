@@ -1,4 +1,3 @@
-using QuateFen.Database.Model;
 using System;
 using System.ComponentModel.DataAnnotations;
 

@@ -1,5 +1,4 @@
 using System;
-using QuateFen.Model.Builder.Materials;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
 

@@ -1,4 +1,3 @@
-using QuateFen.Extensions;
 using QuateFen.Helper;
 using System;
 using System.Collections.Generic;

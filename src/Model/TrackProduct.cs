@@ -1,4 +1,3 @@
-using QuateFen.NameBox.Model;
 using System.ComponentModel.DataAnnotations;
 
 namespace QuateFen.Model

@@ -1,5 +1,3 @@
-using QuateFen.Database.Model;
-using QuateFen.NameBox.Model;
 using System;
 using System.ComponentModel.DataAnnotations;
 

@@ -7,7 +7,6 @@ namespace QuateFen.Windows
     using QuateFen.WhatsApp.Models;
     using Newtonsoft.Json;
     using System.Linq;
-    using static QuateFen.Windows.AutoSender;
     using System.Threading;
     using System.Collections;
     using OpenQA.Selenium.Chrome;

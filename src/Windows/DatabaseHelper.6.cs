@@ -849,7 +849,7 @@ namespace QuateFen.Windows
         /// <summary>
         /// تنفيذ استعلام بسيط بدون إرجاع نتائج
         /// </summary>
-        private void ExecuteNonQuery(string sql, (string name, object value)[] parameters = null)
+        private void ExecuteNonQuery(string sql, params (string name, object value)[] parameters)
         {
             // Errors are not caught here and propagate to the caller. A null parameter array runs
             // the SQL without parameters.

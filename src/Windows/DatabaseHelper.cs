@@ -13,7 +13,6 @@ namespace QuateFen.Windows
     public partial class DatabaseHelper
     {
         private readonly Action<string> _logDebug;
-        private static string connectionString;
 
         public DatabaseHelper()
         {
@@ -634,19 +633,18 @@ public void UpdateCampaignProgress(int campaignId)
 }
         public void UpdateCampaignQueueStatus(int itemId, string status, int campaignId)
         {
-            // This writes to the CampaignQueue and Campaigns tables, not the WhatsApp tables used
-            // by the other campaign methods. The counter moves only for exactly "sent" or
-            // "failed"; any other status only updates the row.
+            // The counter moves only for exactly "sent" or "failed"; any other status only updates
+            // the row.
             ExecuteNonQuery(
-                "UPDATE CampaignQueue SET Status=@s, SentAt=@t WHERE Id=@id",
+                "UPDATE WhatsAppCampaignQueue SET Status=@s, SentAt=@t WHERE Id=@id",
                 ("@s", status),
                 ("@t", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")),
                 ("@id", itemId));
 
             if (status == "sent")
-                ExecuteNonQuery("UPDATE Campaigns SET SentCount=SentCount+1 WHERE Id=@id", ("@id", campaignId));
+                ExecuteNonQuery("UPDATE WhatsAppCampaigns SET SentCount=SentCount+1 WHERE Id=@id", ("@id", campaignId));
             else if (status == "failed")
-                ExecuteNonQuery("UPDATE Campaigns SET FailedCount=FailedCount+1 WHERE Id=@id", ("@id", campaignId));
+                ExecuteNonQuery("UPDATE WhatsAppCampaigns SET FailedCount=FailedCount+1 WHERE Id=@id", ("@id", campaignId));
         }
 
         #endregion
