@@ -29,7 +29,6 @@ namespace QuateFen.Tests
 
         public FreshDirectory()
         {
-            WpfFacade.Install();
             Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "quatefen-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", System.IO.Path.Combine(Path, "localappdata"));

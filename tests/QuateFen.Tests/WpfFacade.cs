@@ -21,6 +21,12 @@ namespace QuateFen.Tests
         private static readonly Dictionary<string, Assembly> Built = new Dictionary<string, Assembly>();
         public static bool InUse { get; private set; }
 
+        /// <summary>
+        /// Mono remembers a failed load, so the hand-in is set up before any test touches WPF.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void AtLoad() => Install();
+
         public static void Install()
         {
             if (InUse || Type.GetType("Mono.Runtime") == null) return;
@@ -67,4 +73,11 @@ namespace QuateFen.Tests
             }
         }
     }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>Declared here: .NET Framework 4.8 lacks it, and the compiler needs only the name.</summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    internal sealed class ModuleInitializerAttribute : Attribute { }
 }
