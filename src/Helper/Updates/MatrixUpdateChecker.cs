@@ -21,7 +21,13 @@ namespace QuateFen.Helper.Updates
 
             UpdateAvailable,
 
-            Failed
+            Failed,
+
+            /// <summary>
+            /// The channel holds no newer release than this copy: the same outcome as UpToDate,
+            /// under the name AddSerial's manual check tests for.
+            /// </summary>
+            NoUpdatesRegistered = UpToDate
         }
 
         private const string ENDPOINT = "https://torvirel.net/api/quatefen_version.json";
