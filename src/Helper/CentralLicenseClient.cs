@@ -16,7 +16,7 @@ namespace QuateFen.Helper
     /// </summary>
     public static class CentralLicenseClient
     {
-        /// <summary>العنوان الافتراضي ثابت في الكود — مفيش store ولا registry.</summary>
+        /// <summary>العنوان الافتراضي ثابت في الكود — مفيش store ولا registry. The environment variable QUATEFEN_LICENSE_SERVER overrides it.</summary>
         public const string DefaultBaseUrl = "https://api.torvirel.example";
 
         // حقول التواريخ اللي ممكن ترجع فاضية من الخادم → نشيل المفتاح عشان ما يكسّرش التحويل.
@@ -203,11 +203,12 @@ namespace QuateFen.Helper
         // ---------------------------------------------------------------
         private static string Post(string path, object payload)
         {
-            // The base URL is a constant, so the https check below can only fail if the constant
-            // is changed.
-            var baseUrl = DefaultBaseUrl;
+            // QUATEFEN_LICENSE_SERVER, when set, replaces the built-in address; plain http is
+            // accepted only for a server on this machine (127.0.0.1).
+            var baseUrl = Environment.GetEnvironmentVariable("QUATEFEN_LICENSE_SERVER") ?? DefaultBaseUrl;
             // حارس: رابط مش https = نرفضه من عندنا.
-            if (!baseUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+            if (!baseUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase)
+                && !baseUrl.StartsWith("http://127.0.0.1:", StringComparison.OrdinalIgnoreCase))
             {
                 LocalAudit("Post", "رابط غير مسموح (لازم https): " + baseUrl);
                 return null;

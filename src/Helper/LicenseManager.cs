@@ -2,7 +2,6 @@ using QuateFen.Model;
 using System;
 using System.Linq;
 using System.IO;
-using QuateFen.Helper.Payment;
 using System.Windows;
 using System.Windows.Controls;
 using System.Security.Cryptography;
