@@ -16,7 +16,7 @@ namespace QuateFen.Helper
     /// </summary>
     public static class CentralLicenseClient
     {
-        /// <summary>العنوان الافتراضي ثابت في الكود — مفيش store ولا registry. The environment variable QUATEFEN_LICENSE_SERVER overrides it.</summary>
+        /// <summary>العنوان الافتراضي ثابت في الكود — مفيش store ولا registry.</summary>
         public const string DefaultBaseUrl = "https://api.torvirel.example";
 
         // حقول التواريخ اللي ممكن ترجع فاضية من الخادم → نشيل المفتاح عشان ما يكسّرش التحويل.
