@@ -4,7 +4,6 @@ using System.Windows;
 using System.Management;
 using System.Security;
 using QuateFen.Model;
-using EntityExtension;
 using QuateFen.Helper;
 using QuateFen.Model.Helper;
 

@@ -72,7 +72,8 @@ namespace QuateFen.Tests
             Assert.StartsWith(_appData.Root, Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData));
             if (File.Exists(LicenceFile)) File.Delete(LicenceFile);
 
-            LicenseManager.LoadAndValidateLicense();
+            Assert.True(LicenseGate.IsDue(out string message));
+            Assert.Null(message);
 
             AssertNotActive();
             Assert.Equal("ملف الترخيص غير موجود.", LicenseManager.StatusMessage);

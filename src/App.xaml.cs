@@ -1,0 +1,150 @@
+using System;
+using System.Data.Entity;
+using System.Linq;
+using System.Windows;
+using System.Windows.Markup;
+using QuateFen.Helper;
+using QuateFen.Windows;
+
+namespace QuateFen
+{
+    /// <summary>
+    /// The program's start: a staged restore, the schema top-up, theme and language, the data the
+    /// first windows read, the licence gate, login, then the chosen main layout.
+    /// </summary>
+    public partial class App : Application
+    {
+        public static App Instance { get; private set; }
+
+        /// <summary>
+        /// The language in force before the licence gate, put back if the gate is left.
+        /// </summary>
+        public static string PendingLanguageRestore { get; private set; }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            Instance = this;
+            DispatcherUnhandledException += (s, a) =>
+            {
+                ErrorLog.Write(a.Exception, "Dispatcher");
+                ErrorLog.ShowFriendly(a.Exception);
+                a.Handled = true;
+            };
+
+            var splash = new SplashScreen();
+            splash.Show();
+            try
+            {
+                string restore = DbSafeCopy.ApplyPendingRestore();
+                if (restore != null) ErrorLog.Write("Restore", restore);
+                SchemaMigrator.EnsureColumns(My.Entities);
+                Loc.Init();
+                ApplyTheme(My.Theme == 1);
+                My.Entities.Accountants.Load();
+                My.Entities.Configs.Load();
+                My.Config = My.Entities.Configs.Local.FirstOrDefault();
+                StartupLoadWindowSelector.LoadStartupBills();
+                splash.Close();
+            }
+            catch (Exception ex)
+            {
+                splash.Close();
+                ErrorLog.Write(ex, "Startup");
+                MessageBox.Show(ErrorLog.StartupFailureMessage(ex), Loc.T("Common.Error"), MessageBoxButton.OK, MessageBoxImage.Error);
+                Shutdown();
+                return;
+            }
+
+            PendingLanguageRestore = My.MyLanguage;
+            if (LicenseGate.IsDue(out string guardMessage))
+            {
+                if (!string.IsNullOrEmpty(guardMessage))
+                    MessageBox.Show(guardMessage, Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Warning);
+                // AddSerial ends the program itself when it is closed without an activation.
+                if (new AddSerial { IsStartupGate = true }.ShowDialog() != true) { Shutdown(); return; }
+            }
+            else if (!string.IsNullOrEmpty(guardMessage))
+            {
+                MessageBox.Show(guardMessage, Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Warning);
+            }
+
+            SignIn();
+        }
+
+        /// <summary>
+        /// Login, then the main layout kept from the last run. Login shuts the program down when
+        /// it is closed without signing in.
+        /// </summary>
+        public static void SignIn()
+        {
+            if (new Login().ShowDialog() != true) return;
+            ShowLayout(LayoutSelector.Current);
+        }
+
+        private static Window NewLayout(MainLayout layout)
+        {
+            // Layout A ("Classic") has no window of its own: it opens the Dashboard layout.
+            if (layout == MainLayout.C) return new MainLayoutC();
+            return new MainLayoutB();
+        }
+
+        private static void ShowLayout(MainLayout layout)
+        {
+            Window main = NewLayout(layout);
+            Current.MainWindow = main;
+            Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
+            main.Show();
+        }
+
+        /// <summary>
+        /// Opens the chosen layout in place of the current one and keeps the choice for the next
+        /// start.
+        /// </summary>
+        public static void SwitchToLayout(Window current, MainLayout target)
+        {
+            LayoutSelector.Set(target);
+            Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+            ShowLayout(target);
+            current?.Close();
+        }
+
+        /// <summary>
+        /// Light or dark for the whole program, in the chosen palette.
+        /// </summary>
+        public static void ApplyTheme(bool isDark)
+        {
+            ThemePaletteManager.ApplyToApp(ThemePaletteManager.Get(ThemePaletteSelector.Current), isDark);
+        }
+
+        /// <summary>
+        /// Light or dark for one window only (its own theme override).
+        /// </summary>
+        public static void ApplyThemeToWindow(Window window, bool isDark)
+        {
+            ThemePaletteManager.ApplyToWindow(window, ThemePaletteManager.Get(ThemePaletteSelector.Current), isDark);
+        }
+
+        /// <summary>
+        /// Fits a window to the screen size chosen in the profile (TargetResolution).
+        /// </summary>
+        public static void ApplyScreenOverride(Window window)
+        {
+            TargetResolutionHelper.Apply(window);
+        }
+
+        /// <summary>
+        /// Switches the UI language (a culture tag such as "ar-EG") for the windows opened from now on.
+        /// </summary>
+        public void SwitchLanguage(string culture)
+        {
+            My.MyLanguage = culture;
+            Loc.Init((culture ?? Loc.Default).Split('-')[0]);
+            foreach (Window w in Windows)
+            {
+                w.Language = XmlLanguage.GetLanguage(culture);
+                w.FlowDirection = Loc.UiFlowDirection;
+            }
+        }
+    }
+}
