@@ -11,7 +11,6 @@ namespace QuateFen.Windows
     using System.Net.NetworkInformation;
     using System.Windows;
     using System.Windows.Controls;
-    using System.Reflection;
 
     public partial class AddSerial : Window
     {
