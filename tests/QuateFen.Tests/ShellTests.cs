@@ -65,7 +65,7 @@ namespace QuateFen.Tests
         public async Task UpdateChecker_FindsANewerReleaseInTheManifest()
         {
             var r = await CheckAgainst("{\"product\":\"quatefen\",\"latestVersion\":\"4.9.1\","
-                + "\"downloadUrl\":\"https://torvirel.net/QuateFen.zip\",\"sha256\":\"" + Sha + "\"}");
+                + "\"downloadUrl\":\"https://downloads.example/QuateFen.zip\",\"sha256\":\"" + Sha + "\"}");
 
             Assert.Equal(MatrixUpdateChecker.UpdateOutcome.UpdateAvailable, r.Outcome);
             Assert.Equal("primary", r.Source);
