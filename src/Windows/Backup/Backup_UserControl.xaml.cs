@@ -3,12 +3,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Globalization;
 using System.IO;
-using System.Windows.Resources;
 using QuateFen.Helper;
-using QuateFen.Model;
-using QuateFen.Windows;
 using Microsoft.Win32;
-using SQLite.CodeFirst;
 using MessageBox = System.Windows.MessageBox;
 
 namespace QuateFen.Windows.Backup

@@ -214,6 +214,10 @@ namespace QuateFen.Windows.Onboarding
                 if (!string.IsNullOrEmpty(langTag))
                 {
                     My.MyLanguage = langTag;
+                    // Loc takes the language part of the culture tag; its file keeps the choice
+                    // for the next start.
+                    App.Instance?.SwitchLanguage(langTag);
+                    Loc.SaveChoice(langTag.Split('-')[0], Loc.PrintLanguage);
                     okCount++;
                 }
             }
