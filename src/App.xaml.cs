@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Markup;
 using QuateFen.Helper;
 using QuateFen.Windows;
+using QuateFen.Windows.Onboarding;
 
 namespace QuateFen
 {
@@ -25,6 +26,8 @@ namespace QuateFen
         {
             base.OnStartup(e);
             Instance = this;
+            // The database, its backups and a staged restore all live beside the program.
+            Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             DispatcherUnhandledException += (s, a) =>
             {
                 ErrorLog.Write(a.Exception, "Dispatcher");
@@ -40,6 +43,7 @@ namespace QuateFen
                 if (restore != null) ErrorLog.Write("Restore", restore);
                 SchemaMigrator.EnsureColumns(My.Entities);
                 Loc.Init();
+                My.MyLanguage = Loc.UiLanguage == Loc.Default ? "ar-EG" : Loc.UiLanguage;
                 ApplyTheme(My.Theme == 1);
                 My.Entities.Accountants.Load();
                 My.Entities.Configs.Load();
@@ -79,6 +83,11 @@ namespace QuateFen
         public static void SignIn()
         {
             if (new Login().ShowDialog() != true) return;
+            if (WelcomeWizard.ShouldShow())
+            {
+                new WelcomeWizard().ShowDialog();
+                My.Config = My.Entities.Configs.Local.FirstOrDefault();
+            }
             ShowLayout(LayoutSelector.Current);
         }
 
@@ -134,12 +143,15 @@ namespace QuateFen
         }
 
         /// <summary>
-        /// Switches the UI language (a culture tag such as "ar-EG") for the windows opened from now on.
+        /// Switches the UI language (a culture tag such as "ar-EG") for the windows opened from now on,
+        /// and keeps it as Loc's saved choice (its code is the tag's language part, e.g. "ar").
         /// </summary>
         public void SwitchLanguage(string culture)
         {
             My.MyLanguage = culture;
-            Loc.Init((culture ?? Loc.Default).Split('-')[0]);
+            string code = (culture ?? Loc.Default).Split('-')[0];
+            Loc.SaveChoice(code, Loc.PrintLanguage);
+            Loc.Init(code);
             foreach (Window w in Windows)
             {
                 w.Language = XmlLanguage.GetLanguage(culture);

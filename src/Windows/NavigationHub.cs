@@ -31,7 +31,7 @@ namespace QuateFen.Windows
         public static void OpenShiftsReport() { }
         public static void OpenCharts() { }
         public static void OpenWhatsApp() { }
-        public static void OpenBackup() { }
+        public static void OpenBackup() => new Backup.Backup_UserControl().ShowDialog();
         public static void OpenSettings() { }
         public static void EndShift() { }
 

@@ -18,10 +18,10 @@ namespace QuateFen.Windows.Onboarding
 
         private const int TotalSteps = 5;
         /// <summary>
-        /// _hasSeededAdmin only means a user named "admin" exists. The plaintext flag below is what
-        /// marks the untouched admin/admin seed.
+        /// _hasSeededAdmin only means the seeded manager "مدير" exists. The plaintext flag below is what
+        /// marks the untouched seed (password "1").
         /// </summary>
-        private bool _hasSeededAdmin = false;  // admin=admin plaintext seed detected
+        private bool _hasSeededAdmin = false;  // seeded manager with plaintext password detected
         private bool _seededAdminIsPlaintext = false;
         /// <summary>
         /// _starterAdded stays at -1 when the starter pack is unchecked or fails before counting,
@@ -39,7 +39,7 @@ namespace QuateFen.Windows.Onboarding
         }
 
         // Pre-fill the wizard fields from existing app state (Settings config + admin account)
-        // so the steps don't start as blank forms. Also detects whether the seeded admin=admin
+        // so the steps don't start as blank forms. Also detects whether the seeded manager/1
         // plaintext account is still in place.
         private void PrefillFromCurrentState()
         {
@@ -68,10 +68,10 @@ namespace QuateFen.Windows.Onboarding
                     ServiceTxt.Text = (cfg.Service * 100m).ToString("0.##");
                 }
 
-                // Detect admin=admin seed: tells the wizard whether the password step is mandatory-with-teeth.
-                var admin = My.Entities?.Accountants.Local.FirstOrDefault(a => a.Username == "admin");
+                // Detect the seeded manager (مدير, password 1, as Login seeds it): tells the wizard whether the password step is mandatory-with-teeth.
+                var admin = My.Entities?.Accountants.Local.FirstOrDefault(a => a.Username == "مدير");
                 _hasSeededAdmin = admin != null;
-                _seededAdminIsPlaintext = admin != null && admin.Password == "admin";
+                _seededAdminIsPlaintext = admin != null && admin.Password == "1";
 
                 // With no admin account the password fields are disabled. ValidatePassword then
                 // passes, since both fields stay empty.
@@ -91,7 +91,7 @@ namespace QuateFen.Windows.Onboarding
             catch { /* first-run might not have anything: that's fine */ }
         }
 
-        // Whether the first-run wizard should be shown: no config yet, or only the seeded admin=admin account.
+        // Whether the first-run wizard should be shown: no config yet, or only the seeded manager account (مدير/1).
         public static bool ShouldShow()
         {
             try
@@ -100,11 +100,11 @@ namespace QuateFen.Windows.Onboarding
                 // startup.
                 if (My.Entities == null) return false;
                 bool noConfig = !My.Entities.Configs.Local.Any();
-                // The wizard is shown only when there is exactly one account and it is admin with
-                // the plaintext password "admin". A second account suppresses it.
+                // The wizard is shown only when there is exactly one account and it is the seeded manager "مدير" with
+                // the plaintext password "1". A second account suppresses it.
                 bool seededAdmin = My.Entities.Accountants.Local.Count() == 1
-                                   && My.Entities.Accountants.Local.First().Username == "admin"
-                                   && My.Entities.Accountants.Local.First().Password == "admin";
+                                   && My.Entities.Accountants.Local.First().Username == "مدير"
+                                   && My.Entities.Accountants.Local.First().Password == "1";
                 return noConfig || seededAdmin;
             }
             catch { return false; }
@@ -217,7 +217,6 @@ namespace QuateFen.Windows.Onboarding
                     // Loc takes the language part of the culture tag; its file keeps the choice
                     // for the next start.
                     App.Instance?.SwitchLanguage(langTag);
-                    Loc.SaveChoice(langTag.Split('-')[0], Loc.PrintLanguage);
                     okCount++;
                 }
             }
@@ -254,7 +253,7 @@ namespace QuateFen.Windows.Onboarding
                 // validation when the user goes back.
                 if (!string.IsNullOrEmpty(NewPwd.Password) && NewPwd.Password == NewPwd2.Password)
                 {
-                    var admin = My.Entities.Accountants.Local.FirstOrDefault(a => a.Username == "admin");
+                    var admin = My.Entities.Accountants.Local.FirstOrDefault(a => a.Username == "مدير");
                     if (admin != null)
                     {
                         admin.Password = PasswordHasher.Hash(NewPwd.Password);
