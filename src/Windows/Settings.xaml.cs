@@ -22,7 +22,8 @@ namespace QuateFen.Windows
         public Settings()
         {
             InitializeComponent();
-            DataContext = My.Config;
+            // Without a settings row yet, the company fields fill a new one that Save adds.
+            DataContext = My.Config ?? new Config();
 
             date_Sal123ary.SelectedDate = DateTime.Now;
             Usernames.ItemsSource  = My.Entities.Accountants.Local.OrderByDescending(i => i.LastLogin);
@@ -31,6 +32,8 @@ namespace QuateFen.Windows
             Username123s.DisplayMemberPath = "Username";
             User2name123s.ItemsSource  = My.Entities.Accountants.Local.OrderByDescending(i => i.LastLogin);
             User2name123s.DisplayMemberPath = "Username";
+            Usernames2.ItemsSource  = My.Entities.Accountants.Local.OrderByDescending(i => i.LastLogin);
+            Usernames2.DisplayMemberPath = "Username";
             MarkaViewers.ItemsSource    = My.Entities.Accountants.GroupBy(x => x.Username).Select(x => x.Key).ToList();
 
             // Populate the preference combos without triggering their
@@ -143,8 +146,12 @@ namespace QuateFen.Windows
 
         private void SaveCompany_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            My.Entities.Configs.Add(My.Config);
+            // The loaded row is edited in place; adding it again would insert a second row.
+            var config = (Config)DataContext;
+            if (My.Entities.Entry(config).State == EntityState.Detached)
+                My.Entities.Configs.Add(config);
             My.Entities.SaveChanges();
+            My.Config = config;
             System.Windows.MessageBox.Show(Loc.T("Msg.Settings.DetailsUpdated"));
         }
 
@@ -229,7 +236,7 @@ namespace QuateFen.Windows
         private void DeleteUser(object sender, System.Windows.RoutedEventArgs e)
         {
             var account = My.Entities.Accountants.Local.FirstOrDefault(x => x.Username == Usernames2.Text);
-            if (account != null && !CanTouchAccount(account)) return;
+            if (account == null || !CanTouchAccount(account)) return;
             if (account != null)
             {
                 My.Entities.Accountants.Remove(account);
