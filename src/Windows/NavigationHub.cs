@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Windows;
+using QuateFen.Helper;
 
 namespace QuateFen.Windows
 {
@@ -32,7 +33,10 @@ namespace QuateFen.Windows
         public static void OpenCharts() { }
         public static void OpenWhatsApp() { }
         public static void OpenBackup() => new Backup.Backup_UserControl().ShowDialog();
-        public static void OpenSettings() { }
+        public static void OpenSettings()
+        {
+            if (PermissionGate.Require(PermissionGate.Fields.Perm_Setting)) new Settings().Show();
+        }
         public static void EndShift() { }
 
         /// <summary>
