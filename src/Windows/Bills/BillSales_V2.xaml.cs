@@ -2,11 +2,7 @@ using Microsoft.Reporting.WinForms;
 using QuateFen.Helper;
 using QuateFen.Model;
 using QuateFen.Model.Helper;
-using QuateFen.Model.Money;
-using QuateFen.Sql;
-using QuateFen.Windows.Customers;
 using QuateFen.Windows.Sales;
-using SQLite.CodeFirst;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -277,7 +273,7 @@ namespace QuateFen.Windows.Bills
                   MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
-            Profile profile = ProfileManagment.Load_My();
+            Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"),
@@ -363,12 +359,9 @@ namespace QuateFen.Windows.Bills
 
             var from = DateTime.Parse(fromDP.Text);
             var to = DateTime.Parse(toDP.Text);
-            // When both dates are equal, the end is stretched to 23:59:59.100 on the same day so
-            // that the whole day is included.
-            if (from == to)
-            {
-                to = from.AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(100);
-            }
+            // The end is stretched to 23:59:59.100 on its day so that the whole "to" day is
+            // included, as Bills_Filter includes it.
+            to = to.AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(100);
             // This replaces the view with a fixed snapshot of the range. Bills added later will
             // not show until the window is reopened.
             var b = My.Entities.Bills.Local.Where(q => q.Time >= from && q.Time <= to).ToList();

@@ -1,9 +1,5 @@
 using QuateFen.Helper;
 using QuateFen.Model;
-using QuateFen.Windows.Controls.InvoicesPrintings;
-using QuateFen.Windows.Controls.Sales;
-using QuateFen.Windows.Controls.Sales.Damage;
-using Syncfusion.Linq.Base;
 using System;
 using System.Data.Entity;
 using System.Linq;
@@ -17,8 +13,6 @@ namespace QuateFen.Windows.Sales
 {
     public partial class SalesCNewDesV3 : Elysium.Controls.Window
     {
-        public Bill CurrentBill { get; set; }
-
         /// <summary>
         /// Returns null when the menu's group is unknown. Returns a value with Cancelled set when
         /// the user closes the group dialog, so callers must tell these two apart.
@@ -140,15 +134,15 @@ namespace QuateFen.Windows.Sales
 
                     }
 
-                    if (item.Column.DisplayIndex == 6)
+                    if (item.Column.DisplayIndex == 5)
                     {
 
                         // Makes the cart and the quantity column editable, then opens the cell for
                         // in-place editing.
                         CartProducts.IsReadOnly = false;
-                        CartProducts.Columns[6].IsReadOnly = false;
+                        CartProducts.Columns[5].IsReadOnly = false;
                         CartProducts.IsReadOnly = false;
-                        CartProducts.CurrentCell = new DataGridCellInfo(CartProducts.SelectedItem, CartProducts.Columns[6]);
+                        CartProducts.CurrentCell = new DataGridCellInfo(CartProducts.SelectedItem, CartProducts.Columns[5]);
                         CartProducts.BeginEdit();
                     }
 

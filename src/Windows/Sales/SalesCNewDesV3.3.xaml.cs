@@ -15,7 +15,6 @@ using System.Data.SQLite;
 using System.Windows.Markup;
 using System.IO;
 using Elysium.Controls;
-using Elysium.Extensions;
 using Microsoft.Reporting.WinForms;
 using System.Management;
 using System.Security.Cryptography;
@@ -26,8 +25,6 @@ using QuateFen.Helper;
 using Newtonsoft.Json;
 
 using QuateFen.Helper.Models;
-using OpenQA.Selenium;
-using OpenQA.Selenium.Chrome;
 using Keys = System.Windows.Input.Key;
 using QuateFen.Reports;
 

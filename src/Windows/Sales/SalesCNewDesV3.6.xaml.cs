@@ -7,10 +7,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Threading;
 using QuateFen.Model;
-using QuateFen.UserControlls.Sales;
-using QuateFen.Windows.PlayStation;
 using Microsoft.Reporting.WinForms;
-using Syncfusion.Linq;
 using System.Data.Entity;
 using System.Data.Entity.Migrations;
 
@@ -188,17 +185,17 @@ namespace QuateFen.Windows.Sales
 
         private void RemoveAmount(BillItem item, int amount)
         {
-            // The quantity is reduced before logging, so the change entry below records the amount
-            // left on the line, not the amount taken off.
             item.Amount -= amount;
 
+            // The change entry records the amount taken off, as the other "تقليل الكمية" entries
+            // do; the statistics add these up as removed quantity.
             if (ReturnedBill != null)
             {
                 CurrentBill.BillChanges.Add(new BillChanges
                 {
                     SelectedConnector = item.SelectedConnector,
                     Name = item.Name,
-                    Amount = item.Amount,
+                    Amount = amount,
                     Price = item.Price,
                     Description = "تقليل الكمية"
                 });

@@ -2,18 +2,9 @@ namespace QuateFen.Windows.Sales
 {
     using MaterialDesignThemes.Wpf;
     using QuateFen.Helper;
-    using QuateFen.Helper.HardWare;
     using QuateFen.Helper.Models;
     using QuateFen.HelperModels;
-    using QuateFen.HelperPropertyChangeds;
     using QuateFen.Model;
-    using QuateFen.Printings;
-    using QuateFen.UC;
-    using QuateFen.Windows.Sales.Data;
-    using OpenQA.Selenium;
-    using OpenQA.Selenium.Chrome;
-    using OpenQA.Selenium.Interactions;
-    using OpenQA.Selenium.Support.UI;
     using System;
     using System.Collections.Generic;
     using System.Collections.Specialized;
@@ -21,15 +12,12 @@ namespace QuateFen.Windows.Sales
     using System.Data.Entity;
     using System.Diagnostics;
     using System.Linq;
-    using System.Text.RegularExpressions;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Data;
     using System.Windows.Input;
     using System.Windows.Media;
     using System.Windows.Threading;
-    using static System.Net.Mime.MediaTypeNames;
-    using SeleniumExtras.WaitHelpers;
 
     /// <summary>
     /// Interaction logic for SalesCNewDesV3.xaml
@@ -99,6 +87,14 @@ namespace QuateFen.Windows.Sales
                 MessageBox.Show(Loc.T("Msg.Settings.ConfigureSettingsOrProfile"));
                 return;
             }
+
+            // The group strip, the picture menu, the customer look-ups and the held orders read the
+            // context's Local lists, so they are loaded here for the first open (and refreshed on
+            // reuse).
+            My.Entities.Groups.Load();
+            My.Entities.Menus.Load();
+            My.Entities.Customers.Load();
+            My.Entities.WaitingBills.Load();
 
             // This assumes at least one Configs row exists; an empty table makes the next line
             // throw.

@@ -1,7 +1,5 @@
 using QuateFen.Model;
 using Newtonsoft.Json;
-using OpenQA.Selenium;
-using OpenQA.Selenium.Chrome;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +9,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using SeleniumExtras.WaitHelpers;
 using Size = System.Windows.Size;
 
 namespace QuateFen.Windows.Sales
