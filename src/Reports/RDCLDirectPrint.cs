@@ -1,8 +1,6 @@
 using Microsoft.Reporting.WinForms;
 using QuateFen.Helper.Models;
-using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Drawing.Imaging;
 using System.Drawing.Printing;
 using System.IO;
@@ -95,20 +93,15 @@ namespace QuateFen.Reports
         }
 
         /// <summary>
-        /// Draws one EMF page over the whole sheet; the printer's hard margins are taken off so the
-        /// page is not shifted by them.
+        /// Draws one EMF page at its own size, so an 8 cm receipt stays 8 cm wide whatever paper the
+        /// printer reports; the printer's hard margins are taken off so the page starts at the
+        /// sheet's corner (the report carries its own margins).
         /// </summary>
         private void PrintPage(object sender, PrintPageEventArgs ev)
         {
             using (Metafile page = new Metafile(pages[current]))
             {
-                Rectangle area = new Rectangle(
-                    ev.PageBounds.Left - (int)ev.PageSettings.HardMarginX,
-                    ev.PageBounds.Top - (int)ev.PageSettings.HardMarginY,
-                    ev.PageBounds.Width,
-                    ev.PageBounds.Height);
-                ev.Graphics.FillRectangle(Brushes.White, area);
-                ev.Graphics.DrawImage(page, area);
+                ev.Graphics.DrawImage(page, -ev.PageSettings.HardMarginX, -ev.PageSettings.HardMarginY);
             }
             current++;
             ev.HasMorePages = current < pages.Count;
