@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Printing;
@@ -7,8 +6,6 @@ using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
 using QuateFen.Model;
-using QuateFen.Views;
-using QuateFen.Model.Helper;
 
 namespace QuateFen
 {

@@ -1,7 +1,6 @@
 using QuateFen.Helper;
 using QuateFen.Model;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Markup;
 
 namespace QuateFen.Windows

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using System.Windows.Media;
 using QuateFen.Helper;
 using QuateFen.Model;
 using System.ComponentModel;

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using QuateFen.Helper;
 using QuateFen.Model;
-using Brush = System.Windows.Media.Brush;
 using Colors = System.Windows.Media.Colors;
 using Color = System.Windows.Media.Color;
 using Cursors = System.Windows.Input.Cursors;

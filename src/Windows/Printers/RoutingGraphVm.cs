@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Windows;
-using QuateFen.Helper;
 using QuateFen.Model;
 
 namespace QuateFen.Windows.Printers
