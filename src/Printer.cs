@@ -1,13 +1,11 @@
 using Microsoft.Reporting.WinForms;
 using QuateFen.Helper;
 using QuateFen.Model;
-using QuateFen.Model.Helper;
 using QuateFen.Reports;
 using System;
 using System.Collections.Generic;
 using System.Drawing.Printing;
 using System.Linq;
-using System.Windows;
 
 namespace QuateFen
 {
