@@ -2,7 +2,6 @@ using Microsoft.Reporting.WinForms;
 using QuateFen.Helper;
 using QuateFen.Model;
 using QuateFen.Model.Helper;
-using QuateFen.Model.Msgs;
 using QuateFen.Reports;
 using System;
 using System.Collections.Generic;
@@ -247,6 +246,7 @@ namespace QuateFen.Windows
                         My.Entities.Entry(itemToEdit).State = System.Data.Entity.EntityState.Modified;
                         My.Entities.SaveChanges();
                         MyFixedAssetssCollection.Refresh();
+                        dg_CHeck_FixedAssets.Items.Refresh();
                         // The main grid returns only when the due list has no rows left.
                         if (dg_CHeck_FixedAssets.Items.Count == 0)
                         {
@@ -317,7 +317,7 @@ namespace QuateFen.Windows
             if (list.Count() == 0)
                 return;
 
-            Profile profile = Helper.ProfileManagment.Load_My();
+            QuateFen.Model.Helper.Profile profile = Helper.ProfileManagment.Load_My();
             if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Stop);

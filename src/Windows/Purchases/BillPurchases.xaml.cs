@@ -296,7 +296,7 @@ namespace QuateFen.Windows.Purchases
                     return;
                 }
             }
-            Profile profile = ProfileManagment.Load_My();
+            QuateFen.Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
             {
                 MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -426,6 +426,13 @@ namespace QuateFen.Windows.Purchases
             }
 
             new ReturnePurchases().ShowDialogOwned(this);
+        }
+
+        private void btn_FixedAssets_Click(object sender, RoutedEventArgs e)
+        {
+            // Saving an asset writes a journal row on the open shift.
+            if (My.CurrentShift == null) { System.Windows.MessageBox.Show(Loc.T("Msg.Shift.OpenShiftFirst")); return; }
+            new AddFixedAssets().ShowDialogOwned(this);
         }
     }
 }

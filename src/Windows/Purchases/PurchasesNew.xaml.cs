@@ -753,6 +753,8 @@ namespace QuateFen.Windows.Purchases
             {
                 if (printbill.IsChecked == true)
                     PrintBill8C(CurrentBill.BillItemSupliers);
+                if (PrintA4.IsChecked == true)
+                    PrintBillA4(CurrentBill.BillItemSupliers);
 
                 // NewBill replaces CurrentBill, so printing must happen before it because the
                 // print reads the saved bill.

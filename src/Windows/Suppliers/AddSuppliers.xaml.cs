@@ -280,6 +280,7 @@ namespace QuateFen.Windows.Suppliers
                 Numper_Phone = txt_phone.Text,
                 Company = txt_address.Text,
                 InitialWallet = state * id,
+                CurrentWallet = state * id,
             };
 
             // The duplicate-name check is exact and only covers suppliers loaded into Local.

@@ -15,7 +15,7 @@ using QuateFen.Model;
 using QuateFen.Model.Helper;
 using QuateFen.Reports;
 using MaterialDesignThemes.Wpf;
-using Methods = QuateFen.Helper.Methods;
+using Methods = QuateFen.Methods;
 
 namespace QuateFen.Windows.Suppliers;
 

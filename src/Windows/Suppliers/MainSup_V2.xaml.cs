@@ -1,5 +1,4 @@
 using QuateFen.Helper;
-using QuateFen.Windows.Customers;
 using System;
 using System.Linq;
 using System.Windows;
