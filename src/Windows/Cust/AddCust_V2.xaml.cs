@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using QuateFen.Model;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using System.Text.RegularExpressions;
 using QuateFen.Helper;

@@ -1,34 +1,10 @@
-using Microsoft.Reporting.WinForms;
-using OpenQA.Selenium.DevTools.V138.Storage;
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
-using System.Data;
 using System.Data.Entity;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Data;
-using System.Windows.Forms;
-using System.Windows.Input;
 using QuateFen.Model;
-using QuateFen.Reports;
-using QuateFen.Windows;
-using static QuateFen.Helper.Enums;
-using Button = System.Windows.Controls.Button;
-using CheckBox = System.Windows.Controls.CheckBox;
-using ComboBox = System.Windows.Controls.ComboBox;
-using DataGrid = System.Windows.Controls.DataGrid;
-using TextBox = System.Windows.Controls.TextBox;
-
-using QuateFen.Windows.Cust;
-using QuateFen.Windows.Mian;
-using System.Data.Entity.Core.EntityClient;
-using Microsoft.Reporting.Map.WebForms.BingMaps;
-using Application = System.Windows.Application;
-using MessageBox = System.Windows.MessageBox;
-using OpenQA.Selenium.BiDi.Modules.Script;
 
 namespace QuateFen.Windows.Cust
 {
@@ -46,6 +22,7 @@ namespace QuateFen.Windows.Cust
         {
             InitializeComponent();
             this.DataContext = this;
+            My.Entities.Customers.Load();
             // Only customers not flagged Deleted are offered for picking.
             MyDebtorsCollection = CollectionViewSource.GetDefaultView(My.Entities.Customers.Local.Where(i => i.Deleted == false));
             MyDebtorsCollection.Filter = Debtors_Filter;

@@ -1,6 +1,5 @@
 using QuateFen.Model;
 using System;
-using System.Data.Entity;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;

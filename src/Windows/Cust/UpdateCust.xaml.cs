@@ -1,7 +1,6 @@
 using QuateFen.Helper;
 using QuateFen.Model;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;

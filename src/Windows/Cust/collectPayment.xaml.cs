@@ -1,34 +1,17 @@
 using Microsoft.Reporting.WinForms;
-using OpenQA.Selenium.DevTools.V138.Storage;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Data;
 using System.Data.Entity;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Forms;
 using System.Windows.Input;
 using QuateFen.Model;
 using QuateFen.Reports;
 using QuateFen.Windows;
-using static QuateFen.Helper.Enums;
-using Button = System.Windows.Controls.Button;
-using CheckBox = System.Windows.Controls.CheckBox;
-using ComboBox = System.Windows.Controls.ComboBox;
-using DataGrid = System.Windows.Controls.DataGrid;
-using TextBox = System.Windows.Controls.TextBox;
-using QuateFen.Windows.Cust;
-using QuateFen.Windows.Mian;
-using System.Data.Entity.Core.EntityClient;
-using Microsoft.Reporting.Map.WebForms.BingMaps;
-using Application = System.Windows.Application;
-using MessageBox = System.Windows.MessageBox;
-using OpenQA.Selenium.BiDi.Modules.Script;
 using QuateFen.Helper;
 
 namespace QuateFen.Windows.Cust
@@ -42,6 +25,7 @@ namespace QuateFen.Windows.Cust
         {
             InitializeComponent();
             this.DataContext = this;
+            My.Entities.Customers.Load();
             // Only customers not flagged Deleted are shown. The view is built once here, so
             // customers added to the Local set later show up only after a Refresh re-runs the
             // filter.
@@ -177,7 +161,8 @@ namespace QuateFen.Windows.Cust
                     Time = DateTime.Now,
                     Issuer = My.Account,
                     Shift = My.CurrentShift,
-                    NameStore = My.CurrentShift.Name_Store
+                    NameStore = My.CurrentShift.Name_Store,
+                    ID_Store = My.Account.ID_Store
                 };
                 My.Entities.DaftarToDays.Add(Dt);
                 // On failure, the balance is restored and the ledger row is detached and taken out
@@ -200,7 +185,6 @@ namespace QuateFen.Windows.Cust
         /// <summary>
         /// Records money paid out to the selected customer. It mirrors the collect path, except it
         /// subtracts from the balance and first checks the amount against the current balance.
-        /// Unlike the collect path, the ledger row also carries ID_Store.
         /// </summary>
         void GiveCustomerMoneyEvent(object sender, System.Windows.RoutedEventArgs e)
         {

@@ -1,44 +1,12 @@
 using System;
 using System.ComponentModel;
-using System.Data.Entity;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
-using System.Windows.Media;
-using System.Data.Entity.Validation;
 using QuateFen.Model;
 using QuateFen.Helper;
-using QuateFen.Windows.Pharmaceutical;
-using QuateFen.Windows.Sales;
-using System.Windows.Media.Effects;
-using System.Drawing;
-using Image = System.Windows.Controls.Image;
-using Point = System.Windows.Point;
-using PointF = System.Drawing.PointF;
-using System.Drawing.Printing;
-using ZXing.Rendering;
-using ZXing;
-using System.Windows.Threading;
-using Label = QuateFen.Model.Label;
-
 using EntityState = System.Data.Entity.EntityState;
-using Color = System.Windows.Media.Color;
-
-
-using System.Windows.Media.Animation;
-using PointC = System.Drawing.Point;
-using System.Drawing.Drawing2D;
-using ZXing.Common;
-using System.Windows.Media.TextFormatting;
-using System.CodeDom.Compiler;
-
-using ContentAlignment = System.Drawing.ContentAlignment;
-using System.Drawing.Imaging;
-using Brushes = System.Windows.Media.Brushes;
-using BoldText.Dictionary;
 using MessageBox = System.Windows.MessageBox;
-using QuateFen.Users;
 
 namespace QuateFen.Windows.Laborers
 {

@@ -1,12 +1,8 @@
 using QuateFen.Helper;
 using QuateFen.Model;
-using QuateFen.Windows.Revenues;
-using QuateFen.Windows.Sales;
-using QuateFen.Windows.Stores;
 using System;
 using System.ComponentModel;
 using System.Data.Entity;
-using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -120,6 +116,7 @@ public partial class AddWorker_V3 : Window
 
     private void Btn_SaveGroups(object sender, RoutedEventArgs e)
     {
+        if (!PermissionGate.Require(PermissionGate.Fields.Perm_AddUser, this)) return;
         if (txt_nameGro.Text == "" || txt_Pass.Text == "")
         {
             MessageBox.Show(Loc.T("Msg.AddWorker.FillAllFields"), Loc.T("Msg.Users.CaptionUserManagement"), MessageBoxButton.OK, MessageBoxImage.Error);
@@ -308,6 +305,8 @@ public partial class AddWorker_V3 : Window
 
     private void btn_Select_All_Edit(object sender, RoutedEventArgs e)
     {
+        // Permission2 shows the user picked in Usernames; with none picked there is nothing to set.
+        if (Permission2.User == null) return;
         if (txt_selectall_Edit.IsChecked == true)
             foreach (var per in Permission2.User.Permissions)
                 per.IsAllowed = true;

@@ -1,7 +1,4 @@
-using System.CodeDom.Compiler;
-using System.ComponentModel;
 using System.Windows;
-using System.Windows.Controls;
 using QuateFen.Model;
 using System;
 

@@ -1,7 +1,5 @@
 using System;
-using System.CodeDom.Compiler;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data.Entity;
 using System.Linq;
 using System.Windows;
@@ -124,7 +122,7 @@ namespace QuateFen.Windows.Stuff
         private void RefreshGridData3()
         {
             trackWorkerDG.ItemsSource = null;
-            trackWorkerDG.ItemsSource = trackList;
+            trackWorkerDG.ItemsSource = logsList;
         }
 
         private void WorkerAttendEvent(object sender, RoutedEventArgs e)
@@ -222,12 +220,11 @@ namespace QuateFen.Windows.Stuff
             {
                 if (ToDate.SelectedDate.HasValue)
                 {
-                    // With both dates set, the upper bound is midnight at the start of ToDate. Log
-                    // DateAdd includes the time, so entries made later on ToDate fall outside the
-                    // range.
+                    // The upper bound is the start of the day after ToDate, so the whole end day is
+                    // included.
                     var fromDate = FromDate.SelectedDate.Value.Date;
                     var toDate = ToDate.SelectedDate.Value.Date;
-                    empDetails = logsList.Where(i => i.DateAdd >= fromDate && i.DateAdd <= toDate).ToList();
+                    empDetails = logsList.Where(i => i.DateAdd >= fromDate && i.DateAdd < toDate.AddDays(1)).ToList();
                 }
                 else
                 {
@@ -238,7 +235,7 @@ namespace QuateFen.Windows.Stuff
             else if (ToDate.SelectedDate.HasValue)
             {
                 var toDate = ToDate.SelectedDate.Value;
-                empDetails = logsList.Where(i => i.DateAdd <= toDate).ToList();
+                empDetails = logsList.Where(i => i.DateAdd < toDate.Date.AddDays(1)).ToList();
             }
             trackWorkerDG.ItemsSource = empDetails;
         }

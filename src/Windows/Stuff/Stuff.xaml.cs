@@ -1,16 +1,12 @@
 using QuateFen.Helper;
 using QuateFen.Model;
-using QuateFen.Windows.AddStuff;
-using QuateFen.Windows.Delegates_Stuff;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Documents;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
 
 namespace QuateFen.Windows.Stuff
 {
@@ -33,6 +29,7 @@ namespace QuateFen.Windows.Stuff
                 }
             }
             joinDate.SelectedDate = DateTime.Now;
+            My.Entities.Workerss.Load();
             // Local returns only the entities already tracked by the context, and runs no database
             // query. Soft-deleted workers are filtered out here.
             workerList = My.Entities.Workerss.Local.Where(x => x.Deleted == false).ToList();
@@ -271,7 +268,7 @@ namespace QuateFen.Windows.Stuff
         {
             Workers worker = WorkersDG.SelectedItem as Workers;
             if (worker == null) return;
-            WindowHelpers.ShowDialogOwned(new AddStuff.UpdateStuff(worker), this);
+            WindowHelpers.ShowDialogOwned(new UpdateStuff(worker), this);
             // Load pulls current rows into Local so that later lists show the edits. The grids are
             // not rebound here.
             My.Entities.Workerss.Load();
@@ -291,7 +288,7 @@ namespace QuateFen.Windows.Stuff
             gr_1.Visibility = Visibility.Visible;
             gr_2.Visibility = Visibility.Collapsed;
             // The lists are rebuilt only when the add dialog returns false.
-            if (WindowHelpers.ShowDialogOwned(new AddStuff.AddStuff_V2(), this) == false)
+            if (WindowHelpers.ShowDialogOwned(new AddStuff_V2(), this) == false)
             {
                 Show();
                 // Lists are rebuilt from Local, so a worker added through the same context appears
@@ -377,6 +374,7 @@ namespace QuateFen.Windows.Stuff
             gr_2.Visibility = Visibility.Collapsed;
             sc_1.Visibility = Visibility.Collapsed;
             sc_2.Visibility = Visibility.Visible;
+            fr_Main.Source = new Uri("Trac_Stuff.xaml", UriKind.Relative);
         }
     }
 }

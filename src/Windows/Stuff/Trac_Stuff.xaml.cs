@@ -1,4 +1,3 @@
-using QuateFen.Classes;
 using QuateFen.Model;
 using System;
 using System.Collections.Generic;
@@ -112,7 +111,7 @@ namespace QuateFen.Windows.Stuff
         void RefreshGridData3()
         {
             trackWorkerDG.ItemsSource = null;
-            trackWorkerDG.ItemsSource = trackList;
+            trackWorkerDG.ItemsSource = logsList;
         }
         private void WorkerAttendEvent(object sender, RoutedEventArgs e)
         {
