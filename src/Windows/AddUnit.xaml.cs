@@ -1,9 +1,6 @@
 using System;
 using System.Windows;
 using QuateFen.Model;
-using QuateFen.Reports;
-using QuateFen.GraphQL;
-using QuateFen.Repositories;
 using System.Windows.Controls;
 using System.Linq;
 using System.Data.Entity;

@@ -2,7 +2,6 @@ using Microsoft.Reporting.WinForms;
 using QuateFen.Helper;
 using QuateFen.Model;
 using QuateFen.Reports;
-using QuateFen.Windows.Purchases;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -11,7 +10,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
-using QuateFen.ViewModels;
 
 namespace QuateFen.Windows.Items {
     /// <summary>
@@ -86,7 +84,7 @@ namespace QuateFen.Windows.Items {
                 return true;
 
             // Filter our product logs
-            return (string.Format("{0} {1} {2}", product.Barcode, product.Barcode, product.ID).ToLower().Contains(ProductsFilterString.Trim().ToLower()));
+            return (string.Format("{0} {1} {2}", product.Barcode, product.Name, product.ID).ToLower().Contains(ProductsFilterString.Trim().ToLower()));
         }
 
         private void ShowCartWindow() {

@@ -1,6 +1,5 @@
 using QuateFen.Helper;
 using QuateFen.Model;
-using TORVIREL.SYSTEM;
 using System;
 using System.ComponentModel;
 using System.Data;
@@ -68,7 +67,7 @@ namespace QuateFen.Windows.Items
             if (string.IsNullOrEmpty(ProductsFilterString)) return true;
             if (p.Barcode == null) return true;
             return string.Format("{0} {1} {2}"
-                    , p.Barcode, p.Barcode, p.ID).ToLower().Contains
+                    , p.Barcode, p.Name, p.ID).ToLower().Contains
                 (ProductsFilterString.Trim().ToLower());
         }
 
@@ -126,13 +125,13 @@ namespace QuateFen.Windows.Items
 
             if (printbill.IsChecked == true)
             {
-                var rep = new Reports.RDCLDirectPrint("ItemsReport8cm.rdlc", "Sales", sales, param);
+                var rep = new QuateFen.Reports.RDCLDirectPrint("ItemsReport8cm.rdlc", "Sales", sales, param);
                 rep.Print();
             }
             if (printbillA4.IsChecked == true)
             {
 
-                var rep = new Reports.RDCLDirectPrint("ItemsReportA4.rdlc", "Sales", sales, param);
+                var rep = new QuateFen.Reports.RDCLDirectPrint("ItemsReportA4.rdlc", "Sales", sales, param);
                 rep.Print();
             }
 

@@ -75,7 +75,7 @@ namespace QuateFen.Windows.Items
             return string.IsNullOrEmpty(ProductsFilterString) ||
                 product.Barcode == null || string.Format("{0} {1} {2}",
                     product.Barcode.ToString(),
-                    product.Barcode.ToString(),
+                    product.Name,
                     product.ID.ToString()).Contains(ProductsFilterString.Trim().ToLower());
         }
 

@@ -49,11 +49,6 @@ namespace QuateFen.Windows.Notifications
             com_we7da_Perview.ItemsSource = My.Entities.Units.Local;
             com_we7da_Perview.DisplayMemberPath = "Type_Unit";
             dt_Dateend.SelectedDate = DateTime.Now;
-            // A row counts as low stock when Amount is at or below the product's Demandlimit. For
-            // example, 5 on hand with a limit of 5 is listed, and 6 is not.
-            var products =
-                 My.Entities.Stores_Products.Local.Where(x => x.Amount <= x.Product.Demandlimit);
-            Products.ItemsSource = products;
         }
 
 
@@ -81,6 +76,10 @@ namespace QuateFen.Windows.Notifications
         public bool Products_Filter(object obj)
         {
             Store_Product_Connector product = obj as Store_Product_Connector;
+            // A row counts as low stock when Amount is at or below the product's Demandlimit. For
+            // example, 5 on hand with a limit of 5 is listed, and 6 is not; only those rows show.
+            if (product != null && !(product.Amount <= product.Product.Demandlimit))
+                return false;
             // Rows whose product has a null Name always pass. The search text is trimmed and
             // lower-cased, but the joined name, barcode and ID text is compared as is, so the
             // match is case-sensitive against stored values.
@@ -419,12 +418,12 @@ namespace QuateFen.Windows.Notifications
         }
 
         /// <summary>
-        /// Every mode button also replaces the grid source before switching panels.
+        /// Every mode button also puts the low-stock view back in the grid before switching panels.
         /// </summary>
         private void Button_Click_17(object sender, RoutedEventArgs e)
         {
-            var products = My.Entities.Stores_Products.Local.Where(x => x.Amount <= x.Product.PriceCash);
-            Products.ItemsSource = products;
+            Products.ItemsSource = MyProductsCollection;
+            MyProductsCollection.Refresh();
             {
                 // Each button's Uid must be an integer: 0 opens the new item form, 1 the add
                 // quantity form and 2 the grid. Other values change only the grid source.
@@ -463,10 +462,10 @@ namespace QuateFen.Windows.Notifications
 
         private void Button_Click_4(object sender, RoutedEventArgs e)
         {
-            // This uses the same low-stock rule as the constructor: Amount at or below
-            // Demandlimit.
-            var products = My.Entities.Stores_Products.Local.Where(x => x.Amount <= x.Product.Demandlimit);
-            Products.ItemsSource = products;
+            // The filtered view keeps the low-stock rule (Amount at or below Demandlimit) and the
+            // search text.
+            Products.ItemsSource = MyProductsCollection;
+            MyProductsCollection.Refresh();
         }
 
         private void Button_Click_5(object sender, RoutedEventArgs e)

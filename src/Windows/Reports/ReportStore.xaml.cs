@@ -1,4 +1,3 @@
-using QuateFen.Functions;
 
 using System;
 using System.Collections.Generic;
@@ -228,7 +227,7 @@ namespace QuateFen.Windows.Reports
                     // Add a header cell to this row 
                     NewRow.Cells.Add(
                         new TableCell(
-                        new Paragraph(new Run(productitem.Store.ID.ToString("F1"))))
+                        new Paragraph(new Run(productitem.Amount.ToString("F1"))))
                         { BorderThickness = new Thickness(0, 1, 0, 1), BorderBrush = Brushes.Black });
                     // Add a Class   cell to this row 
                     NewRow.Cells.Add(

@@ -15,12 +15,9 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Data;
 using System.Windows.Controls.Primitives;
-using repository.Repository;
-using QuateFen.Repository;
 using System.Data.Entity;
 using System.IO;
 using Syncfusion.Linq;
-using open.HostApp;
 
 
 namespace QuateFen.Windows.Stores1
@@ -147,7 +144,7 @@ namespace QuateFen.Windows.Stores1
         public A_Store()
         {
             this.InitializeComponent();
-            Helper.Methods.SetPermissions(this);
+            Methods.SetPermissions(this);
             My.Entities.Suppliers.Load();
             My.Entities.Stores.Load();
             My.Entities.Stores_Products.Load();

@@ -1,3 +1,4 @@
+using QuateFen.Helper;
 using QuateFen.Model;
 using QuateFen.Windows.Units;
 using System;

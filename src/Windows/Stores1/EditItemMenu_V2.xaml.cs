@@ -17,20 +17,14 @@ using Microsoft.Win32;
 
 using QuateFen.Helper;
 using QuateFen.Model;
-using QuateFen.Themes.Manager;
 
 using MaterialDesignThemes.Wpf;
 
 using QuateFen.Windows.Groups;
 using QuateFen.Windows.Items;
-using QuateFen.Windows.ReportsAll;
 
-using static QuateFen.Model.My;
-using Barcode = QuateFen.Model.Barcode;
-using Category = QuateFen.Model.Category;
+using static QuateFen.My;
 using Group = QuateFen.Model.Group;
-using User = QuateFen.Model.User;
-using Utilities = QuateFen.Model.Utilities;
 
 namespace QuateFen.Windows.Stores1
 {

@@ -1,3 +1,4 @@
+using QuateFen.Helper;
 using QuateFen.Model;
 using System;
 using System.Data.Entity;

@@ -1,8 +1,6 @@
 using QuateFen.Helper;
 using QuateFen.Helper.Models;
 using QuateFen.Model;
-using QuateFen.Windows.Stores;
-using QuateFen.Windows.Stores.PO;
 using QuateFen.Windows.Units;
 using Microsoft.Reporting.WinForms;
 using Syncfusion.Linq;
