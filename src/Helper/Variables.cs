@@ -2,7 +2,7 @@ using System.Linq;
 
 namespace QuateFen.Helper
 {
-    class Variables
+    public class Variables
     {
         public static string ProductCode;
         

@@ -1,4 +1,3 @@
-using QuateFen.DataSet;
 using QuateFen.Helper;
 using QuateFen.Model;
 using System;

@@ -795,7 +795,7 @@ namespace QuateFen.Windows.Dafter
             }
             else
             {
-                Profile Profile = ProfileManagment.Load_My();
+                Model.Helper.Profile Profile = ProfileManagment.Load_My();
                 if (Profile == null)
                 {
                     MessageBox.Show(Loc.T("Msg.Reports.SetupProfileFirst"), Loc.T("Ledger.Main.WindowTitle"), MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -853,7 +853,7 @@ namespace QuateFen.Windows.Dafter
                 }
             }
 
-            Profile Profile = ProfileManagment.Load_My();
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -976,7 +976,7 @@ namespace QuateFen.Windows.Dafter
         private void LoadData()
         {
             Shift shift = My.CurrentShift;
-            Person user = My.Account;
+            Accountant user = My.Account;
             List<DaftarToDay> arx = LoadDaftarRangeRows();
             // Profit is summed across every row type in the range, not just sales.
             TotalComes.Text = arx.Sum(x => x.Profit).ToString("F2");
@@ -1706,7 +1706,7 @@ namespace QuateFen.Windows.Dafter
                 MessageBox.Show(Loc.T("Msg.Reports.InvoiceNotFound"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            Profile Profile = ProfileManagment.Load_My();
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -1756,7 +1756,7 @@ namespace QuateFen.Windows.Dafter
                 MessageBox.Show(Loc.T("Msg.Reports.InvoiceNotFound"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            Profile Profile = ProfileManagment.Load_My();
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -1795,7 +1795,7 @@ namespace QuateFen.Windows.Dafter
         }
         private void printCustomerPayment(DaftarToDay daftar, Customer cust)
         {
-            Profile Profile = ProfileManagment.Load_My();
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -1888,7 +1888,7 @@ namespace QuateFen.Windows.Dafter
                 MessageBox.Show("no data to print");
                 return;
             }
-            Profile Profile = ProfileManagment.Load_My();
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -1956,7 +1956,7 @@ namespace QuateFen.Windows.Dafter
                 MessageBox.Show("no data to print");
                 return;
             }
-            Profile Profile = ProfileManagment.Load_My();
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);

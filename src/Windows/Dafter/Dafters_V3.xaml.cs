@@ -275,7 +275,7 @@ namespace QuateFen.Windows.Dafter
         /// </summary>
         private void Btn_PrintData_Click(object sender, RoutedEventArgs e)
         {
-            Profile profile = ProfileManagment.Load_My();
+            Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
@@ -489,7 +489,7 @@ namespace QuateFen.Windows.Dafter
 
         private void PrintDetaisBtnClick(object sender, RoutedEventArgs e)
         {
-            Profile profile = ProfileManagment.Load_My();
+            Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
@@ -759,7 +759,7 @@ namespace QuateFen.Windows.Dafter
                 System.Windows.MessageBox.Show(Loc.T("Msg.Reports.InvoiceNotFound"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            Profile profile = ProfileManagment.Load_My();
+            Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
@@ -807,7 +807,7 @@ namespace QuateFen.Windows.Dafter
                 System.Windows.MessageBox.Show(Loc.T("Msg.Reports.InvoiceNotFound"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            Profile profile = ProfileManagment.Load_My();
+            Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
@@ -843,7 +843,7 @@ namespace QuateFen.Windows.Dafter
 
         private void printCustomerPayment(DaftarToDay daftar, Customer cust)
         {
-            Profile profile = ProfileManagment.Load_My();
+            Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);

@@ -3,8 +3,6 @@ using QuateFen.Model;
 using QuateFen.Model.Helper;
 using QuateFen.Reports;
 using Microsoft.Reporting.WinForms;
-using static QuateFen.Helper.Dialog;
-using Syncfusion.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;
@@ -18,7 +16,7 @@ using ComboBox = System.Windows.Controls.ComboBox;
 using ComboBoxItem = System.Windows.Controls.ComboBoxItem;
 using MessageBox = System.Windows.MessageBox;
 
-using static My;
+using static QuateFen.My;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 namespace QuateFen.Windows.Dafter

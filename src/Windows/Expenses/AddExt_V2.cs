@@ -1,8 +1,5 @@
 using QuateFen.Helper;
-using QuateFen.Helper.UI;
 using QuateFen.Model;
-using QuateFen.Properties;
-using Syncfusion.Linq;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

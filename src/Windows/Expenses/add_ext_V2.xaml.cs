@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.ComponentModel;
 using QuateFen.Model;
 using System.Windows.Data;
-using QuateFen.ViewModel;
 using System.Text.RegularExpressions;
 using System.Windows.Controls.Primitives;
 using ZXing;

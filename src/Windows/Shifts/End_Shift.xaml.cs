@@ -1,13 +1,7 @@
-using MatixModels;
-using QuateFen.BusinessLayer;
-using QuateFen.Data;
-using QuateFen.Extensions;
 using QuateFen.Helper;
-using QuateFen.MatixModels;
 using QuateFen.Model;
 using QuateFen.Model.Helper;
 using QuateFen.Reports;
-using QuateFen.Windows.Items;
 using Microsoft.Reporting.WinForms;
 using System;
 using System.Data.Entity;
@@ -97,7 +91,7 @@ namespace QuateFen.Windows.Shifts
             // close.
             Variables.FinancialSummary summary = Variables.GetFinancialSummaryByShiftId(My.CurrentShift.ID);
             
-            Profile MyProfile = ProfileManagment.Load_My();
+            Model.Helper.Profile MyProfile = ProfileManagment.Load_My();
             if (MyProfile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);

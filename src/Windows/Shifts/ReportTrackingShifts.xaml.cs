@@ -1,9 +1,7 @@
-using MatixModels;
-using QuateFen.BusinessLayer;
-using QuateFen.Extensions;
 using QuateFen.Helper;
 using QuateFen.Model;
 using QuateFen.Windows.Dafter;
+using QuateFen.Reports;
 using Microsoft.Reporting.WinForms;
 using System;
 using System.Collections.Generic;
@@ -78,13 +76,13 @@ namespace QuateFen.Windows.Shifts
 
                 // Only shifts with an accountant are counted; SumAsync returns null when no shift
                 // matches, shown as 0.00.
-                decimal totalSales = (await query.Where(x => x.Accountant != null).SumAsync(x => x.TotalSales)) ?? 0;
+                decimal totalSales = (await query.Where(x => x.Accountant != null).SumAsync(x => (decimal?)x.TotalSales)) ?? 0;
                 txt_TotalSales.Text = totalSales.ToString("F2");
 
-                decimal totalExpenses = (await query.Where(x => x.Accountant != null).SumAsync(x => x.TotalExpenses)) ?? 0;
+                decimal totalExpenses = (await query.Where(x => x.Accountant != null).SumAsync(x => (decimal?)x.TotalExpenses)) ?? 0;
                 Txt_Total_EX.Text = totalExpenses.ToString("F2");
 
-                decimal totalPu = (await query.Where(x => x.Accountant != null).SumAsync(x => x.TotalPu)) ?? 0;
+                decimal totalPu = (await query.Where(x => x.Accountant != null).SumAsync(x => (decimal?)x.TotalPu)) ?? 0;
                 txt_totalPu.Text = totalPu.ToString("F2");
             }
         }
@@ -127,7 +125,7 @@ namespace QuateFen.Windows.Shifts
 
         private void Btn_PrintData_Click(object sender, RoutedEventArgs e)
         {
-            Profile MyProfile = ProfileManagment.Load_My();
+            Model.Helper.Profile MyProfile = ProfileManagment.Load_My();
             if (MyProfile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);

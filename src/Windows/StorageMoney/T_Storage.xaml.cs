@@ -128,10 +128,10 @@ namespace QuateFen.Windows.StorageMoney
                 Descriptoin = txt_Descreption.Text,
                 Type_Sand = Type_Sand.Text,
                 Time = DateTime.Now,
-                Issuer = QuateFen.Helper.My.Account,
-                NameStore = QuateFen.Helper.My.CurrentShift.Name_Store,
-                ID_Store = QuateFen.Helper.My.Account.ID_Store,
-                Shift = QuateFen.Helper.My.CurrentShift
+                Issuer = QuateFen.My.Account,
+                NameStore = QuateFen.My.CurrentShift.Name_Store,
+                ID_Store = QuateFen.My.Account.ID_Store,
+                Shift = QuateFen.My.CurrentShift
             };
             if (Type_Sand.SelectedItem == null)
             {
@@ -178,11 +178,11 @@ namespace QuateFen.Windows.StorageMoney
                 Amount = Amount,
                 Time = diteTime,
                 Description = "رصيد مرحل من الخزنة الي درج النقدية",
-                Issuer = QuateFen.Helper.My.Account,
-                Shift = QuateFen.Helper.My.CurrentShift,
-                NameStore = QuateFen.Helper.My.CurrentShift.Name_Store,
+                Issuer = QuateFen.My.Account,
+                Shift = QuateFen.My.CurrentShift,
+                NameStore = QuateFen.My.CurrentShift.Name_Store,
                 NameMandoub = "0",
-                ID_Store = QuateFen.Helper.My.Account.ID_Store
+                ID_Store = QuateFen.My.Account.ID_Store
             };
             var ReciptM = new AccRequestSMoney()
             {
@@ -191,7 +191,7 @@ namespace QuateFen.Windows.StorageMoney
                 Time = diteTime,
                 Description = txt_Descreption.Text,
                 Issuer = x,
-                TheSender = QuateFen.Helper.My.Account.Username,
+                TheSender = QuateFen.My.Account.Username,
                 consignee = txt_Convert_To_User.Text,
                 OrderStatus = "لم يتم الإستلام"
             };
@@ -213,11 +213,11 @@ namespace QuateFen.Windows.StorageMoney
                 Description = "رصيد إفتتاحي للخزنة",
                 Amount = Amount,
                 Time = diteTime,
-                Issuer = QuateFen.Helper.My.Account,
-                Shift = QuateFen.Helper.My.CurrentShift,
-                NameStore = QuateFen.Helper.My.CurrentShift.Name_Store,
+                Issuer = QuateFen.My.Account,
+                Shift = QuateFen.My.CurrentShift,
+                NameStore = QuateFen.My.CurrentShift.Name_Store,
                 NameMandoub = "0",
-                ID_Store = QuateFen.Helper.My.Account.ID_Store
+                ID_Store = QuateFen.My.Account.ID_Store
             };
 
             My.Entities.DaftarToDays.Add(newDaftarToDay);
@@ -234,16 +234,16 @@ namespace QuateFen.Windows.StorageMoney
 
             var newDaftarToDay = new DaftarToDay()
             {
-                Bill_ID = QuateFen.Helper.My.CurrentShift.SoldSandRasedE.Count + 1,
+                Bill_ID = QuateFen.My.CurrentShift.SoldSandRasedE.Count + 1,
                 Type_Sand = "رصيد مضاف للخزنة",
                 Description = "رصيد مضاف للخزنة",
                 Amount = Amount,
                 Time = diteTime,
-                Issuer = QuateFen.Helper.My.Account,
-                Shift = QuateFen.Helper.My.CurrentShift,
-                NameStore = QuateFen.Helper.My.CurrentShift.Name_Store,
+                Issuer = QuateFen.My.Account,
+                Shift = QuateFen.My.CurrentShift,
+                NameStore = QuateFen.My.CurrentShift.Name_Store,
                 NameMandoub = "0",
-                ID_Store = QuateFen.Helper.My.Account.ID_Store
+                ID_Store = QuateFen.My.Account.ID_Store
             };
 
             My.Entities.DaftarToDays.Add(newDaftarToDay);
@@ -263,10 +263,10 @@ namespace QuateFen.Windows.StorageMoney
                 Descriptoin = txt_Descreption.Text,
                 Type_Sand = Type_Sand.Text,
                 Time = DateTime.Now,
-                Issuer = QuateFen.Helper.My.Account,
-                NameStore = QuateFen.Helper.My.CurrentShift.Name_Store,
-                ID_Store = QuateFen.Helper.My.Account.ID_Store,
-                Shift = QuateFen.Helper.My.CurrentShift
+                Issuer = QuateFen.My.Account,
+                NameStore = QuateFen.My.CurrentShift.Name_Store,
+                ID_Store = QuateFen.My.Account.ID_Store,
+                Shift = QuateFen.My.CurrentShift
             };
             if (Type_Sand.SelectedItem == null)
             {
@@ -305,10 +305,10 @@ namespace QuateFen.Windows.StorageMoney
                 Description = txt_Descreption.Text,
                 Type_Sand = "رصيد مستلم من الخزنة",
                 Time = DateTime.Now,
-                Issuer = QuateFen.Helper.My.Account,
-                NameStore = QuateFen.Helper.My.CurrentShift.Name_Store,
-                Shift = QuateFen.Helper.My.CurrentShift,
-                ID_Store = QuateFen.Helper.My.Account.ID_Store
+                Issuer = QuateFen.My.Account,
+                NameStore = QuateFen.My.CurrentShift.Name_Store,
+                Shift = QuateFen.My.CurrentShift,
+                ID_Store = QuateFen.My.Account.ID_Store
             };
             if (Type_Sand.SelectedItem == null)
             {
