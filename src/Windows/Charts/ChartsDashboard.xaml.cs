@@ -29,6 +29,21 @@ namespace QuateFen.Windows.Charts
 {
     internal class ViewModel2
     {
+        /// <summary>
+        /// The three columns per day (sales, purchases, expenses) and one axis each way; the
+        /// window fills their values and labels.
+        /// </summary>
+        public ViewModel2()
+        {
+            Series = new ISeries[]
+            {
+                new ColumnSeries<decimal> { Name = Loc.T("Charts.Series.Sales"), Fill = new SolidColorPaint(ThemeColor("AccentGreen", "#16A34A")) },
+                new ColumnSeries<decimal> { Name = Loc.T("Charts.Series.Purchases"), Fill = new SolidColorPaint(ThemeColor("AccentBlue", "#4F6EF7")) },
+                new ColumnSeries<decimal> { Name = Loc.T("Charts.Series.Expenses"), Fill = new SolidColorPaint(ThemeColor("AccentRed", "#DC2626")) },
+            };
+            XAxes = new[] { new Axis() };
+            YAxes = new[] { new Axis() };
+        }
 
         public ISeries[] Series { get; set; }
 
@@ -70,8 +85,8 @@ namespace QuateFen.Windows.Charts
             // Loads the whole ledger into Local once; every total below filters this in-memory
             // copy, so entries added elsewhere after opening are not seen.
             My.Entities.DaftarToDays.Load();
-            // Draws the current month on open; Series and XAxes must already hold at least three
-            // series and one axis or the indexing in monthPriod fails.
+            // Draws the current month on open into the three series and the x axis that ViewModel2
+            // creates.
             MonthDisplayBtnClick(null, null);
 
         }

@@ -175,13 +175,15 @@ namespace QuateFen.Windows.Dafter
         {
             var xxT = DateTime.Parse(TXT_To.Text);
             var Typesand = CMP_Sanad.Text;
+            // Whole days from TXT_From's date through the date shown in TXT_To; the bounds are
+            // worked out here because EF cannot translate DateTime.Date inside the query.
+            var fromDay = TXT_From.Value.Date;
+            var afterToDay = xxT.Date.AddDays(1);
 
             using (MatrixEntities db = new MatrixEntities())
             {
 
-                // The date is compared with TXT_From including its time, but with TXT_To as parsed
-                // from the picker text.
-                data = db.DaftarToDays.Where(x => x.Type_Sand == Typesand && x.Time.Date >= TXT_From.Value && x.Time.Date <= xxT).ToList();
+                data = db.DaftarToDays.Where(x => x.Type_Sand == Typesand && x.Time >= fromDay && x.Time < afterToDay).ToList();
                 dgv_DaftarToday.ItemsSource = CollectionViewSource.GetDefaultView(data);
             }
 

@@ -28,10 +28,12 @@ namespace QuateFen.Windows.Expenses
         {
             InitializeComponent();
 
+            // Every expense is loaded into the context first, so the list below holds the stored
+            // vouchers and not only those another window happened to load.
+            My.Entities.Expenses.Load();
             using (new QuateFen.Helper.EfPerf.NoAutoDetect())
             {
-                // Only expenses already tracked by the context are listed; nothing is queried from
-                // the database here. The NoAutoDetect scope only wraps the copy into a list.
+                // The NoAutoDetect scope only wraps the copy into a list.
                 dataE = My.Entities.Expenses.Local.ToList();
             }
             // The filter is attached to the default view of this particular list. Replacing dataE

@@ -1,6 +1,7 @@
 using QuateFen.Model;
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.IO;
 using System.Linq;
 using System.Printing;
@@ -21,6 +22,11 @@ namespace QuateFen.Windows.Reports
             // The date Run is bound one-way to this value. The handlers that set Text later write
             // over it with the time of the click.
             datetimenow.DataContext = DateTime.Now;
+            // The reports read the Local views below, so products, stock rows and safe movements
+            // are loaded here.
+            My.Entities.Products.Load();
+            My.Entities.Stores_Products.Load();
+            My.Entities.RasedEs.Load();
             // The list is the Local view of the shared context, so only stores already loaded into
             // that context appear. If none are loaded, the box is empty.
             com_NameStore.ItemsSource = My.Entities.Stores.Local;

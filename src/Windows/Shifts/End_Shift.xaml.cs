@@ -41,6 +41,11 @@ namespace QuateFen.Windows.Shifts
             txt_TotalDelievery.Text         = summary.TotalDelievery.ToString();
             txt_TotalDelievery_Count.Text   = summary.TotalDelieveryCount.ToString();
 
+            // The opening and current drawer balances are shown on open, so the amount to carry to
+            // the safe is chosen against them; the close button works both out again.
+            txt_RasedAwl.Text = My.CurrentShift.StartRasedCashDrawer.ToString("F1");
+            txt_RasedNow.Text = (Variables.CalculateShiftRased() + My.CurrentShift.StartRasedCashDrawer).ToString("F2");
+
             try
             {
                 // Expenses are counted from the day-book entries of this shift whose Type_Sand is

@@ -35,6 +35,7 @@ namespace QuateFen.Windows.Statistics
             My.Entities.BillItems.Load();
             My.Entities.BillChanges.Load();
             My.Entities.Suppliers.Load();
+            My.Entities.Customers.Load();
             My.Entities.Stores.Load();
             My.Entities.Products.Load();
             My.Entities.Stores_Products.Load();

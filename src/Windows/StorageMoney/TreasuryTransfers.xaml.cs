@@ -23,6 +23,8 @@ namespace QuateFen.Windows.StorageMoney
             Units.ItemsSource = My.Entities.RasedEs.Local;
 
 
+            // The requests are loaded first; otherwise Local holds only those added in this session.
+            My.Entities.AccRequestSMoneys.Load();
             // The Where result is a fixed LINQ sequence, so rows confirmed later are not removed
             // by Refresh alone, and new requests added to Local are not picked up.
             MyUnitsCollection = CollectionViewSource.GetDefaultView(My.Entities.AccRequestSMoneys.Local.Where(x => x.OrderStatus != "تم الإستلام"));
