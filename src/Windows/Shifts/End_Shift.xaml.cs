@@ -1,13 +1,7 @@
-using MatixModels;
-using QuateFen.BusinessLayer;
-using QuateFen.Data;
-using QuateFen.Extensions;
 using QuateFen.Helper;
-using QuateFen.MatixModels;
 using QuateFen.Model;
 using QuateFen.Model.Helper;
 using QuateFen.Reports;
-using QuateFen.Windows.Items;
 using Microsoft.Reporting.WinForms;
 using System;
 using System.Data.Entity;
@@ -46,6 +40,11 @@ namespace QuateFen.Windows.Shifts
             txt_TotalDefectsCount.Text      = summaryDef.TotalDefectsCount.ToString();
             txt_TotalDelievery.Text         = summary.TotalDelievery.ToString();
             txt_TotalDelievery_Count.Text   = summary.TotalDelieveryCount.ToString();
+
+            // The opening and current drawer balances are shown on open, so the amount to carry to
+            // the safe is chosen against them; the close button works both out again.
+            txt_RasedAwl.Text = My.CurrentShift.StartRasedCashDrawer.ToString("F1");
+            txt_RasedNow.Text = (Variables.CalculateShiftRased() + My.CurrentShift.StartRasedCashDrawer).ToString("F2");
 
             try
             {
@@ -97,7 +96,7 @@ namespace QuateFen.Windows.Shifts
             // close.
             Variables.FinancialSummary summary = Variables.GetFinancialSummaryByShiftId(My.CurrentShift.ID);
             
-            Profile MyProfile = ProfileManagment.Load_My();
+            Model.Helper.Profile MyProfile = ProfileManagment.Load_My();
             if (MyProfile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
