@@ -20,12 +20,17 @@ namespace QuateFen.Helper
             catch (Exception ex)
             {
                 ErrorLog.Write(ex, "Save: " + operation);
-                Exception inner = ex;
-                while (inner.InnerException != null) inner = inner.InnerException;
-                MessageBox.Show(Loc.F("Msg.SafeSave.Failed", operation, inner.Message), Loc.T("Common.Error"),
-                    MessageBoxButton.OK, MessageBoxImage.Error);
+                ShowFailure(operation, ex);
                 return false;
             }
+        }
+
+        private static void ShowFailure(string operation, Exception ex)
+        {
+            Exception inner = ex;
+            while (inner.InnerException != null) inner = inner.InnerException;
+            MessageBox.Show(Loc.F("Msg.SafeSave.Failed", operation, inner.Message), Loc.T("Common.Error"),
+                MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Data.Entity;
 using System.Linq;
 using System.Windows;
 using QuateFen.Helper;
@@ -11,33 +12,44 @@ namespace QuateFen.Windows
     public static class NavigationHub
     {
         public static void OpenCashier() { }
-        public static void OpenTheMenu() { }
-        public static void OpenPurchases() { }
-        public static void OpenProducts() { }
-        public static void OpenRawStores() { }
-        public static void OpenRawMovement() { }
-        public static void OpenRecipe() { }
-        public static void OpenStores() { }
-        public static void OpenGroups() { }
-        public static void OpenSuppliers() { }
-        public static void OpenSupplierBills() { }
-        public static void OpenCustomers() { }
+        public static void OpenTheMenu() { if (PermissionGate.Require(PermissionGate.Fields.Perm_TheMenu)) { My.Entities.Groups.Load(); new Stores1.EditItemMenu_V2().Show(); } }
+        public static void OpenPurchases()
+        {
+            if (!PermissionGate.Require(PermissionGate.Fields.Perm_Pu)) return;
+            // PurchasesNew writes to the open shift's journal.
+            if (My.CurrentShift == null) { MessageBox.Show(Loc.T("Msg.Shift.OpenShiftFirst")); return; }
+            new Purchases.PurchasesNew().Show();
+        }
+        public static void OpenProducts() { if (PermissionGate.Require(PermissionGate.Fields.Perm_Prod)) new Stores1.ItemStorage().Show(); }
+        public static void OpenRawStores() { if (PermissionGate.Require(PermissionGate.Fields.Perm_Prod)) { My.Entities.Stores.Load(); My.Entities.Suppliers.Load(); My.Entities.Units.Load(); My.Entities.Groups.Load(); new Items.AddItem().Show(); } }
+        public static void OpenRawMovement() { if (PermissionGate.Require(PermissionGate.Fields.Perm_Prod)) new Items.TRItems(null, true).Show(); }
+        public static void OpenRecipe() { if (PermissionGate.Require(PermissionGate.Fields.Perm_recipy)) new Stores1.ItemRecipy().Show(); }
+        public static void OpenStores() { if (PermissionGate.Require(PermissionGate.Fields.Perm_Prod)) { My.Entities.Groups.Load(); new Stores1.A_Store().Show(); } }
+        public static void OpenGroups() { if (PermissionGate.Require(PermissionGate.Fields.Perm_MGroup)) { My.Entities.Groups.Load(); new Groups.AddGroups().Show(); } }
+        public static void OpenSuppliers() => new Suppliers.MainSup_V2().Show();
+        public static void OpenSupplierBills() { if (PermissionGate.Require(PermissionGate.Fields.Perm_BillPu)) new Purchases.BillPurchases().Show(); }
+        public static void OpenCustomers() => new Cust.MainCust_V2().Show();
         public static void OpenCustomerBills() { }
-        public static void OpenDailyJournal() { }
-        public static void OpenExpenses() { }
-        public static void OpenUsers() { }
-        public static void OpenEmployees() { }
-        public static void OpenAttendance() { }
-        public static void OpenSafe() { }
-        public static void OpenShiftsReport() { }
-        public static void OpenCharts() { }
+        public static void OpenDailyJournal() => new Dafter.Dafters_V3().ShowDialog();
+        public static void OpenExpenses() => new Expenses.Add_Ext_V2().ShowDialog();
+        public static void OpenUsers() => new Laborers.AddWorker_V3().Show();
+        public static void OpenEmployees() => new Stuff.Stuff().Show();
+        public static void OpenAttendance() => new Stuff.StaffAttendance().Show();
+        public static void OpenSafe() => new StorageMoney.T_Storage().ShowDialog();
+        public static void OpenShiftsReport() => new Shifts.ReportTrackingShifts().ShowDialog();
+        public static void OpenCharts() => new Charts.ChartsDashboard().ShowDialog();
         public static void OpenWhatsApp() { }
         public static void OpenBackup() => new Backup.Backup_UserControl().ShowDialog();
         public static void OpenSettings()
         {
             if (PermissionGate.Require(PermissionGate.Fields.Perm_Setting)) new Settings().Show();
         }
-        public static void EndShift() { }
+        public static void EndShift()
+        {
+            // End_Shift reads the open shift in its constructor.
+            if (My.CurrentShift == null) { MessageBox.Show(Loc.T("Msg.Shift.NoOpenShift")); return; }
+            new Shifts.End_Shift().ShowDialog();
+        }
 
         /// <summary>
         /// Back to Login: every window closes and the session is cleared; a new sign-in opens the

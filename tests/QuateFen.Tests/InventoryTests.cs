@@ -10,22 +10,6 @@ using Xunit;
 namespace QuateFen.Tests
 {
     /// <summary>
-    /// GroupRules saves through TrySaveChangesWithMessageBox, whose body shows WPF's MessageBox on
-    /// a failed save; under Mono that method cannot be compiled (MissingMethodException), so a
-    /// test that reaches a save runs on Windows only.
-    /// </summary>
-    public sealed class SavesThroughWpfFactAttribute : FactAttribute
-    {
-        public SavesThroughWpfFactAttribute()
-        {
-            if (Type.GetType("Mono.Runtime") != null)
-                Skip = "GroupRules saves through TrySaveChangesWithMessageBox, which calls WPF's MessageBox; WPF does not exist under Mono.";
-            else if (new SqliteFactAttribute().Skip != null)
-                Skip = new SqliteFactAttribute().Skip;
-        }
-    }
-
-    /// <summary>
     /// The rules behind the group windows (AddGroups_V2, EditG, AddGroups) and the low-stock
     /// alert's frequency. GroupRules works on the shared My.Entities.
     /// </summary>
@@ -79,7 +63,7 @@ namespace QuateFen.Tests
             }
         }
 
-        [SavesThroughWpfFact]
+        [SqliteFact]
         public void GroupRules_AddRenameDeleteAndRevive_KeepOneRowPerName()
         {
             My.Entities = new MatrixEntities();
