@@ -89,6 +89,15 @@ namespace QuateFen
                 My.Config = My.Entities.Configs.Local.FirstOrDefault();
             }
             ShowLayout(LayoutSelector.Current);
+
+            // The low-stock alert, as often as Settings says, when some stock is at or under its limit.
+            if (LowStockAlertSelector.ShouldShow()
+                && My.Entities.Stores_Products.Any(x => x.Amount <= x.Product.Demandlimit))
+            {
+                My.Entities.Stores.Load();
+                My.Entities.Suppliers.Load();
+                new Windows.Notifications.ItemsNotification().Show();
+            }
         }
 
         private static Window NewLayout(MainLayout layout)

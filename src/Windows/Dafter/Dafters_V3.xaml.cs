@@ -24,6 +24,13 @@ namespace QuateFen.Windows.Dafter
     /// </summary>
     public partial class Dafters_V3 : Window
     {
+        private void OpenSalesFilter_Click(object sender, RoutedEventArgs e) => new Dafters_Filter_Sales { Owner = this }.ShowDialog();
+
+        private void OpenStatistics_Click(object sender, RoutedEventArgs e)
+        {
+            if (PermissionGate.Require(PermissionGate.Fields.Perm_Stati, this)) new Statistics.Statistics_A { Owner = this }.ShowDialog();
+        }
+
         List<BillItem> allBillItems;
         List<DaftarToDay> data;
         List<DaftarToDay> data2;

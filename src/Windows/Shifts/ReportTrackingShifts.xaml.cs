@@ -20,6 +20,8 @@ namespace QuateFen.Windows.Shifts
     /// </summary>
     public partial class ReportTrackingShifts : Window
     {
+        private void OpenCurrentShift_Click(object sender, RoutedEventArgs e) => new TrackingShiftsNow { Owner = this }.ShowDialog();
+
         private List<Shift> data;
 
         public ReportTrackingShifts()

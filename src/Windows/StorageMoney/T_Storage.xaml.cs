@@ -19,6 +19,8 @@ namespace QuateFen.Windows.StorageMoney
     /// </summary>
     public partial class T_Storage : Window
     {
+        private void OpenTreasuryTransfers_Click(object sender, RoutedEventArgs e) => new TreasuryTransfers { Owner = this }.ShowDialog();
+
         /// <summary>
         /// Snapshot of the loaded safe movements used only by the date search; it is refreshed
         /// after each save, so rows added elsewhere are missing from date results until then.
