@@ -175,13 +175,15 @@ namespace QuateFen.Windows.Dafter
         {
             var xxT = DateTime.Parse(TXT_To.Text);
             var Typesand = CMP_Sanad.Text;
+            // Whole days from TXT_From's date through the date shown in TXT_To; the bounds are
+            // worked out here because EF cannot translate DateTime.Date inside the query.
+            var fromDay = TXT_From.Value.Date;
+            var afterToDay = xxT.Date.AddDays(1);
 
             using (MatrixEntities db = new MatrixEntities())
             {
 
-                // The date is compared with TXT_From including its time, but with TXT_To as parsed
-                // from the picker text.
-                data = db.DaftarToDays.Where(x => x.Type_Sand == Typesand && x.Time.Date >= TXT_From.Value && x.Time.Date <= xxT).ToList();
+                data = db.DaftarToDays.Where(x => x.Type_Sand == Typesand && x.Time >= fromDay && x.Time < afterToDay).ToList();
                 dgv_DaftarToday.ItemsSource = CollectionViewSource.GetDefaultView(data);
             }
 
@@ -795,7 +797,7 @@ namespace QuateFen.Windows.Dafter
             }
             else
             {
-                Profile Profile = ProfileManagment.Load_My();
+                Model.Helper.Profile Profile = ProfileManagment.Load_My();
                 if (Profile == null)
                 {
                     MessageBox.Show(Loc.T("Msg.Reports.SetupProfileFirst"), Loc.T("Ledger.Main.WindowTitle"), MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -853,7 +855,7 @@ namespace QuateFen.Windows.Dafter
                 }
             }
 
-            Profile Profile = ProfileManagment.Load_My();
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -976,7 +978,7 @@ namespace QuateFen.Windows.Dafter
         private void LoadData()
         {
             Shift shift = My.CurrentShift;
-            Person user = My.Account;
+            Accountant user = My.Account;
             List<DaftarToDay> arx = LoadDaftarRangeRows();
             // Profit is summed across every row type in the range, not just sales.
             TotalComes.Text = arx.Sum(x => x.Profit).ToString("F2");
@@ -1706,7 +1708,7 @@ namespace QuateFen.Windows.Dafter
                 MessageBox.Show(Loc.T("Msg.Reports.InvoiceNotFound"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            Profile Profile = ProfileManagment.Load_My();
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -1756,7 +1758,7 @@ namespace QuateFen.Windows.Dafter
                 MessageBox.Show(Loc.T("Msg.Reports.InvoiceNotFound"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            Profile Profile = ProfileManagment.Load_My();
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -1795,7 +1797,7 @@ namespace QuateFen.Windows.Dafter
         }
         private void printCustomerPayment(DaftarToDay daftar, Customer cust)
         {
-            Profile Profile = ProfileManagment.Load_My();
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -1888,7 +1890,7 @@ namespace QuateFen.Windows.Dafter
                 MessageBox.Show("no data to print");
                 return;
             }
-            Profile Profile = ProfileManagment.Load_My();
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -1956,7 +1958,7 @@ namespace QuateFen.Windows.Dafter
                 MessageBox.Show("no data to print");
                 return;
             }
-            Profile Profile = ProfileManagment.Load_My();
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);

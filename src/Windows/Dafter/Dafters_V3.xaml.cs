@@ -24,6 +24,13 @@ namespace QuateFen.Windows.Dafter
     /// </summary>
     public partial class Dafters_V3 : Window
     {
+        private void OpenSalesFilter_Click(object sender, RoutedEventArgs e) => new Dafters_Filter_Sales { Owner = this }.ShowDialog();
+
+        private void OpenStatistics_Click(object sender, RoutedEventArgs e)
+        {
+            if (PermissionGate.Require(PermissionGate.Fields.Perm_Stati, this)) new Statistics.Statistics_A { Owner = this }.ShowDialog();
+        }
+
         List<BillItem> allBillItems;
         List<DaftarToDay> data;
         List<DaftarToDay> data2;
@@ -275,7 +282,7 @@ namespace QuateFen.Windows.Dafter
         /// </summary>
         private void Btn_PrintData_Click(object sender, RoutedEventArgs e)
         {
-            Profile profile = ProfileManagment.Load_My();
+            Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
@@ -489,7 +496,7 @@ namespace QuateFen.Windows.Dafter
 
         private void PrintDetaisBtnClick(object sender, RoutedEventArgs e)
         {
-            Profile profile = ProfileManagment.Load_My();
+            Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
@@ -759,7 +766,7 @@ namespace QuateFen.Windows.Dafter
                 System.Windows.MessageBox.Show(Loc.T("Msg.Reports.InvoiceNotFound"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            Profile profile = ProfileManagment.Load_My();
+            Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
@@ -807,7 +814,7 @@ namespace QuateFen.Windows.Dafter
                 System.Windows.MessageBox.Show(Loc.T("Msg.Reports.InvoiceNotFound"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            Profile profile = ProfileManagment.Load_My();
+            Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
@@ -843,7 +850,7 @@ namespace QuateFen.Windows.Dafter
 
         private void printCustomerPayment(DaftarToDay daftar, Customer cust)
         {
-            Profile profile = ProfileManagment.Load_My();
+            Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Hand);
