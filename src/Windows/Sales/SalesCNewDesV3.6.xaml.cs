@@ -484,7 +484,8 @@ namespace QuateFen.Windows.Sales
                 MessageBox.Show(Loc.T("Msg.Users.NoScreenPermission"));
                 return;
             }
-            var dialog = new Windows.Stores1.Menu_V2();
+            // The menu screen is EditItemMenu_V2, the window NavigationHub.OpenTheMenu opens.
+            var dialog = new Windows.Stores1.EditItemMenu_V2();
             Helper.WindowHelpers.ShowDialogOwned(dialog, this);
         }
 
