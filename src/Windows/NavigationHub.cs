@@ -11,7 +11,17 @@ namespace QuateFen.Windows
     /// </summary>
     public static class NavigationHub
     {
-        public static void OpenCashier() { }
+        public static void OpenCashier()
+        {
+            if (!PermissionGate.Require(PermissionGate.Fields.Perm_Sales)) return;
+            // NewBill reads the open shift.
+            if (My.CurrentShift == null) { MessageBox.Show(Loc.T("Msg.Shift.OpenShiftFirst")); return; }
+            // An open cashier is brought forward, so a bill in progress is kept.
+            var open = Application.Current.Windows.OfType<Sales.SalesCNewDesV3>().FirstOrDefault();
+            if (open == null) { new Sales.SalesCNewDesV3().Show(); return; }
+            if (open.WindowState == WindowState.Minimized) open.WindowState = WindowState.Maximized;
+            open.Activate();
+        }
         public static void OpenTheMenu() { if (PermissionGate.Require(PermissionGate.Fields.Perm_TheMenu)) { My.Entities.Groups.Load(); new Stores1.EditItemMenu_V2().Show(); } }
         public static void OpenPurchases()
         {
@@ -29,7 +39,7 @@ namespace QuateFen.Windows
         public static void OpenSuppliers() => new Suppliers.MainSup_V2().Show();
         public static void OpenSupplierBills() { if (PermissionGate.Require(PermissionGate.Fields.Perm_BillPu)) new Purchases.BillPurchases().Show(); }
         public static void OpenCustomers() => new Cust.MainCust_V2().Show();
-        public static void OpenCustomerBills() { }
+        public static void OpenCustomerBills() { if (PermissionGate.Require(PermissionGate.Fields.Perm_BillSales)) new Bills.BillSales_V2().Show(); }
         public static void OpenDailyJournal() => new Dafter.Dafters_V3().ShowDialog();
         public static void OpenExpenses() => new Expenses.Add_Ext_V2().ShowDialog();
         public static void OpenUsers() => new Laborers.AddWorker_V3().Show();
