@@ -6,7 +6,6 @@ using System.Data.SQLite;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
-using WhatsAppPlus;
 using QuateFen.WhatsAppSender.Transport;                      // Transport/SendRequest (ambiguity fix)
 
 namespace QuateFen.Windows

@@ -5,6 +5,14 @@ using System.Text.RegularExpressions;
 
 namespace QuateFen.Windows
 {
+    /// <summary>When the AI replies: never, as the main answer, or as a fallback. Saved as its int value.</summary>
+    public enum AiStrategy
+    {
+        Off = 0,
+        AiPrimary = 1,
+        AiFallback = 2,
+    }
+
     /// <summary>
     /// Persisted settings the AI auto-reply engine reads on every
     /// call. The user sets these once via the AI Settings page;
@@ -37,6 +45,18 @@ namespace QuateFen.Windows
         public int        MaxTokens   { get; set; } = 600;
         public double     Temperature { get; set; } = 0.4;
         public int        HistoryTurns{ get; set; } = 5; // last 5 exchanges
+        /// <summary>
+        /// Empty: the providers' own addresses. Otherwise the scheme, host and port that replace
+        /// theirs (e.g. http://127.0.0.1:5080 for a local stand-in); the path stays the provider's.
+        /// </summary>
+        public string     ApiBaseUrl  { get; set; } = "";
+
+        /// <summary>The provider address url, moved to ApiBaseUrl when one is set.</summary>
+        public static string Endpoint(string url)
+        {
+            string b = Load().ApiBaseUrl;
+            return string.IsNullOrWhiteSpace(b) ? url : b.Trim().TrimEnd('/') + new Uri(url).PathAndQuery;
+        }
 
         private static string FilePath
         {
@@ -83,6 +103,7 @@ namespace QuateFen.Windows
                                 case "apikey":       s.ApiKey       = val; break;
                                 case "model":        s.Model        = val; break;
                                 case "systemprompt": s.SystemPrompt = val; break;
+                                case "apibaseurl":   s.ApiBaseUrl   = val.Trim(); break;
                                 case "maxtokens":    {
                                     int n; int.TryParse(val, out n);
                                     if (n > 0) s.MaxTokens = n; break;
@@ -125,7 +146,8 @@ namespace QuateFen.Windows
                         "systemprompt=" + Escape(SystemPrompt ?? ""),
                         "maxtokens="    + MaxTokens.ToString(),
                         "temperature="  + Temperature.ToString(CultureInfo.InvariantCulture),
-                        "historyturns=" + HistoryTurns.ToString()
+                        "historyturns=" + HistoryTurns.ToString(),
+                        "apibaseurl="   + Escape(ApiBaseUrl ?? "")
                     };
                     // Written as plain text; the API key is stored unencrypted in this file.
                     File.WriteAllLines(FilePath, lines);

@@ -14,7 +14,7 @@ namespace QuateFen.Windows
     /// </summary>
     public sealed class ClaudeProvider : IAiProvider
     {
-        private const string Url = "https://api.anthropic.com/v1/messages";
+        private static string Url => AiSettings.Endpoint("https://api.anthropic.com/v1/messages");
 
         /// <summary>
         /// One client per provider is shared across all calls, so each call does not open its own

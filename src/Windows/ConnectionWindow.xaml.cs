@@ -13,12 +13,8 @@ using System.Windows.Controls;
 using System.Windows.Forms;
 using SeleniumExtras.WaitHelpers;
 
-using QuateFen.Extensions;
 using QuateFen.Helper;
-using QuateFen.Models;
-using static QuateFen.Helper.DatabaseHelper;
-using static QuateFen.TaskExtensions.TaskExtensions;
-using static QuateFen.UI.DashboardWindow;
+using static QuateFen.Windows.TaskExtensions;
 
 namespace QuateFen.Windows
 {
@@ -134,7 +130,7 @@ namespace QuateFen.Windows
                 BotProcessor = new WhatsAppBotProcessor(
                     driver: _driver,
                     dbHelper: _dbHelper,
-                    log: (msg) => AddLog(msg),
+                    logDebug: (msg) => AddLog(msg),
                     dispatcher: Dispatcher,
                     settings: _settings
                 );
@@ -142,7 +138,10 @@ namespace QuateFen.Windows
                 // إظهار داشبورد التحكم
                 Dispatcher.Invoke(() =>
                 {
-                    var dashboard = new DashboardWindow(BotProcessor, _settings);
+                    // The senders (quick send, bulk sender, the Selenium transport) use this
+                    // logged-in browser too.
+                    WhatsAppSessionManager.Attach(_driver);
+                    var dashboard = new Sales.Win_WA.WhatsAppBotWindow(BotProcessor, _settings);
                     // This window stays hidden while the dashboard runs. Closing the dashboard
                     // closes it, and OnClosed then quits the shared driver.
                     dashboard.Closed += (s, e) => Close();
@@ -184,6 +183,7 @@ namespace QuateFen.Windows
         {
             // Errors are swallowed so window shutdown is never blocked by a browser that is
             // already gone.
+            WhatsAppSessionManager.Detach(_driver);
             try { _driver?.Quit(); } catch (Exception) { }
             base.OnClosed(e);
         }

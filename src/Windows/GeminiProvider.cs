@@ -19,7 +19,7 @@ namespace QuateFen.Windows
         /// One client is shared by all calls, so the 30-second timeout applies to every request.
         /// </summary>
         private static readonly HttpClient _http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
-        private const string BaseUrl = "https://generativelanguage.googleapis.com/v1beta/models/";
+        private static string BaseUrl => AiSettings.Endpoint("https://generativelanguage.googleapis.com/v1beta/models/");
 
         public string Name { get { return "Gemini"; } }
 

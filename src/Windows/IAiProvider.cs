@@ -1,7 +1,16 @@
 using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace QuateFen.Windows
 {
+    /// <summary>One LLM service (Gemini, Claude, OpenAI) behind the AI auto-reply engine.</summary>
+    public interface IAiProvider
+    {
+        string Name { get; }
+        Task<AiReplyResult> GenerateReplyAsync(AiReplyRequest request, CancellationToken ct);
+    }
+
     /// <summary>
     /// Uniform request for all LLM providers. System prompt + conversation
     /// history + current user message.

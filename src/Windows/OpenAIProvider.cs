@@ -14,7 +14,7 @@ namespace QuateFen.Windows
     /// </summary>
     public sealed class OpenAIProvider : IAiProvider
     {
-        private const string Url = "https://api.openai.com/v1/chat/completions";
+        private static string Url => AiSettings.Endpoint("https://api.openai.com/v1/chat/completions");
         private static readonly HttpClient _http =
             new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 

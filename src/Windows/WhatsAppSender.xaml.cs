@@ -272,7 +272,7 @@ namespace QuateFen.Windows
 
                 try
                 {
-                    var req = new QuateFen.WhatsAppSender.Transport.SendRequest
+                    var req = new SendRequest
                     {
                         Phone = phoneNumber,
                         Text = hasMessage ? message : null,

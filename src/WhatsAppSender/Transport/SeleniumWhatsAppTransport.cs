@@ -49,7 +49,7 @@ namespace QuateFen.WhatsAppSender.Transport
                     request.Phone,
                     request.Text ?? "",
                     request.MediaPath,
-                    maxRetries: 3
+                    maxAttempts: 3
                 ).ConfigureAwait(false);
 
                 bool wantText = !string.IsNullOrEmpty(request.Text);

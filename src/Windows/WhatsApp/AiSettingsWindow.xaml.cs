@@ -247,6 +247,8 @@ namespace QuateFen.Windows.WhatsApp
             // 0.30000000000000004 is stored as 0.3.
             s.Temperature = Math.Round(TemperatureSlider.Value, 2);
             s.HistoryTurns = (int)HistorySlider.Value;
+            // Not on screen: the address override set in the cfg file is kept.
+            s.ApiBaseUrl = _working.ApiBaseUrl;
 
             return s;
         }

@@ -361,7 +361,7 @@ namespace QuateFen.Windows.WhatsApp
                     // reads the new settings; cancelling leaves it running unchanged.
                     AiReplyEngine.Instance.Stop();
                     AiReplyEngine.Instance.Start();
-                    StatusText.Text = "✓ تم تطبيق إعدادات AI الجديدة — Strategy=" + QuateFen.Helper.AiSettings.Load().Strategy;
+                    StatusText.Text = "✓ تم تطبيق إعدادات AI الجديدة — Strategy=" + AiSettings.Load().Strategy;
                 }
             }
             catch (Exception ex) { StatusText.Text = "خطأ في فتح إعدادات AI: " + ex.Message; }

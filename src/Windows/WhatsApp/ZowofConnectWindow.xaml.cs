@@ -25,7 +25,7 @@ namespace QuateFen.Windows.WhatsApp
         /// </summary>
         private DispatcherTimer _pollTimer;
         private bool _connected;
-        // Dedicated transport so this window can pass ForceRefresh.
+        // Dedicated transport for the status polls.
         private readonly VpsWhatsAppTransport _transport = new VpsWhatsAppTransport();
 
         /// <summary>
@@ -100,8 +100,8 @@ namespace QuateFen.Windows.WhatsApp
                 // Hard 20s ceiling so the checking state can never hang forever.
                 using (var cts = new CancellationTokenSource(TimeSpan.FromSeconds(20)))
                 {
-                    // ForceRefresh: always ask for the current state, not a cached result.
-                    json = await _transport.GetStatusAsync(forceRefresh: true, cancellationToken: cts.Token).ConfigureAwait(true);
+                    // With the QR, so an unlinked session can be scanned straight away.
+                    json = await _transport.GetStatusAsync(includeQr: true, ct: cts.Token).ConfigureAwait(true);
                 }
             }
             catch (Exception ex)

@@ -20,6 +20,8 @@ namespace QuateFen.Windows.Sales.Win_WA
         // ==================== المتغيرات ====================
         private DatabaseHelper _dbHelper;
         private TaskExtensions.WhatsAppBotProcessor _botProcessor;
+        private BotSettings _settings;
+        private bool _processorHooked;
         private readonly ObservableCollection<BotMessage> _messages = new ObservableCollection<BotMessage>();
         private List<BotMessage> _allMessages = new List<BotMessage>();
         private readonly HashSet<string> _processedKeys = new HashSet<string>();
@@ -43,6 +45,19 @@ namespace QuateFen.Windows.Sales.Win_WA
 
             InitializeDatabase();
             InitializeUI();
+        }
+
+        /// <summary>
+        /// The bot dashboard for a processor made by ConnectionWindow on its logged-in browser
+        /// (that browser is the shared session, see WhatsAppSessionManager.Attach).
+        /// </summary>
+        public WhatsAppBotWindow(TaskExtensions.WhatsAppBotProcessor processor, BotSettings settings) : this()
+        {
+            _settings = settings;
+            _botProcessor = processor;
+            ConnectionStatus.Fill = new SolidColorBrush(Colors.Green);
+            ConnectionStatusText.Text = Loc.T("Msg.WhatsApp.StatusConnected");
+            InitializeBotProcessor();
         }
 
         // ==================== التهيئة ====================
@@ -73,6 +88,14 @@ namespace QuateFen.Windows.Sales.Win_WA
                     MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
+
+            // Made once, on the shared browser session, unless ConnectionWindow handed one in;
+            // connecting again keeps it and its handlers.
+            if (_processorHooked) return;
+            if (_botProcessor == null)
+                _botProcessor = new TaskExtensions.WhatsAppBotProcessor(
+                    WhatsAppSessionManager.Driver, _dbHelper, LogMessage, Dispatcher, _settings ?? new BotSettings());
+            _processorHooked = true;
 
             _botProcessor.OnNewMessageDetected += OnNewMessageDetected;
             _botProcessor.OnQueueStatsChanged += OnQueueStatsChanged;
