@@ -152,8 +152,9 @@ namespace QuateFen.Windows
                 using (var db = new OrdersDb())
                 {
                     // The check and the insert are not atomic, so concurrent identical messages
-                    // can both pass.
-                    if (db.ExistsForRecentMessage(msg.ChatId, msg.Body, TimeSpan.FromMinutes(15)))
+                    // can both pass. The parser's text (Arabic digits made ASCII) is what is stored,
+                    // so that is what is compared.
+                    if (db.ExistsForRecentMessage(msg.ChatId, parsed.RawMessage, TimeSpan.FromMinutes(15)))
                     {
                         Log($"[OrdersOrchestrator] Duplicate ignored: chat={msg.ChatId}");
                         return;

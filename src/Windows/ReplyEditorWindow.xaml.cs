@@ -290,7 +290,8 @@ namespace QuateFen.Windows
                 {
                     currentReply.MediaPath = TxtImagePath.Text.Trim();
                     currentReply.MediaType = "image";
-                    currentReply.VoicePath = ""; // مسح المسار الصوتي
+                    // A voice file chosen beside the image is kept (a "mixed" reply sends both).
+                    currentReply.VoicePath = TxtVoicePath.Text.Trim();
                 }
                 else if (!string.IsNullOrWhiteSpace(TxtVoicePath.Text))
                 {

@@ -1916,17 +1916,20 @@ namespace QuateFen.Windows
                 else { _chatSnapshots[chatId2].HasUnread = true; }
 
                 int newMessages = 0;
+                // Held here: once the phone is found the snapshot moves to the phone key
+                // (UpdateSnapshotKeys), so chatId2 no longer finds it.
+                var snapshot2 = _chatSnapshots[chatId2];
                 try
                 {
                     Log($"\n  🔍 فتح: {chatToProcess.ContactName}");
-                    newMessages = await OpenAndProcessSingleChat(_chatSnapshots[chatId2], true, cancellationToken);
+                    newMessages = await OpenAndProcessSingleChat(snapshot2, true, cancellationToken);
                 }
                 finally
                 {
                     // The open time is stored under the final key, the phone if one was found, and
                     // the name key is removed so the 30-second skip follows the key change.
-                    string finalKey = !string.IsNullOrEmpty(_chatSnapshots[chatId2].PhoneNumber)
-                        ? _chatSnapshots[chatId2].PhoneNumber : chatId2;
+                    string finalKey = !string.IsNullOrEmpty(snapshot2.PhoneNumber)
+                        ? snapshot2.PhoneNumber : chatId2;
                     _lastOpenTime[finalKey] = DateTime.Now;
                     if (finalKey != chatId2 && _lastOpenTime.ContainsKey(chatId2)) _lastOpenTime.Remove(chatId2);
 
@@ -2035,10 +2038,12 @@ namespace QuateFen.Windows
                         else { _chatSnapshots[chatId].HasUnread = true; }
 
                         Log($"\n  🔍 فتح: {chat.ContactName}");
-                        int foundMessages = await OpenAndProcessSingleChat(_chatSnapshots[chatId], true, cancellationToken);
+                        // Held here: the snapshot may move to the phone key while the chat is open.
+                        var openedSnapshot = _chatSnapshots[chatId];
+                        int foundMessages = await OpenAndProcessSingleChat(openedSnapshot, true, cancellationToken);
 
-                        string key = !string.IsNullOrEmpty(_chatSnapshots[chatId].PhoneNumber)
-                            ? _chatSnapshots[chatId].PhoneNumber : chatId;
+                        string key = !string.IsNullOrEmpty(openedSnapshot.PhoneNumber)
+                            ? openedSnapshot.PhoneNumber : chatId;
                         _lastOpenTime[key] = DateTime.Now;
                         if (key != chatId && _lastOpenTime.ContainsKey(chatId)) _lastOpenTime.Remove(chatId);
 
@@ -2125,14 +2130,16 @@ namespace QuateFen.Windows
                     Log($"\n   🔍 فتح محادثة: {chat.ContactName}");
                     // Called with isManualScan=false, so the 60-second recently-scanned skip
                     // applies.
-                    int msgs = await OpenAndProcessSingleChat(_chatSnapshots[chatId]);
+                    // Held here: the snapshot may move to the phone key while the chat is open.
+                    var openedSnapshot = _chatSnapshots[chatId];
+                    int msgs = await OpenAndProcessSingleChat(openedSnapshot);
                     if (msgs > 0)
                     {
                         processedChats++;
                         totalNewMessages += msgs;
                     }
 
-                    string key = !string.IsNullOrEmpty(_chatSnapshots[chatId].PhoneNumber) ? _chatSnapshots[chatId].PhoneNumber : chatId;
+                    string key = !string.IsNullOrEmpty(openedSnapshot.PhoneNumber) ? openedSnapshot.PhoneNumber : chatId;
                     _lastOpenTime[key] = DateTime.Now;
                     if (key != chatId && _lastOpenTime.ContainsKey(chatId)) _lastOpenTime.Remove(chatId);
                 }
@@ -2199,6 +2206,17 @@ namespace QuateFen.Windows
                     MessageTime = normalized,
                     OriginalMessageTime = normalized,
                     Status = "وارد"
+                });
+
+                // The orders pipeline (and the AI replies on it) sees the message too while the
+                // hub runs in Humanlike mode; SeleniumOrderSource drops it while stopped.
+                SeleniumOrderSource.Instance.Push(new ScannedMessage
+                {
+                    ChatId = finalPhone + "@c.us",
+                    ChatName = sender,
+                    Body = messageText,
+                    ReceivedAtUtc = normalized.ToUniversalTime(),
+                    SourceMessageId = finalPhone + "_" + normalized.ToString("s"),
                 });
 
                 // --- الطابور ---

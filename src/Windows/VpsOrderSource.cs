@@ -12,7 +12,7 @@ namespace QuateFen.Windows
     /// VpsWhatsAppTransport, i.e. CloudApiClient and cloud.cfg) and raises every new incoming
     /// message. The last id seen is kept in whatsapp_vps_cursor.cfg so a restart does not replay
     /// old chats. Reply shape read: {"data":{"messages":[{"id","chat_id","phone","name","body",
-    /// "from_me","received_at"}]}}; messages the shop sent itself (from_me) are skipped.
+    /// "from_me","received_at"}],"last_id"}}; messages the shop sent itself (from_me) are skipped.
     /// </summary>
     public sealed class VpsOrderSource : IOrderSource, IDisposable
     {
@@ -80,6 +80,15 @@ namespace QuateFen.Windows
             string json = await _transport.GetMessagesAsync(_sinceId, ct).ConfigureAwait(false);
 
             var data = JObject.Parse(json)["data"];
+            // A gateway whose ids are all below the cursor has started over: read it from the start.
+            int? lastId = (data as JObject)?.Value<int?>("last_id");
+            if (lastId.HasValue && lastId.Value < _sinceId)
+            {
+                _sinceId = 0;
+                WriteCursor(0);
+                json = await _transport.GetMessagesAsync(0, ct).ConfigureAwait(false);
+                data = JObject.Parse(json)["data"];
+            }
             var messages = (data as JObject)?["messages"] as JArray ?? data as JArray;
             if (messages == null) return 0;
 
@@ -103,8 +112,12 @@ namespace QuateFen.Windows
                     SourceMode = WhatsAppMode.Vps,
                     SourceMessageId = id.ToString(),
                 };
+                // JObject.Parse reads an ISO time as a date token already; other text is parsed as UTC.
+                var when = m["received_at"];
                 DateTime at;
-                if (DateTime.TryParse(m.Value<string>("received_at"), null,
+                if (when != null && when.Type == JTokenType.Date)
+                    msg.ReceivedAtUtc = when.Value<DateTime>().ToUniversalTime();
+                else if (DateTime.TryParse((string)when, System.Globalization.CultureInfo.InvariantCulture,
                         System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal, out at))
                     msg.ReceivedAtUtc = at;
 

@@ -47,6 +47,19 @@ namespace QuateFen.Windows.WhatsApp
                 // Subscribing in Loaded, not the constructor, means no order event can arrive
                 // before the controls and the first RefreshList are ready.
                 OrdersOrchestrator.Instance.OrderAdded += _orderAddedHandler;
+
+                // Orders and AI replies flow from here on; they keep running after the hub closes.
+                // Both starts do nothing when already running; the engine itself skips every
+                // message while the AI strategy is Off.
+                try
+                {
+                    WhatsAppOrdersService.Initialize();
+                    AiReplyEngine.Instance.Start();
+                }
+                catch (Exception ex)
+                {
+                    StatusText.Text = QuateFen.Helper.Loc.F("Ui.WhatsAppOrdersWindow.StartServiceFailed", ex.Message);
+                }
             };
 
             Closed += (s, e) =>
@@ -296,7 +309,7 @@ namespace QuateFen.Windows.WhatsApp
         {
             try
             {
-                var statsType = Type.GetType("QuateFen.Windows.WhatsApp.AiStatsWindow");
+                var statsType = Type.GetType("QuateFen.Windows.WhatsApp.AiStatsDashboard");
                 if (statsType != null)
                 {
                     // The stats window is looked up by name at run time, so if that type is absent

@@ -619,6 +619,13 @@ namespace QuateFen.Windows.Sales.Win_WA
             w.ShowDialog();
         }
 
+        private void BtnQueue_Click(object sender, RoutedEventArgs e)
+        {
+            // The queue of WhatsAppBot.db (MessageQueue), the one the processor sends from.
+            if (_dbHelper == null) return;
+            new QueueWindow(_dbHelper) { Owner = this }.Show();
+        }
+
         private void BtnMinimize_Click(object sender, RoutedEventArgs e)
         {
             WindowState = WindowState.Minimized;
