@@ -2209,10 +2209,13 @@ namespace QuateFen.Windows
                 });
 
                 // The orders pipeline (and the AI replies on it) sees the message too while the
-                // hub runs in Humanlike mode; SeleniumOrderSource drops it while stopped.
+                // hub runs in Humanlike mode; SeleniumOrderSource drops it while stopped. The chat
+                // id is WhatsApp's: international digits, e.g. 01012345678 -> 201012345678@c.us.
+                string chatDigits = Regex.Replace(finalPhone, @"\D", "");
+                if (chatDigits.Length == 11 && chatDigits.StartsWith("01")) chatDigits = "2" + chatDigits;
                 SeleniumOrderSource.Instance.Push(new ScannedMessage
                 {
-                    ChatId = finalPhone + "@c.us",
+                    ChatId = chatDigits + "@c.us",
                     ChatName = sender,
                     Body = messageText,
                     ReceivedAtUtc = normalized.ToUniversalTime(),

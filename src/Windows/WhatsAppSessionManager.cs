@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using OpenQA.Selenium;
 using OpenQA.Selenium.Chrome;
 
 namespace QuateFen.Windows
@@ -17,8 +18,24 @@ namespace QuateFen.Windows
 
         public static ChromeDriver Driver { get; private set; }
 
-        /// <summary>True once a caller has seen the chat list (#side) in the current driver.</summary>
-        public static bool IsConnected => _connected && Driver != null;
+        /// <summary>
+        /// True once the chat list (#side) has been seen in the current driver: set by a caller
+        /// that waited for it, or found here when the QR was scanned after Connect.
+        /// </summary>
+        public static bool IsConnected
+        {
+            get
+            {
+                var driver = Driver;
+                if (driver == null) return false;
+                if (!_connected)
+                {
+                    try { _connected = driver.FindElements(By.Id("side")).Count > 0; }
+                    catch (Exception) { }
+                }
+                return _connected;
+            }
+        }
 
         /// <summary>
         /// Opens Chrome on https://web.whatsapp.com/ with a profile of its own beside the user's
