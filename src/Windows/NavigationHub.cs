@@ -48,7 +48,7 @@ namespace QuateFen.Windows
         public static void OpenSafe() => new StorageMoney.T_Storage().ShowDialog();
         public static void OpenShiftsReport() => new Shifts.ReportTrackingShifts().ShowDialog();
         public static void OpenCharts() => new Charts.ChartsDashboard().ShowDialog();
-        public static void OpenWhatsApp() { }
+        public static void OpenWhatsApp() => new WhatsApp.WhatsAppOrdersWindow().Show();
         public static void OpenBackup() => new Backup.Backup_UserControl().ShowDialog();
         public static void OpenSettings()
         {
