@@ -22,7 +22,7 @@ namespace QuateFen.Windows
             if (open.WindowState == WindowState.Minimized) open.WindowState = WindowState.Maximized;
             open.Activate();
         }
-        public static void OpenTheMenu() { if (PermissionGate.Require(PermissionGate.Fields.Perm_TheMenu)) { My.Entities.Groups.Load(); new Stores1.EditItemMenu_V2().Show(); } }
+        public static void OpenTheMenu() { if (PermissionGate.Require(PermissionGate.Fields.Perm_TheMenu)) { My.Entities.Groups.Load(); new Stores1.Menu_V2().Show(); } }
         public static void OpenPurchases()
         {
             if (!PermissionGate.Require(PermissionGate.Fields.Perm_Pu)) return;

@@ -484,8 +484,7 @@ namespace QuateFen.Windows.Sales
                 MessageBox.Show(Loc.T("Msg.Users.NoScreenPermission"));
                 return;
             }
-            // The menu screen is EditItemMenu_V2, the window NavigationHub.OpenTheMenu opens.
-            var dialog = new Windows.Stores1.EditItemMenu_V2();
+            var dialog = new Windows.Stores1.Menu_V2();
             Helper.WindowHelpers.ShowDialogOwned(dialog, this);
         }
 
