@@ -4,8 +4,8 @@ using QuateFen.Reports;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Printing;
 using System.Linq;
+using static QuateFen.Windows.Sales.RollPaper;
 
 namespace QuateFen.Windows.Sales
 {
@@ -17,11 +17,6 @@ namespace QuateFen.Windows.Sales
     /// </summary>
     public class KitchenBillPrinter
     {
-        /// <summary>80 mm in hundredths of an inch, the unit of PaperSize and of the page graphics.</summary>
-        private const int PaperWidth = 315;
-        /// <summary>The usual printable width of an 80 mm head (72 mm).</summary>
-        private const float PrintableWidth = 283;
-        private const float Side = 6;
         private const float QtyWidth = 50;
 
         private readonly List<BillItem> _items;
@@ -68,56 +63,7 @@ namespace QuateFen.Windows.Sales
                     Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 return;
             }
-            try
-            {
-                for (int i = 0; i < Math.Max(1, copies); i++)
-                {
-                    using (PrintDocument pd = NewDocument(printer))
-                    {
-                        pd.Print();
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                // The order is already held when its tickets print, so a spooler error is reported
-                // and logged, never thrown back into the cashier.
-                ErrorLog.Write(ex, "KitchenBillPrinter.Print");
-                System.Windows.Forms.MessageBox.Show(Loc.F("Msg.Printing.PrintFailed", printer, ex.Message),
-                    Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
-            }
-        }
-
-        private PrintDocument NewDocument(string printer)
-        {
-            PrintDocument pd = new PrintDocument();
-            pd.DocumentName = "Kitchen " + _printerKey;
-            pd.PrinterSettings.PrinterName = printer;
-            pd.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
-            // One page as long as the ticket: measured first with the printer's own metrics.
-            pd.DefaultPageSettings.PaperSize = new PaperSize("Custom80mm", PaperWidth, PageHeight(pd));
-            pd.PrintPage += (s, e) =>
-            {
-                Layout(e.Graphics, true);
-                e.HasMorePages = false;
-            };
-            return pd;
-        }
-
-        private int PageHeight(PrintDocument pd)
-        {
-            try
-            {
-                using (Graphics g = pd.PrinterSettings.CreateMeasurementGraphics(pd.DefaultPageSettings))
-                {
-                    return (int)Math.Ceiling(Layout(g, false));
-                }
-            }
-            catch (Exception)
-            {
-                // A driver that cannot measure gets an A4-long page.
-                return 1169;
-            }
+            RollPaper.Print("Kitchen " + _printerKey, printer, Math.Max(1, copies), Layout, "KitchenBillPrinter.Print");
         }
 
         /// <summary>
@@ -167,34 +113,6 @@ namespace QuateFen.Windows.Sales
                     y += Text(g, m, draw, Loc.PF("Print.Kitchen.Notes", _notes), line, Side, w, StringAlignment.Far, y);
             }
             return y + Side;
-        }
-
-        /// <summary>Draws wrapped text in a column of the Arabic layout and returns its height.</summary>
-        private static float Text(Graphics g, PrintMirror m, bool draw, string text, Font font, float x, float w, StringAlignment align, float y)
-        {
-            if (string.IsNullOrEmpty(text)) return 0;
-            using (StringFormat f = m.F(align))
-            {
-                float h = g.MeasureString(text, font, new SizeF(w, 10000), f).Height;
-                if (draw) g.DrawString(text, font, Brushes.Black, m.R(x, y, w, h), f);
-                return h;
-            }
-        }
-
-        private static float Rule(Graphics g, bool draw, Pen pen, float y)
-        {
-            if (draw) g.DrawLine(pen, Side, y + 3, PrintableWidth - Side, y + 3);
-            return 6;
-        }
-
-        /// <summary>
-        /// The order number is the newest Count_IDs key, which the cashier issues just before
-        /// building the tickets; 0 when it cannot be read.
-        /// </summary>
-        private static int LastOrderNo()
-        {
-            try { return My.Entities.Count_IDs.Max(x => (int?)x.ID) ?? 0; }
-            catch (Exception) { return 0; }
         }
     }
 }

@@ -6,9 +6,9 @@ using QuateFen.Reports;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
+using static QuateFen.Windows.Sales.RollPaper;
 
 namespace QuateFen.Windows.Sales.SalesExtraMang
 {
@@ -30,11 +30,6 @@ namespace QuateFen.Windows.Sales.SalesExtraMang
     /// </summary>
     public class FastBillPrinter
     {
-        /// <summary>80 mm in hundredths of an inch, the unit of PaperSize and of the page graphics.</summary>
-        private const int PaperWidth = 315;
-        /// <summary>The usual printable width of an 80 mm head (72 mm).</summary>
-        private const float PrintableWidth = 283;
-        private const float Side = 6;
         private const float TotalWidth = 62;
         private const float PriceWidth = 55;
         private const float QtyWidth = 34;
@@ -83,56 +78,7 @@ namespace QuateFen.Windows.Sales.SalesExtraMang
                 return;
             }
             int copies = _type == BillPrintType.Takeaway ? Math.Max(1, My.Config?.Count_PE_Bill ?? 1) : 1;
-            try
-            {
-                for (int i = 0; i < copies; i++)
-                {
-                    using (PrintDocument pd = NewDocument(printer))
-                    {
-                        pd.Print();
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                // The bill is saved before its receipt prints, so a spooler error is reported and
-                // logged, never thrown back into the cashier.
-                ErrorLog.Write(ex, "FastBillPrinter.Print");
-                System.Windows.Forms.MessageBox.Show(Loc.F("Msg.Printing.PrintFailed", printer, ex.Message),
-                    Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
-            }
-        }
-
-        private PrintDocument NewDocument(string printer)
-        {
-            PrintDocument pd = new PrintDocument();
-            pd.DocumentName = "Receipt " + _bill.ID;
-            pd.PrinterSettings.PrinterName = printer;
-            pd.DefaultPageSettings.Margins = new Margins(0, 0, 0, 0);
-            // One page as long as the receipt: measured first with the printer's own metrics.
-            pd.DefaultPageSettings.PaperSize = new PaperSize("Custom80mm", PaperWidth, PageHeight(pd));
-            pd.PrintPage += (s, e) =>
-            {
-                Layout(e.Graphics, true);
-                e.HasMorePages = false;
-            };
-            return pd;
-        }
-
-        private int PageHeight(PrintDocument pd)
-        {
-            try
-            {
-                using (Graphics g = pd.PrinterSettings.CreateMeasurementGraphics(pd.DefaultPageSettings))
-                {
-                    return (int)Math.Ceiling(Layout(g, false));
-                }
-            }
-            catch (Exception)
-            {
-                // A driver that cannot measure gets an A4-long page.
-                return 1169;
-            }
+            RollPaper.Print("Receipt " + _bill.ID, printer, copies, Layout, "FastBillPrinter.Print");
         }
 
         /// <summary>
@@ -278,34 +224,6 @@ namespace QuateFen.Windows.Sales.SalesExtraMang
         {
             float h = Text(g, m, draw, label, font, Side + ValueWidth, w - ValueWidth, StringAlignment.Far, y);
             return Math.Max(h, Text(g, m, draw, value, font, Side, ValueWidth, StringAlignment.Near, y));
-        }
-
-        /// <summary>Draws wrapped text in a column of the Arabic layout and returns its height.</summary>
-        private static float Text(Graphics g, PrintMirror m, bool draw, string text, Font font, float x, float w, StringAlignment align, float y)
-        {
-            if (string.IsNullOrEmpty(text)) return 0;
-            using (StringFormat f = m.F(align))
-            {
-                float h = g.MeasureString(text, font, new SizeF(w, 10000), f).Height;
-                if (draw) g.DrawString(text, font, Brushes.Black, m.R(x, y, w, h), f);
-                return h;
-            }
-        }
-
-        private static float Rule(Graphics g, bool draw, Pen pen, float y)
-        {
-            if (draw) g.DrawLine(pen, Side, y + 3, PrintableWidth - Side, y + 3);
-            return 6;
-        }
-
-        /// <summary>
-        /// The order number is the newest Count_IDs key, the same number the kitchen ticket
-        /// carries; 0 when it cannot be read.
-        /// </summary>
-        private static int LastOrderNo()
-        {
-            try { return My.Entities.Count_IDs.Max(x => (int?)x.ID) ?? 0; }
-            catch (Exception) { return 0; }
         }
     }
 }
