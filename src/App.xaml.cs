@@ -61,17 +61,11 @@ namespace QuateFen
             }
 
             PendingLanguageRestore = My.MyLanguage;
-            if (LicenseGate.IsDue(out string guardMessage))
-            {
-                if (!string.IsNullOrEmpty(guardMessage))
-                    MessageBox.Show(guardMessage, Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Warning);
-                // AddSerial ends the program itself when it is closed without an activation.
-                if (new AddSerial { IsStartupGate = true }.ShowDialog() != true) { Shutdown(); return; }
-            }
-            else if (!string.IsNullOrEmpty(guardMessage))
-            {
+            bool gateDue = LicenseGate.IsDue(out string guardMessage);
+            if (!string.IsNullOrEmpty(guardMessage))
                 MessageBox.Show(guardMessage, Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Warning);
-            }
+            // AddSerial ends the program itself when it is closed without an activation.
+            if (gateDue && new AddSerial { IsStartupGate = true }.ShowDialog() != true) { Shutdown(); return; }
 
             SignIn();
         }
