@@ -14,11 +14,13 @@ namespace SQLite.CodeFirst
     public class SqliteCreateDatabaseIfNotExists<TContext> : IDatabaseInitializer<TContext>
         where TContext : DbContext
     {
-        protected DbModelBuilder ModelBuilder { get; }
-
+        /// <summary>
+        /// modelBuilder is the context's own; the schema is read from the store model EF builds
+        /// from it, once the context is initialised.
+        /// </summary>
         public SqliteCreateDatabaseIfNotExists(DbModelBuilder modelBuilder)
         {
-            ModelBuilder = modelBuilder ?? throw new ArgumentNullException(nameof(modelBuilder));
+            if (modelBuilder == null) throw new ArgumentNullException(nameof(modelBuilder));
         }
 
         public virtual void InitializeDatabase(TContext context)
