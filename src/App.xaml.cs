@@ -64,8 +64,21 @@ namespace QuateFen
             bool gateDue = LicenseGate.IsDue(out string guardMessage);
             if (!string.IsNullOrEmpty(guardMessage))
                 MessageBox.Show(guardMessage, Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Warning);
-            // AddSerial ends the program itself when it is closed without an activation.
-            if (gateDue && new AddSerial { IsStartupGate = true }.ShowDialog() != true) { Shutdown(); return; }
+            // AddSerial ends the program itself when it is closed without an activation. A verified
+            // offline activation hides it instead (ShowDialog then returns false): it is closed
+            // here, no longer as the gate, and the start goes on.
+            if (gateDue)
+            {
+                var gate = new AddSerial { IsStartupGate = true };
+                bool gateClosed = false;
+                gate.Closed += delegate { gateClosed = true; };
+                if (gate.ShowDialog() != true)
+                {
+                    if (gateClosed) { Shutdown(); return; }
+                    gate.IsStartupGate = false;
+                    gate.Close();
+                }
+            }
 
             SignIn();
         }
@@ -84,12 +97,14 @@ namespace QuateFen
             }
             ShowLayout(LayoutSelector.Current);
 
-            // The low-stock alert, as often as Settings says, when some stock is at or under its limit.
-            if (LowStockAlertSelector.ShouldShow()
-                && My.Entities.Stores_Products.Any(x => x.Amount <= x.Product.Demandlimit))
+            // The low-stock alert, as often as Settings says, when some stock is at or under its
+            // limit; the stock is checked first, so a day with nothing low keeps that day's alert.
+            if (My.Entities.Stores_Products.Any(x => x.Amount <= x.Product.Demandlimit)
+                && LowStockAlertSelector.ShouldShow())
             {
                 My.Entities.Stores.Load();
                 My.Entities.Suppliers.Load();
+                My.Entities.Units.Load();
                 new Windows.Notifications.ItemsNotification().Show();
             }
         }

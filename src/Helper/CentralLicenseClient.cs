@@ -19,6 +19,12 @@ namespace QuateFen.Helper
         /// <summary>العنوان الافتراضي ثابت في الكود — مفيش store ولا registry.</summary>
         public const string DefaultBaseUrl = "https://api.torvirel.example";
 
+        /// <summary>
+        /// Set only by a test's own call (QuateFen.Tests sees internals), to reach the
+        /// always-refusing licence-server stand-in on this machine; no setting changes the address.
+        /// </summary>
+        internal static string TestBaseUrl;
+
         // حقول التواريخ اللي ممكن ترجع فاضية من الخادم → نشيل المفتاح عشان ما يكسّرش التحويل.
         private static readonly string[] DateFields = { "UsedDate", "StartDate", "EndDate", "LastUpdate" };
 
@@ -203,16 +209,16 @@ namespace QuateFen.Helper
         // ---------------------------------------------------------------
         private static string Post(string path, object payload)
         {
-            // QUATEFEN_LICENSE_SERVER, when set, replaces the built-in address; plain http is
-            // accepted only for a server on this machine (127.0.0.1).
-            var baseUrl = Environment.GetEnvironmentVariable("QUATEFEN_LICENSE_SERVER") ?? DefaultBaseUrl;
+            // The base URL is a constant, so the https check below can only fail if the constant
+            // is changed.
+            var baseUrl = DefaultBaseUrl;
             // حارس: رابط مش https = نرفضه من عندنا.
-            if (!baseUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase)
-                && !baseUrl.StartsWith("http://127.0.0.1:", StringComparison.OrdinalIgnoreCase))
+            if (!baseUrl.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
             {
                 LocalAudit("Post", "رابط غير مسموح (لازم https): " + baseUrl);
                 return null;
             }
+            if (TestBaseUrl != null) baseUrl = TestBaseUrl;
 
             try
             {

@@ -813,6 +813,8 @@ namespace QuateFen.Windows
                 try { SecureFileHandler.SaveSerialToFile(serialFromFile, safePath); } catch { }
                 try { SecureFileHandler.SaveSerialToFile(serialFromFile, legacyPath); } catch { }
 
+                // The online activation succeeded: the licence policy's strikes are cleared.
+                LicensePolicyGuard.MarkOnlineVerified();
                 MessageBox.Show(Loc.F("Ui.AddSerial.ActivatedVersion", activatedVersion), QuateFen.Helper.Loc.T("Msg.Common.Success"), MessageBoxButton.OK, MessageBoxImage.Information);
                 My.MyLanguage = "ar-EG";
                 if (App.Instance != null)

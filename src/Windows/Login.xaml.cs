@@ -168,31 +168,6 @@ public partial class Login
             {
                 localShifts = My.Entities.Shifts.Local;
             }
-            // On a database with no shifts, a first open shift is created for this user with every
-            // total at zero.
-            if (localShifts.Count == 0)
-            {
-                My.CurrentShift = My.Entities.Shifts.Add(new Shift
-                {
-                    ID = 1,
-                    StartTime = DateTime.Now,
-                    EndTime = null,
-                    Name_Store = My.Account.Name_Store,
-                    ID_Store = My.Account.ID_Store,
-                    StartRasedCashDrawer = 0.0m,
-                    EndRasedCashDrawer = 0.0m,
-                    TotalSales = 0.0m,
-                    TotalPu = 0.0m,
-                    TotalRecallSales = 0.0m,
-                    TotalRecallPu = 0.0m,
-                    TotalExpenses = 0.0m,
-                    TotalConvertRasedToCas = 0.0m,
-                    Accountant = My.Account
-                });
-
-                My.Entities.SaveChanges();
-            }
-
             // With showShift set, only this user's latest open shift is picked; otherwise the
             // latest open shift of anyone. A null result means no open shift.
             if (Variables.showShift)
@@ -211,6 +186,31 @@ public partial class Login
             {
                 My.CurrentShift = My.Entities.Shifts.Where(x => x.EndTime == null).OrderByDescending(x => x.StartTime).FirstOrDefault();
             }
+            // A user left without an open shift by the rules above gets a new one, every total at
+            // zero; the drawer starts at what the last closed shift left in it (0 on a new database).
+            if (My.CurrentShift == null)
+            {
+                var lastClosed = localShifts.Where(x => x.EndTime != null).OrderByDescending(x => x.EndTime).FirstOrDefault();
+                My.CurrentShift = My.Entities.Shifts.Add(new Shift
+                {
+                    StartTime = DateTime.Now,
+                    EndTime = null,
+                    Name_Store = My.Account.Name_Store,
+                    ID_Store = My.Account.ID_Store,
+                    StartRasedCashDrawer = lastClosed != null ? lastClosed.EndRasedCashDrawer : 0.0m,
+                    EndRasedCashDrawer = 0.0m,
+                    TotalSales = 0.0m,
+                    TotalPu = 0.0m,
+                    TotalRecallSales = 0.0m,
+                    TotalRecallPu = 0.0m,
+                    TotalExpenses = 0.0m,
+                    TotalConvertRasedToCas = 0.0m,
+                    Accountant = My.Account
+                });
+
+                My.Entities.SaveChanges();
+            }
+
             My.Account.LastLogin = DateTime.Now;
             // DialogResult is set before Close so OnClosed does not shut down the app.
             DialogResult = true;

@@ -36,18 +36,18 @@ namespace QuateFen.Windows
         public static void OpenRecipe() { if (PermissionGate.Require(PermissionGate.Fields.Perm_recipy)) new Stores1.ItemRecipy().Show(); }
         public static void OpenStores() { if (PermissionGate.Require(PermissionGate.Fields.Perm_Prod)) { My.Entities.Groups.Load(); new Stores1.A_Store().Show(); } }
         public static void OpenGroups() { if (PermissionGate.Require(PermissionGate.Fields.Perm_MGroup)) { My.Entities.Groups.Load(); new Groups.AddGroups().Show(); } }
-        public static void OpenSuppliers() => new Suppliers.MainSup_V2().Show();
+        public static void OpenSuppliers() { My.Entities.Suppliers.Load(); new Suppliers.MainSup_V2().Show(); }
         public static void OpenSupplierBills() { if (PermissionGate.Require(PermissionGate.Fields.Perm_BillPu)) new Purchases.BillPurchases().Show(); }
         public static void OpenCustomers() => new Cust.MainCust_V2().Show();
         public static void OpenCustomerBills() { if (PermissionGate.Require(PermissionGate.Fields.Perm_BillSales)) new Bills.BillSales_V2().Show(); }
-        public static void OpenDailyJournal() => new Dafter.Dafters_V3().ShowDialog();
-        public static void OpenExpenses() => new Expenses.Add_Ext_V2().ShowDialog();
+        public static void OpenDailyJournal() { if (PermissionGate.Require(PermissionGate.Fields.Perm_DafterofToday)) new Dafter.Dafters_V3().ShowDialog(); }
+        public static void OpenExpenses() { if (PermissionGate.Require(PermissionGate.Fields.Perm_Expenses)) new Expenses.Add_Ext_V2().ShowDialog(); }
         public static void OpenUsers() => new Laborers.AddWorker_V3().Show();
         public static void OpenEmployees() => new Stuff.Stuff().Show();
         public static void OpenAttendance() => new Stuff.StaffAttendance().Show();
-        public static void OpenSafe() => new StorageMoney.T_Storage().ShowDialog();
-        public static void OpenShiftsReport() => new Shifts.ReportTrackingShifts().ShowDialog();
-        public static void OpenCharts() => new Charts.ChartsDashboard().ShowDialog();
+        public static void OpenSafe() { if (PermissionGate.Require(PermissionGate.Fields.Perm_ReportRRased)) new StorageMoney.T_Storage().ShowDialog(); }
+        public static void OpenShiftsReport() { if (PermissionGate.Require(PermissionGate.Fields.Perm_ReportShift)) new Shifts.ReportTrackingShifts().ShowDialog(); }
+        public static void OpenCharts() { if (PermissionGate.Require(PermissionGate.Fields.Perm_Charts)) new Charts.ChartsDashboard().ShowDialog(); }
         public static void OpenWhatsApp() => new WhatsApp.WhatsAppOrdersWindow().Show();
         public static void OpenBackup() => new Backup.Backup_UserControl().ShowDialog();
         public static void OpenSettings()

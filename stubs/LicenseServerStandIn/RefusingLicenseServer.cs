@@ -3,7 +3,8 @@
 // POST /v1/license/serial answers {"found":false, "serverTimeUtc":...}: the client reads this as
 // "serial not found". POST /v1/license/bind answers {"ok":false, "rejected":["code"],
 // "serverTimeUtc":...}: the client reads this as a refused bind. Anything else gets 404.
-// Point the program at it with QUATEFEN_LICENSE_SERVER=http://127.0.0.1:<port>.
+// Only a test's own call points the program at it (CentralLicenseClient.TestBaseUrl, internal
+// to the program and its tests); no setting does.
 using System;
 using System.IO;
 using System.Net;
@@ -17,7 +18,7 @@ namespace LicenseServerStandIn
         private readonly HttpListener _listener = new HttpListener();
         private readonly Thread _thread;
 
-        /// <summary>Base address to put in QUATEFEN_LICENSE_SERVER, without a trailing slash.</summary>
+        /// <summary>Base address for CentralLicenseClient.TestBaseUrl, without a trailing slash.</summary>
         public string BaseUrl { get; }
 
         /// <summary>Number of requests answered so far.</summary>

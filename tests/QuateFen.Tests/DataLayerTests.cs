@@ -25,6 +25,9 @@ namespace QuateFen.Tests
                     .GetItems<EntityContainer>(DataSpace.SSpace).Single();
                 var tables = Tables(db);
                 Assert.All(container.EntitySets, set => Assert.Contains(set.Table ?? set.Name, tables));
+                // The bill counter is the table that Login's own SQL rebuilds.
+                Assert.Contains("Count_IDs", tables);
+                Assert.DoesNotContain("Count_ID", tables);
                 int dbSets = typeof(MatrixEntities).GetProperties()
                     .Count(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(DbSet<>));
                 Assert.True(container.EntitySets.Count >= dbSets);

@@ -150,10 +150,9 @@ namespace QuateFen.Tests
         [Fact]
         public void LicenceServer_ThatRefuses_IsReadAsRefused()
         {
-            string before = Environment.GetEnvironmentVariable("QUATEFEN_LICENSE_SERVER");
             using (var server = new RefusingLicenseServer(FreePort()))
             {
-                Environment.SetEnvironmentVariable("QUATEFEN_LICENSE_SERVER", server.BaseUrl);
+                CentralLicenseClient.TestBaseUrl = server.BaseUrl;
                 try
                 {
                     var lookup = CentralLicenseClient.Lookup("ABCD-1234", "device-1");
@@ -174,7 +173,7 @@ namespace QuateFen.Tests
                 }
                 finally
                 {
-                    Environment.SetEnvironmentVariable("QUATEFEN_LICENSE_SERVER", before);
+                    CentralLicenseClient.TestBaseUrl = null;
                 }
             }
         }

@@ -139,8 +139,8 @@ namespace QuateFen.Windows.Dafter
         #region کشف الحساب التفصیلی
         private async Task LoadDataAsync()
         {
-            // d and to are calculated here but are not used by the query below, which reads its
-            // bounds from the picker text.
+            // The query runs from the start of the From date (read from the picker text) through
+            // the whole To date: to is that date's 23:59:59.100. d is not used below.
             DateTime d = (DateTime)TXT_From.SelectedDate;
             DateTime to = (DateTime)TXT_To.SelectedDate;
             to = to.AddHours(23);
@@ -148,17 +148,10 @@ namespace QuateFen.Windows.Dafter
             to = to.AddSeconds(59);
             to = to.AddMilliseconds(100);
             DateTime from = DateTime.Parse(TXT_From.Text);
-            DateTime to2 = DateTime.Parse(TXT_To.Text);
-            // When both pickers show the same date, the end moves to 23:59:59.100 on that date so
-            // the whole day is covered. Otherwise the end is midnight at the start of the To date.
-            if (from == to2)
-            {
-                to2 = from.AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(100);
-            }
 
             using (var entities = new MatrixEntities())
             {
-                var query = entities.DaftarToDays.Where(q => q.Time >= from && q.Time <= to2);
+                var query = entities.DaftarToDays.Where(q => q.Time >= from && q.Time <= to);
 
                 // Casting to decimal? makes SumAsync return null instead of throwing when no row
                 // matches in EF6. The ?? 0 then shows 0.00. The sales total here sums Paid, not

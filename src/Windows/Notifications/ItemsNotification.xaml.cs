@@ -25,9 +25,10 @@ namespace QuateFen.Windows.Notifications
             My.Entities.Stores_Products.Load();
 
             DataContext = this;
-            // This is the default view of the shared Local collection, so the same view instance
-            // comes back to any other code asking for the default view of this collection.
-            MyProductsCollection = System.Windows.Data.CollectionViewSource.GetDefaultView(My.Entities.Stores_Products.Local);
+            // The alert's own view of the low-stock rows: a row counts as low stock when Amount is
+            // at or below the product's Demandlimit (5 on hand with a limit of 5 is listed, 6 is
+            // not). The store windows' filters on the default view of Local do not reach it.
+            MyProductsCollection = System.Windows.Data.CollectionViewSource.GetDefaultView(My.Entities.Stores_Products.Local.Where(x => x.Amount <= x.Product.Demandlimit));
             MyProductsCollection.Filter = Products_Filter;
             Products.ItemsSource = MyProductsCollection;
 
@@ -76,10 +77,6 @@ namespace QuateFen.Windows.Notifications
         public bool Products_Filter(object obj)
         {
             Store_Product_Connector product = obj as Store_Product_Connector;
-            // A row counts as low stock when Amount is at or below the product's Demandlimit. For
-            // example, 5 on hand with a limit of 5 is listed, and 6 is not; only those rows show.
-            if (product != null && !(product.Amount <= product.Product.Demandlimit))
-                return false;
             // Rows whose product has a null Name always pass. The search text is trimmed and
             // lower-cased, but the joined name, barcode and ID text is compared as is, so the
             // match is case-sensitive against stored values.

@@ -238,6 +238,10 @@ namespace QuateFen.Windows.Purchases
                 if (grid.SelectedItem is BillSuplier item)
                 {
                     _bill = item;
+                    // The grids under the list show the selected bill's lines, payments and installments.
+                    BillSaleLog.ItemsSource = item.BillItemSupliers;
+                    PaymentsDG.ItemsSource = item.PaymentSupliers;
+                    InstallmentsDG.ItemsSource = item.Installments;
                 }
             }
         }
