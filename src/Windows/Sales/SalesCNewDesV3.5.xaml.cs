@@ -244,8 +244,10 @@ namespace QuateFen.Windows.Sales
                 viewSource.Filter += (s_f, e_f) => { e_f.Accepted = ((WaitingBill)e_f.Item).TableID == _tid; };
                 tableWindow.WaitingBillsDG.ItemsSource = viewSource.View;
 
+                // A table with no held orders goes straight to the form for a new order; one with
+                // held orders offers them first.
                 var Counter = My.Entities.WaitingBills.Local.Where(x => x.TableID == tableId).Count();
-                if (tableWindow.ShowDialog() == true)
+                if (Counter != 0 && tableWindow.ShowDialog() == true)
                 {
                     // For a table in status 3, the cart is locked once a held bill has been taken
                     // from the dialog.
@@ -269,9 +271,9 @@ namespace QuateFen.Windows.Sales
                 else
                 {
                     Txt_ID_Table.Text = tableName;
-                    grid_Form.Visibility = Visibility.Hidden;
+                    grid_Form.Visibility = Counter == 0 ? Visibility.Visible : Visibility.Hidden;
                     DliveryBox.Visibility = Visibility.Hidden;
-                    St_AllTables.Visibility = Visibility.Visible;
+                    St_AllTables.Visibility = Counter == 0 ? Visibility.Hidden : Visibility.Visible;
                 }
                 btn_AddToWaiting.Visibility = Visibility.Visible;
                 // The total is recomputed after either outcome of the dialog, because the bill may
