@@ -124,6 +124,9 @@ namespace QuateFen.Windows.Sales
 
         private void Btn_31_Click(object sender, RoutedEventArgs e)
         {
+            // The takeaway order type and the cash customer are set as the quick takeaway button
+            // sets them, so the bill is not saved under the previous mode.
+            btn_Takeaway_Click(sender, e);
             btn_PerviewPrint.IsEnabled = false;
             takeawayRadio.IsChecked = true;
             deliveryRadio.IsChecked = false;
