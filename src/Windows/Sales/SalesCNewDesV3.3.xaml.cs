@@ -355,8 +355,10 @@ namespace QuateFen.Windows.Sales
             if ((PrintA4.IsChecked ?? false) == true)
             {
                 // The A4 invoice prints synchronously, before the cart is reset, because it reads
-                // CurrentBill and the customer's wallet.
-                PrintBillA4(CurrentBill.BillItems);
+                // CurrentBill and the customer's wallet. As with the 8 cm print, an error is shown
+                // and the checkout still resets, since the bill is already saved.
+                try { PrintBillA4(CurrentBill.BillItems); }
+                catch (Exception ex) { MessageBox.Show(Loc.F("Msg.SalesCNewDesV3.SavedButPrintFailed", ex.Message)); }
             }
             ReturnedBill = null;
             // This runs before BillSave, so the total still reflects the bill that was just saved.
