@@ -74,6 +74,10 @@ namespace QuateFen.Windows.Sales
                 .GroupBy(i => i.xElmo3tr)
                 .ToDictionary(g => g.Key ?? "", g => g.Sum(i => i.Amount));
 
+            // The stock goes back through each menu item's recipe (TheMenu.RelatedItemss), which
+            // is filled only once RelatedItems is loaded; after a restart nothing else may have.
+            My.Entities.RelatedItems.Load();
+
             // بناء rows من الـ bill items
             foreach (var bi in _bill.BillItems)
             {
