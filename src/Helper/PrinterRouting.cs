@@ -30,8 +30,24 @@ namespace QuateFen.Helper
         /// <summary>Drop every cached resolution. Call after any GroupPrinter / Group printer write.</summary>
         public static void InvalidateCache() { _cache = null; }
 
+        private static MatrixEntities _rowsLoadedFor;
+
         /// <summary>
-        /// Ordered, de-duplicated printer list for a group, read from the in-memory GroupPrinter set.
+        /// The routing rows of the shared context, read from the database once per context, so the
+        /// bindings stored in an earlier session are seen and not added again.
+        /// </summary>
+        private static IEnumerable<GroupPrinter> Rows()
+        {
+            if (_rowsLoadedFor != My.Entities)
+            {
+                My.Entities.GroupPrinters.Load();
+                _rowsLoadedFor = My.Entities;
+            }
+            return My.Entities.GroupPrinters.Local;
+        }
+
+        /// <summary>
+        /// Ordered, de-duplicated printer list for a group, read from the GroupPrinter rows (Rows).
         /// Falls back to the legacy Group.Printer scalar ONLY when no live junction row exists — so an
         /// un-migrated group keeps behaving exactly as it did before the junction was seeded.
         /// </summary>
@@ -45,10 +61,9 @@ namespace QuateFen.Helper
             List<string> result = null;
             try
             {
-                // Only rows already tracked in the context are seen; rows never loaded into Local
-                // are ignored. Names are trimmed and de-duplicated ignoring case, keeping
-                // first-seen order, so " Kitchen" and "KITCHEN" give one entry.
-                result = My.Entities.GroupPrinters.Local
+                // Names are trimmed and de-duplicated ignoring case, keeping first-seen order, so
+                // " Kitchen" and "KITCHEN" give one entry.
+                result = Rows()
                     .Where(x => x.Group_ID == g.ID && !x.Deleted && !string.IsNullOrWhiteSpace(x.PrinterName))
                     .Select(x => x.PrinterName.Trim())
                     .Distinct(StringComparer.OrdinalIgnoreCase)
@@ -86,7 +101,7 @@ namespace QuateFen.Helper
                 // This must use the same liveness test as ResolveForGroup (not deleted, non-blank
                 // name). Otherwise a group could be reported as legacy while it is actually routed
                 // by the junction, or the reverse.
-                return !My.Entities.GroupPrinters.Local.Any(x => x.Group_ID == groupId && !x.Deleted && !string.IsNullOrWhiteSpace(x.PrinterName));
+                return !Rows().Any(x => x.Group_ID == groupId && !x.Deleted && !string.IsNullOrWhiteSpace(x.PrinterName));
             }
             catch (Exception) { return true; }
         }
@@ -179,7 +194,7 @@ namespace QuateFen.Helper
             printerName = printerName.Trim();
             try
             {
-                GroupPrinter existing = My.Entities.GroupPrinters.Local
+                GroupPrinter existing = Rows()
                     .FirstOrDefault(x => x.Group_ID == g.ID && string.Equals(x.PrinterName, printerName, StringComparison.OrdinalIgnoreCase));
                 // Reviving an existing row keeps its stored Copies value; only new rows start at
                 // 0, which means "use the global count".
@@ -197,7 +212,7 @@ namespace QuateFen.Helper
             if (g == null || string.IsNullOrWhiteSpace(printerName)) return;
             try
             {
-                GroupPrinter existing = My.Entities.GroupPrinters.Local
+                GroupPrinter existing = Rows()
                     .FirstOrDefault(x => x.Group_ID == g.ID && string.Equals(x.PrinterName, printerName, StringComparison.OrdinalIgnoreCase));
                 // An unknown name is a no-op apart from the mirror step.
                 if (existing != null) existing.Deleted = true;
@@ -234,7 +249,7 @@ namespace QuateFen.Helper
                 {
                     // Here liveness ignores blank printer names, unlike UsesLegacyFallback. A live
                     // row with a blank name therefore blocks seeding for that group.
-                    bool hasRows = My.Entities.GroupPrinters.Local.Any(x => x.Group_ID == g.ID && !x.Deleted);
+                    bool hasRows = Rows().Any(x => x.Group_ID == g.ID && !x.Deleted);
                     if (hasRows) continue;
                     if (string.IsNullOrWhiteSpace(g.Printer)) continue;
 
@@ -347,7 +362,7 @@ namespace QuateFen.Helper
                 // The maximum is taken across every group bound to this printer. One group asking
                 // for 3 copies makes every ticket to that printer 3 copies, e.g. copies of 0, 2
                 // and 3 give 3, and all zeros give globalCount.
-                int max = My.Entities.GroupPrinters.Local
+                int max = Rows()
                     .Where(x => !x.Deleted && x.Copies > 0 && string.Equals(x.PrinterName, printerName, StringComparison.OrdinalIgnoreCase))
                     .Select(x => x.Copies)
                     .DefaultIfEmpty(0)

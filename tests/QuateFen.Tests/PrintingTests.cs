@@ -1,5 +1,6 @@
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using QuateFen.Helper;
 using QuateFen.Model;
@@ -46,6 +47,40 @@ namespace QuateFen.Tests
             typeof(PrinterRoutingStrictSelector).GetField("_cache", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Assert.True(PrinterRoutingStrictSelector.Current);
             PrinterRoutingStrictSelector.Set(false);
+        }
+
+        /// <summary>
+        /// A restart is a new context and an empty cache: the section's two printers and one's
+        /// own copy count are read back from the database, and binding again adds no second row.
+        /// </summary>
+        [SqliteFact]
+        public void ASectionsPrintersAndCopies_AreReadBackAfterARestart()
+        {
+            try
+            {
+                My.Entities = new MatrixEntities();
+                var section = new Group { Type_Group = "قسم-بعد-التشغيل" };
+                My.Entities.Groups.Add(section);
+                My.Entities.SaveChanges();
+                PrinterRouting.Bind(section, "Hot");
+                PrinterRouting.Bind(section, "Cold");
+                My.Entities.GroupPrinters.Local.Single(x => x.PrinterName == "Cold").Copies = 3;
+                My.Entities.SaveChanges();
+
+                My.Entities = new MatrixEntities();
+                PrinterRouting.InvalidateCache();
+                Group again = My.Entities.Groups.Single(g => g.ID == section.ID);
+                Assert.Equal(new[] { "Hot", "Cold" }, PrinterRouting.ResolveForBillItem(new BillItem { SelectedConnectorGroup = again }));
+                Assert.Equal(3, PrinterRouting.CopiesFor("Cold", 1));
+                Assert.Equal(1, PrinterRouting.CopiesFor("Hot", 1));
+                PrinterRouting.Bind(again, "Cold");
+                Assert.Equal(2, My.Entities.GroupPrinters.Local.Count(x => x.Group_ID == section.ID));
+            }
+            finally
+            {
+                My.Entities = null;
+                PrinterRouting.InvalidateCache();
+            }
         }
 
         [Theory]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.Entity;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -106,8 +107,9 @@ namespace QuateFen.Windows.Printers
         private void PrinterRoutingWindow_Loaded(object sender, RoutedEventArgs e)
         {
             // Legacy settings are seeded before the first build so that ResolveForGroup and
-            // UsesLegacyFallback can see them.
-            try { PrinterRouting.SeedFromLegacy(); } catch { }
+            // UsesLegacyFallback can see them. The groups are read first: opened from Settings or
+            // the printer setup, nothing else has loaded them.
+            try { My.Entities.Groups.Load(); PrinterRouting.SeedFromLegacy(); } catch { }
             RebuildViewModel();
             ScheduleRedraw();
         }
@@ -140,8 +142,7 @@ namespace QuateFen.Windows.Printers
             List<string> installed = PrinterRouting.InstalledPrinters();
             string windowsDefault = PrinterRouting.WindowsDefaultPrinter();
 
-            // Local only reads groups already tracked by the context, and queries no new rows from
-            // the database.
+            // Local holds the groups Loaded read from the database, with any added since.
             List<Group> groups = My.Entities.Groups.Local
                 .Where(g => !g.Deleted)
                 .OrderBy(g => g.Type_Group)
