@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using QuateFen.Helper;
 using QuateFen.Model;
+using QuateFen.Windows.Sales;
 using Xunit;
 using ZXing;
 
@@ -81,6 +82,23 @@ namespace QuateFen.Tests
                 My.Entities = null;
                 PrinterRouting.InvalidateCache();
             }
+        }
+
+        /// <summary>
+        /// Receipts and kitchen tickets number orders by the shift's counter rows, so the numbering
+        /// restarts once the shift's end deletes them, though the key keeps climbing.
+        /// </summary>
+        [SqliteFact]
+        public void TheOrderNumberRestartsWhenTheShiftsCountersAreDeleted()
+        {
+            My.Entities.Count_IDs.Add(new Count_ID());
+            My.Entities.Count_IDs.Add(new Count_ID());
+            My.Entities.SaveChanges();
+            My.Entities.Count_IDs.RemoveRange(My.Entities.Count_IDs);
+            My.Entities.SaveChanges();
+            My.Entities.Count_IDs.Add(new Count_ID());
+            My.Entities.SaveChanges();
+            Assert.Equal(1, RollPaper.LastOrderNo());
         }
 
         [Theory]

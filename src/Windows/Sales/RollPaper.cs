@@ -97,12 +97,13 @@ namespace QuateFen.Windows.Sales
         }
 
         /// <summary>
-        /// The order number is the newest Count_IDs key, which the cashier issues just before
-        /// printing; 0 when it cannot be read.
+        /// The order number is the count of Count_IDs rows, one of which the cashier issues just
+        /// before printing, as the A4 bill counts them: the shift's end deletes the rows, so the
+        /// numbering restarts (the AUTOINCREMENT key would keep climbing); 0 when it cannot be read.
         /// </summary>
         public static int LastOrderNo()
         {
-            try { return My.Entities.Count_IDs.Max(x => (int?)x.ID) ?? 0; }
+            try { return My.Entities.Count_IDs.Count(); }
             catch (Exception) { return 0; }
         }
     }
