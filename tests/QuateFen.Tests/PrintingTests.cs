@@ -1,8 +1,10 @@
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using QuateFen.Helper;
 using QuateFen.Model;
+using QuateFen.Windows.Sales;
 using Xunit;
 using ZXing;
 
@@ -46,6 +48,57 @@ namespace QuateFen.Tests
             typeof(PrinterRoutingStrictSelector).GetField("_cache", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             Assert.True(PrinterRoutingStrictSelector.Current);
             PrinterRoutingStrictSelector.Set(false);
+        }
+
+        /// <summary>
+        /// A restart is a new context and an empty cache: the section's two printers and one's
+        /// own copy count are read back from the database, and binding again adds no second row.
+        /// </summary>
+        [SqliteFact]
+        public void ASectionsPrintersAndCopies_AreReadBackAfterARestart()
+        {
+            try
+            {
+                My.Entities = new MatrixEntities();
+                var section = new Group { Type_Group = "قسم-بعد-التشغيل" };
+                My.Entities.Groups.Add(section);
+                My.Entities.SaveChanges();
+                PrinterRouting.Bind(section, "Hot");
+                PrinterRouting.Bind(section, "Cold");
+                My.Entities.GroupPrinters.Local.Single(x => x.PrinterName == "Cold").Copies = 3;
+                My.Entities.SaveChanges();
+
+                My.Entities = new MatrixEntities();
+                PrinterRouting.InvalidateCache();
+                Group again = My.Entities.Groups.Single(g => g.ID == section.ID);
+                Assert.Equal(new[] { "Hot", "Cold" }, PrinterRouting.ResolveForBillItem(new BillItem { SelectedConnectorGroup = again }));
+                Assert.Equal(3, PrinterRouting.CopiesFor("Cold", 1));
+                Assert.Equal(1, PrinterRouting.CopiesFor("Hot", 1));
+                PrinterRouting.Bind(again, "Cold");
+                Assert.Equal(2, My.Entities.GroupPrinters.Local.Count(x => x.Group_ID == section.ID));
+            }
+            finally
+            {
+                My.Entities = null;
+                PrinterRouting.InvalidateCache();
+            }
+        }
+
+        /// <summary>
+        /// Receipts and kitchen tickets number orders by the shift's counter rows, so the numbering
+        /// restarts once the shift's end deletes them, though the key keeps climbing.
+        /// </summary>
+        [SqliteFact]
+        public void TheOrderNumberRestartsWhenTheShiftsCountersAreDeleted()
+        {
+            My.Entities.Count_IDs.Add(new Count_ID());
+            My.Entities.Count_IDs.Add(new Count_ID());
+            My.Entities.SaveChanges();
+            My.Entities.Count_IDs.RemoveRange(My.Entities.Count_IDs);
+            My.Entities.SaveChanges();
+            My.Entities.Count_IDs.Add(new Count_ID());
+            My.Entities.SaveChanges();
+            Assert.Equal(1, RollPaper.LastOrderNo());
         }
 
         [Theory]
