@@ -633,18 +633,19 @@ public void UpdateCampaignProgress(int campaignId)
 }
         public void UpdateCampaignQueueStatus(int itemId, string status, int campaignId)
         {
-            // The counter moves only for exactly "sent" or "failed"; any other status only updates
-            // the row.
+            // This writes to the CampaignQueue and Campaigns tables, not the WhatsApp tables used
+            // by the other campaign methods. The counter moves only for exactly "sent" or
+            // "failed"; any other status only updates the row.
             ExecuteNonQuery(
-                "UPDATE WhatsAppCampaignQueue SET Status=@s, SentAt=@t WHERE Id=@id",
+                "UPDATE CampaignQueue SET Status=@s, SentAt=@t WHERE Id=@id",
                 ("@s", status),
                 ("@t", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")),
                 ("@id", itemId));
 
             if (status == "sent")
-                ExecuteNonQuery("UPDATE WhatsAppCampaigns SET SentCount=SentCount+1 WHERE Id=@id", ("@id", campaignId));
+                ExecuteNonQuery("UPDATE Campaigns SET SentCount=SentCount+1 WHERE Id=@id", ("@id", campaignId));
             else if (status == "failed")
-                ExecuteNonQuery("UPDATE WhatsAppCampaigns SET FailedCount=FailedCount+1 WHERE Id=@id", ("@id", campaignId));
+                ExecuteNonQuery("UPDATE Campaigns SET FailedCount=FailedCount+1 WHERE Id=@id", ("@id", campaignId));
         }
 
         #endregion
