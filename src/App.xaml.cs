@@ -3,6 +3,7 @@ using System.Data.Entity;
 using System.Linq;
 using System.Windows;
 using System.Windows.Markup;
+using System.Windows.Threading;
 using QuateFen.Helper;
 using QuateFen.Windows;
 using QuateFen.Windows.Onboarding;
@@ -79,6 +80,21 @@ namespace QuateFen
                     gate.Close();
                 }
             }
+
+            // Settings' session timeout: that many minutes with no key or mouse press in the
+            // program's windows sign the user out; Never (0) does nothing.
+            DateTime lastInput = DateTime.Now;
+            foreach (RoutedEvent input in new[] { UIElement.PreviewKeyDownEvent, UIElement.PreviewMouseDownEvent, UIElement.PreviewMouseWheelEvent })
+                EventManager.RegisterClassHandler(typeof(Window), input, new RoutedEventHandler((s, a) => lastInput = DateTime.Now), true);
+            var idle = new DispatcherTimer { Interval = TimeSpan.FromSeconds(30) };
+            idle.Tick += delegate
+            {
+                int minutes = SessionTimeoutSelector.Minutes;
+                if (My.Account == null || minutes <= 0 || DateTime.Now - lastInput < TimeSpan.FromMinutes(minutes)) return;
+                lastInput = DateTime.Now;
+                NavigationHub.Logout();
+            };
+            idle.Start();
 
             SignIn();
         }

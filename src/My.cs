@@ -34,8 +34,43 @@ namespace QuateFen
         public static Config Config { get; set; }
         public static string UserName { get; set; }
         public static string MyLanguage { get; set; } = "ar-EG";
-        /// <summary>0 light, 1 dark.</summary>
-        public static byte Theme { get; set; }
+        private static byte? _theme;
+
+        private static string ThemeFilePath => Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+            "QuateFen", "theme_mode.txt");
+
+        /// <summary>
+        /// 0 light, 1 dark. Kept between runs beside ThemePaletteSelector's file: read once,
+        /// written when set.
+        /// </summary>
+        public static byte Theme
+        {
+            get
+            {
+                if (!_theme.HasValue)
+                {
+                    byte value = 0;
+                    try
+                    {
+                        if (File.Exists(ThemeFilePath)) byte.TryParse(File.ReadAllText(ThemeFilePath).Trim(), out value);
+                    }
+                    catch (Exception) { }
+                    _theme = value;
+                }
+                return _theme.Value;
+            }
+            set
+            {
+                _theme = value;
+                try
+                {
+                    Directory.CreateDirectory(Path.GetDirectoryName(ThemeFilePath));
+                    File.WriteAllText(ThemeFilePath, value.ToString());
+                }
+                catch (Exception) { }
+            }
+        }
 
         private static ObservableCollection<BarcodeCartItem> _barcodeCart;
 

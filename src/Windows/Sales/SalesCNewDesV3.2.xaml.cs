@@ -97,17 +97,17 @@ namespace QuateFen.Windows.Sales
                         {
                             // Negative prices are clamped to zero before the wholesale check.
                             var newPrics = Math.Max(editPrice.Amount, 0M);
-                            // Selling below the product's FullExport needs explicit confirmation.
-                            // Answering No leaves the line unchanged.
-                            if (newPrics < billItem.SelectedConnector.Product.FullExport)
+                            // Selling below the menu item's recipe cost (BuyPrice) needs explicit
+                            // confirmation. Answering No leaves the line unchanged.
+                            if (newPrics < billItem.TheMenu.BuyPrice)
                                 if (MessageBox.Show(Loc.F("Msg.SalesCNewDesV3.PriceBelowWholesale", editPrice.Amount), Loc.T("Msg.Common.Caution"), MessageBoxButton.YesNo) == MessageBoxResult.No)
                                 {
                                     return;
                                 }
                             billItem.Price = newPrics;
-                            // Quantity is re-derived as line total over the product's list price,
+                            // Quantity is re-derived as line total over the menu item's list price,
                             // so changing the price also changes Amount.
-                            billItem.Amount = billItem.Total / billItem.SelectedConnector.Product.Price;
+                            billItem.Amount = billItem.Total / billItem.TheMenu.Price;
                         }
 
 
@@ -127,8 +127,8 @@ namespace QuateFen.Windows.Sales
                             // 0.
                             decimal.TryParse(EditTxt, out NewEditTxt);
                             // Editing the total sets quantity only. The total is expressed as a
-                            // multiple of the product's list price.
-                            billItem.Amount = NewEditTxt / billItem.SelectedConnector.Product.Price;
+                            // multiple of the menu item's list price.
+                            billItem.Amount = NewEditTxt / billItem.TheMenu.Price;
                         }
 
 
