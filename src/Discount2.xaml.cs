@@ -71,7 +71,7 @@ namespace QuateFen
                 totalAfterDiscount = totalAmount - discountAmount;
             }
             Amount = discountAmount;
-            RemainingText.Text = totalAfterDiscount.ToString("F2");
+            RemainingText.Text = totalAfterDiscount.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
             RefreshChange();
         }
 
