@@ -214,8 +214,9 @@ namespace QuateFen.Helper
             {
                 GroupPrinter existing = Rows()
                     .FirstOrDefault(x => x.Group_ID == g.ID && string.Equals(x.PrinterName, printerName, StringComparison.OrdinalIgnoreCase));
-                // An unknown name is a no-op apart from the mirror step.
-                if (existing != null) existing.Deleted = true;
+                // An unknown name is a no-op apart from the mirror step. Unbinding the last live
+                // printer also clears the legacy scalar so routing does not fall back to it.
+                if (existing != null) { existing.Deleted = true; if (UsesLegacyFallback(g.ID)) g.Printer = null; }
                 MirrorToLegacy(g);
             }
             catch (Exception) { }
@@ -230,9 +231,8 @@ namespace QuateFen.Helper
             // pre-edit cached list.
             InvalidateCache();
             string first = ResolveForGroup(g).FirstOrDefault();
-            // When the last live printer is unbound, the scalar keeps its old value.
-            // ResolveForGroup would then fall back to that value, so routing still goes to the
-            // unbound printer.
+            // When no live printer remains, the scalar is left as it is here; Unbind clears it
+            // before this runs when it removed the last live printer.
             if (!string.IsNullOrWhiteSpace(first)) g.Printer = first;
         }
 
