@@ -113,6 +113,10 @@ namespace QuateFen.Helper
             }
             catch (Exception ex)
             {
+                // Take the unsaved bill and its items back out of the shared context.
+                foreach (WaitingBillItem wbi in wb.BillItems.ToList())
+                    My.Entities.Set<WaitingBillItem>().Remove(wbi);
+                My.Entities.WaitingBills.Remove(wb);
                 result.Error = "خطأ في حفظ WaitingBill: " + ex.Message;
             }
 
