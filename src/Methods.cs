@@ -1,4 +1,4 @@
-using System.Data.Entity;
+﻿using System.Data.Entity;
 using System.Data.Entity.Infrastructure;
 using System.Linq;
 using System.Windows;
@@ -128,10 +128,15 @@ namespace QuateFen
             // sequence being enumerated.
             foreach (DbEntityEntry<T> entry in ma.ChangeTracker.Entries<T>().Where(x => x.State != EntityState.Unchanged).ToList())
             {
-                if (entry.State == EntityState.Modified)
+                if (entry.State == EntityState.Modified || entry.State == EntityState.Deleted)
                 {
+                    entry.State = EntityState.Modified;
                     entry.CurrentValues.SetValues(entry.OriginalValues);
                     entry.State = EntityState.Unchanged;
+                }
+                else if (entry.State == EntityState.Added)
+                {
+                    entry.State = EntityState.Detached;
                 }
             }
         }
