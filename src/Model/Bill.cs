@@ -84,6 +84,7 @@ namespace QuateFen.Model
             RegisterRelation("InstallmentPeriods", this, "InstallmentAmountPerPeriod");
             RegisterRelation("TotalPrice", this, "InstallmentRaw");
             RegisterRelation("Discount", this, "TotalPrice");
+            RegisterRelation("Delivery", this, "TotalPrice");
             RegisterRelation("State", this, "StateDesc");
             RegisterRelation("OrderType", this, "StateDesc");
 
@@ -102,10 +103,11 @@ namespace QuateFen.Model
 		}
         
 		/// <summary>
-		/// Plain auto-property, so setting it raises no notification of its own for the IsCashBill,
+		/// Setting it raises a notification that drives the IsCashBill,
 		/// IsInstallmentBill and IsPostpayBill relations.
 		/// </summary>
-		public BillTypes BillType { get; set; }
+		private BillTypes m_BillType;
+		public BillTypes BillType { get => m_BillType; set => SetWithNotif(ref m_BillType, value); }
 		public bool IsCashBill { get => BillType == BillTypes.Cash;  }
         public bool IsInstallmentBill { get => BillType == BillTypes.Installment;  }
         public bool IsPostpayBill { get => BillType == BillTypes.Postpay;  }
