@@ -19,7 +19,8 @@ namespace QuateFen.Model
         [Key]
         public int ID { get => m_ID; set => SetWithNotif(ref m_ID, value); }
 
-        public BillTypesSalesReturns BillType { get; set; }
+        private BillTypesSalesReturns m_BillType;
+        public BillTypesSalesReturns BillType { get => m_BillType; set => SetWithNotif(ref m_BillType, value); }
 
         /// <summary>
         /// True when cash bill
