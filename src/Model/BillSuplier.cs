@@ -124,10 +124,15 @@ namespace QuateFen.Model
         }
 
         /// <summary>
-        /// Auto-property with no change notification, so the bill-type flags do not refresh on
-        /// their own when it is set.
+        /// Raises change notification, so the bill-type flags refresh on their own when it is
+        /// set.
         /// </summary>
-        public BillTypesSup BillType { get; set; }
+        private BillTypesSup m_BillType;
+        public BillTypesSup BillType
+        {
+            get { return m_BillType; }
+            set { SetWithNotif(ref m_BillType, value); }
+        }
 
         public bool IsCashBill => BillType == BillTypesSup.Cash;
         public bool IsInstallmentBill => BillType == BillTypesSup.Installment;
