@@ -176,8 +176,8 @@ namespace QuateFen.Model
         /// Name and Price read through the owning menu entry and throw if TheMenu is not loaded or
         /// set.
         /// </summary>
-        public string Name => theMenu.Name;
-        public decimal Price => theMenu.Price;
+        public string Name => TheMenu.Name;
+        public decimal Price => TheMenu.Price;
         /// <summary>
         /// Unlike TheMenu.BuyPrice this does not guard against a missing Connector or Product and
         /// throws in that case.
