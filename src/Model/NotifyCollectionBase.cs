@@ -103,10 +103,10 @@ namespace QuateFen.Model
         /// </summary>
         private void NotifyCollectionBase_ItemPropertyChanged(System.Collections.Generic.IList<T> SourceList, T Item, PropertyChangedEventArgs e)
         {
-            if (RelatedItemProps.TryGetValue(e.PropertyName, out var list))
+            if (e.PropertyName != null && RelatedItemProps.TryGetValue(e.PropertyName, out var list))
                 foreach (var x in list)
                     x.RaiseChanged();
-            if (RelatedItemActions.TryGetValue(e.PropertyName, out var act))
+            if (e.PropertyName != null && RelatedItemActions.TryGetValue(e.PropertyName, out var act))
                 act?.Invoke(Item);
             OPC($"Item[{IndexOf(Item)}].{e.PropertyName}");
         }
