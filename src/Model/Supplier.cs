@@ -32,7 +32,8 @@ namespace QuateFen.Model
                 nameof(IsSuplierNeutral),
                 nameof(DoesSuplierOweStore),
                 nameof(DoesStoreOweSuplier),
-                nameof(ToStore)
+                nameof(ToStore),
+                nameof(CurrentWalletRep)
             );
         }
 
