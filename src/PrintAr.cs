@@ -55,10 +55,11 @@ namespace QuateFen
         private readonly SolidBrush _blackBrush = new SolidBrush(Color.Black);
         private readonly SolidBrush _redBrush = new SolidBrush(Color.Red);
         /// <summary>
-        /// Items are dequeued while pages print, so the same instance can print the bill only once;
-        /// a second print starts with an empty queue.
+        /// Items are dequeued while pages print; the queue is refilled from the bill snapshot at the
+        /// start of each print run.
         /// </summary>
         private readonly Queue<BillItem> _salelogs;
+        private readonly List<BillItem> _billItems = new List<BillItem>();
         private Boolean _stopReading;
 
         public PrintAr(Config config,Model.Bill bill) : this()
@@ -89,6 +90,7 @@ namespace QuateFen
             foreach (var bt in bill.BillItems)
             {
                 _salelogs.Enqueue(bt);
+                _billItems.Add(bt);
             }
         }
 
@@ -98,6 +100,18 @@ namespace QuateFen
             _prnPreview = new PrintPreviewDialog();
             _prnDocument = new PrintDocument();
             _prnDocument.PrintPage += new PrintPageEventHandler(prnDocument_PrintPage);
+            _prnDocument.BeginPrint += new PrintEventHandler(prnDocument_BeginPrint);
+        }
+
+        private void prnDocument_BeginPrint(object sender, PrintEventArgs e)
+        {
+            _stopReading = false;
+            if (_salelogs == null) return;
+            _salelogs.Clear();
+            foreach (var bt in _billItems)
+            {
+                _salelogs.Enqueue(bt);
+            }
         }
 
         /// <summary>
