@@ -56,9 +56,10 @@ namespace QuateFen
         private readonly SolidBrush _redBrush = new SolidBrush(Color.Red);
 
         /// <summary>
-        /// Items are consumed as pages print, so each instance renders its items only once.
+        /// Items are consumed as pages print and are reloaded each time printing begins.
         /// </summary>
         private readonly Queue<BillItem> _salelogs;
+        private readonly List<BillItem> _items;
         private Boolean _stopReading;
 
         public PrintEn(Config config, Model.Bill bill) : this()
@@ -85,8 +86,10 @@ namespace QuateFen
             _subTotal = bill.TotalPrice;
 
             _salelogs = new Queue<BillItem>();
+            _items = new List<BillItem>();
             foreach (var bt in bill.BillItems)
             {
+                _items.Add(bt);
                 _salelogs.Enqueue(bt);
             }
         }
@@ -96,6 +99,19 @@ namespace QuateFen
             _prnPreview = new PrintPreviewDialog();
             _prnDocument = new PrintDocument();
             _prnDocument.PrintPage += new PrintPageEventHandler(prnDocument_PrintPage);
+            _prnDocument.BeginPrint += new PrintEventHandler(prnDocument_BeginPrint);
+        }
+
+        private void prnDocument_BeginPrint(object sender, PrintEventArgs e)
+        {
+            if (_items == null)
+                return;
+            _salelogs.Clear();
+            foreach (var bt in _items)
+            {
+                _salelogs.Enqueue(bt);
+            }
+            _stopReading = false;
         }
 
         private void prnDocument_PrintPage(object sender, PrintPageEventArgs e)
