@@ -305,10 +305,10 @@ namespace QuateFen.Windows.Bills
                   new ReportParameter("BarCode"," "),
 
 
-                  new ReportParameter("To_Name",bill.Customer.Name.ToString()),
+                  new ReportParameter("To_Name",bill.Customer?.Name.ToString() ?? ""),
                   new ReportParameter("To_Address",My.Account.Username.ToString()),
                   new ReportParameter("To_Phone",bill.Discount.ToString("F1")),
-                  new ReportParameter("To_Email",bill.Customer.CodeCust.ToString()),
+                  new ReportParameter("To_Email",bill.Customer?.CodeCust.ToString() ?? ""),
 
 
                   new ReportParameter("Paid",bill.PaidPrice.ToString("F1")),
@@ -318,10 +318,10 @@ namespace QuateFen.Windows.Bills
 
                   new ReportParameter("Footer", profile.Footer),
                   //Previous amount
-                  new ReportParameter("OldTotal", (bill.Customer.CurrentWallet + Total_amount).ToString("F1")),
+                  new ReportParameter("OldTotal", bill.Customer != null ? (bill.Customer.CurrentWallet + Total_amount).ToString("F1") : ""),
 
 
-            new ReportParameter("RasedNow",bill.Customer.CurrentWalletRep)
+            new ReportParameter("RasedNow",bill.Customer?.CurrentWalletRep ?? "")
 
          };
                 // The two size options share one radio group, so exactly one of these two prints
