@@ -21,6 +21,7 @@ namespace QuateFen.Windows
     public partial class ConnectionWindow : Window
     {
         private ChromeDriver _driver;
+        private bool _closed;
         private DatabaseHelper _dbHelper;
         private BotSettings _settings;
         public WhatsAppBotProcessor BotProcessor { get; private set; }
@@ -99,16 +100,16 @@ namespace QuateFen.Windows
                 chromeOptions.AddArgument("--profile-directory=Default");
                 chromeOptions.AddArgument("--start-maximized");
 
-                chromeOptions.AddArgument("--no-sandbox");
                 chromeOptions.AddArgument("--disable-dev-shm-usage");
                 chromeOptions.AddArgument("--disable-gpu"); // تسريع الواجهة
                 chromeOptions.AddArgument("disable-infobars"); // إخفاء رسائل "تحكم فيه برمجياً"
                 chromeOptions.AddArgument("--disable-extensions"); // تعطيل الإضافات (قد يسرع بقليل)
                 chromeOptions.AddArgument("--disable-notifications");
 
-                chromeOptions.AddArgument("--remote-debugging-port=9222");
-                _driver = new ChromeDriver(chromeOptions);
-                _driver.Navigate().GoToUrl("https://web.whatsapp.com/");
+                _driver = await Task.Run(() => new ChromeDriver(chromeOptions));
+                // Closed while Chrome was starting: OnClosed had no driver to quit yet.
+                if (_closed) { try { _driver.Quit(); } catch (Exception) { } _driver = null; return; }
+                await Task.Run(() => _driver.Navigate().GoToUrl("https://web.whatsapp.com/"));
 
                 // انتظار تسجيل الدخول
                 AddLog("بانتظار تسجيل الدخول...");
@@ -117,7 +118,7 @@ namespace QuateFen.Windows
                 var wait = new WebDriverWait(_driver, TimeSpan.FromSeconds(120));
 
                 // انتظار ظهور القائمة الجانبية (دليل نجاح الدخول)
-                wait.Until(ExpectedConditions.ElementIsVisible(By.Id("side")));
+                await Task.Run(() => wait.Until(ExpectedConditions.ElementIsVisible(By.Id("side"))));
 
                 Dispatcher.Invoke(() =>
                 {
@@ -183,6 +184,7 @@ namespace QuateFen.Windows
         {
             // Errors are swallowed so window shutdown is never blocked by a browser that is
             // already gone.
+            _closed = true;
             WhatsAppSessionManager.Detach(_driver);
             try { _driver?.Quit(); } catch (Exception) { }
             base.OnClosed(e);
