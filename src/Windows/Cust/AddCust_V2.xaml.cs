@@ -125,13 +125,19 @@ namespace QuateFen.Windows.Cust
             if (ch_AutoCode.IsChecked.GetValueOrDefault())
             {
                 // Codes start at 1000 plus the customer count from the database, e.g. 5 customers
-                // give "1005" and none gives "1000".
+                // give "1005" and none gives "1000", moved past the highest numeric code in use.
                 var c = My.Entities.Customers.Count();
                 if (c == 0)
                     txt_Code_C.Text = "1000";
                 else
                 {
                     int q = c + 1000;
+                    foreach (var code in My.Entities.Customers.Select(x => x.CodeCust).ToList())
+                    {
+                        int n;
+                        if (int.TryParse(code, out n) && n >= q)
+                            q = n + 1;
+                    }
                     txt_Code_C.Text = q.ToString();
                 }
             }
