@@ -58,6 +58,8 @@ namespace QuateFen.Windows.Cust
             var desc = Type == -1 ? "عليه" : "له";
             // Signed form of the entered amount, e.g. 250 with index 0 gives -250.
             var DebtorBalance = Type * InitialWalletN;
+            DaftarToDay initial = null;
+            DaftarToDay daftarToDay = null;
             {
                 customer.Name = DebtorName.Text;
                 customer.Numper_Phone = Number.Text;
@@ -72,7 +74,7 @@ namespace QuateFen.Windows.Cust
                     customer.InitialWallet = DebtorBalance;
                     // At most one opening-balance entry is kept per customer: the first matching
                     // one is removed before the new one is added.
-                    var initial = My.Entities.DaftarToDays.FirstOrDefault(i => i.XCode == customer.CodeCust && i.Type_Sand == "رصيد أول المده");
+                    initial = My.Entities.DaftarToDays.FirstOrDefault(i => i.XCode == customer.CodeCust && i.Type_Sand == "رصيد أول المده");
                     if (initial != null)
                     {
                         My.Entities.DaftarToDays.Remove(initial);
@@ -80,7 +82,7 @@ namespace QuateFen.Windows.Cust
 
                     // The ledger amount is unsigned; the direction is carried by Description
                     // instead.
-                    DaftarToDay daftarToDay = new DaftarToDay
+                    daftarToDay = new DaftarToDay
                     {
                         Bill_ID = My.CurrentShift.SoldBills.Count + 1,
                         Type_Sand = "رصيد أول المده",
@@ -97,10 +99,22 @@ namespace QuateFen.Windows.Cust
                     };
                     My.Entities.DaftarToDays.Add(daftarToDay);
                 }
-                // Save failed: reload the customer from the store so the edited fields are not
-                // left on the tracked entity.
+                // Save failed: drop the pending ledger entries and reload the customer from the
+                // store so the edits are not left on the tracked entities.
                 if (!My.Entities.TrySaveChangesWithMessageBox("تعديل بيانات العميل"))
                 {
+                    try
+                    {
+                        if (daftarToDay != null)
+                        {
+                            My.Entities.DaftarToDays.Remove(daftarToDay);
+                        }
+                        if (initial != null)
+                        {
+                            My.Entities.Entry(initial).Reload();
+                        }
+                    }
+                    catch { }
                     try
                     {
                         My.Entities.Entry(customer).Reload();
