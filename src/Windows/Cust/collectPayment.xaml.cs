@@ -110,10 +110,10 @@ namespace QuateFen.Windows.Cust
             }
             // Items are removed before their bill, so each bill's items are detached from it
             // before the bill itself is removed.
-            var bills = My.Entities.Bills.Where(g => g.Customer.ID == debtor.ID);
+            var bills = My.Entities.Bills.Where(g => g.Customer.ID == debtor.ID).ToList();
             foreach (Bill item in bills)
             {
-                foreach (var billItem in item.BillItems)
+                foreach (var billItem in item.BillItems.ToList())
                 {
                     My.Entities.BillItems.Remove(billItem);
                 }
@@ -487,10 +487,9 @@ namespace QuateFen.Windows.Cust
             {
                 sender2.Deleted = true;
                 My.Entities.SaveChanges();
-                // The grid is re-pointed at a fresh query so the flagged customer disappears. This
-                // replaces MyDebtorsCollection as the grid's source, so the search filter no
-                // longer applies to this grid.
-                _Debtors.ItemsSource = (My.Entities.Customers.Local.Where(i => i.Deleted == false));
+                // The view is refreshed so its query re-runs and the flagged customer disappears,
+                // while the search filter still applies to this grid.
+                MyDebtorsCollection.Refresh();
             }
         }
 
