@@ -116,10 +116,15 @@ namespace QuateFen.Windows.Dafter
             dg2_Copy2.Visibility = Visibility.Hidden;
             dg_GroupSales.Visibility = Visibility.Hidden;
             dgv_DaftarToday.Visibility = Visibility.Hidden;
-            // The net-sales and delivery totals come from the in-memory data list. They only cover
-            // rows already loaded into it, filtered again here to sales invoices in the chosen
-            // days.
-            var filteredData = data.Where(z => z.Type_Sand == "فاتورة مبيعات" && z.Time >= TXT_From.Value.Date && z.Time < TXT_To.Value.Date.AddDays(1)).ToList();
+            // The net-sales and delivery totals come from the ledger, read fresh for sales
+            // invoices in the chosen days.
+            var fromDay = TXT_From.Value.Date;
+            var toDayExclusive = TXT_To.Value.Date.AddDays(1);
+            List<DaftarToDay> filteredData;
+            using (var db = new MatrixEntities())
+            {
+                filteredData = db.DaftarToDays.Where(z => z.Type_Sand == "فاتورة مبيعات" && z.Time >= fromDay && z.Time < toDayExclusive).ToList();
+            }
             var sumPaid = filteredData.Sum(z => z.Paid);
             var sumDeliv = filteredData.Sum(z => z.Delievery);
             txt_TotalDelievery.Text = sumDeliv.ToString("F2");
@@ -772,8 +777,13 @@ namespace QuateFen.Windows.Dafter
                 centerY + radius * Math.Sin((startAngle + sweepAngle) * Math.PI / 180)
             );
 
-            // An arc whose end point equals its start point draws nothing. So a single customer
-            // with a 360-degree sweep leaves an empty slice outline, because both points coincide.
+            // An arc whose end point equals its start point draws nothing. So a full 360-degree
+            // sweep first draws a half arc to the opposite point, and the arc below closes it.
+            if (sweepAngle >= 360)
+            {
+                Point oppositePoint = new Point(2 * centerX - startPoint.X, 2 * centerY - startPoint.Y);
+                figure.Segments.Add(new ArcSegment(oppositePoint, new Size(radius, radius), 0, false, SweepDirection.Clockwise, true));
+            }
             ArcSegment arc = new ArcSegment
             {
                 Point = endPoint,
@@ -1104,7 +1114,9 @@ namespace QuateFen.Windows.Dafter
                 MessageBox.Show("M1");
                 return;
             }
-            // SelectedDate.Value is read unguarded. This runs when a date has just been picked.
+            // Nothing is copied while the From picker holds no date.
+            if (Dt_Frooooom.SelectedDate == null)
+                return;
             TXT_From.Value = Dt_Frooooom.SelectedDate.Value;
             TxTxT.Text = Dt_Frooooom.Text;
             lb_from.Content = Dt_Frooooom.Text;
@@ -1114,6 +1126,9 @@ namespace QuateFen.Windows.Dafter
 
         private void Dt_Toooooooooooo_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
+            // Nothing is copied while the To picker holds no date.
+            if (Dt_Toooooooooooo.SelectedDate == null)
+                return;
             // The end date gets 23 hours added so that the inclusive time comparisons in
             // LoadDaftarRangeRows reach late in that day.
             TXT_To.Value = Dt_Toooooooooooo.SelectedDate.Value.AddHours(23);
@@ -1676,9 +1691,19 @@ namespace QuateFen.Windows.Dafter
             object selectedItem = dgv_DaftarToday.SelectedItem;
             if (selectedItem is DaftarToDay daftar)
             {
-                // Both customer collections and supplier payments look up a Customer by XCode and
-                // print a payment receipt. If no customer matches, nothing is printed.
-                if (daftar.Type_Sand == "تحصيل دفعة من عميل" || daftar.Type_Sand == "تسديد دفعة للمورد")
+                // Customer collections look up a Customer and supplier payments a Supplier by
+                // XCode, then print a payment receipt. If none matches, nothing is printed.
+                if (daftar.Type_Sand == "تسديد دفعة للمورد")
+                {
+                    var sup = My.Entities.Suppliers.FirstOrDefault(q => q.CodeSup == daftar.XCode);
+                    if (sup == null)
+                    {
+                        return;
+                    }
+                    printSupplierPayment(daftar, sup);
+                    return;
+                }
+                if (daftar.Type_Sand == "تحصيل دفعة من عميل")
                 {
                     var cust = My.Entities.Customers.FirstOrDefault(q => q.CodeCust == daftar.XCode);
                     if (cust == null)
@@ -1732,17 +1757,17 @@ namespace QuateFen.Windows.Dafter
                 new ReportParameter("TaxNum",bill.ID.ToString()),
                 new ReportParameter("Date",bill.Time.ToString()),
                 new ReportParameter("BarCode"," "),
-                new ReportParameter("To_Name",bill.Customer.Name.ToString()),
+                new ReportParameter("To_Name",bill.Customer?.Name.ToString() ?? ""),
                 new ReportParameter("To_Address",My.Account.Username.ToString()),
                 new ReportParameter("To_Phone",bill.Discount.ToString("F1")),
-                new ReportParameter("To_Email",bill.Customer.CodeCust.ToString()),
+                new ReportParameter("To_Email",bill.Customer?.CodeCust.ToString() ?? ""),
                 new ReportParameter("Paid",bill.PaidPrice.ToString("F1")),
                 new ReportParameter("Remain",remain.ToString("F1")),
                 new ReportParameter("TotalAfterDis",bill.TotalPrice.ToString("F1")),
                 new ReportParameter("Total",Totalll.ToString("F1")),
                 new ReportParameter("Footer",Profile.Footer),
-                  new ReportParameter("OldTotal",(bill.Customer.CurrentWallet + remain).ToString("F1")),
-                 new ReportParameter("RasedNow",bill.Customer.CurrentWalletRep),
+                  new ReportParameter("OldTotal",((bill.Customer?.CurrentWallet ?? 0) + remain).ToString("F1")),
+                 new ReportParameter("RasedNow",bill.Customer?.CurrentWalletRep ?? ""),
 
 
             };
@@ -1820,15 +1845,37 @@ namespace QuateFen.Windows.Dafter
             new RDCLDirectPrint(CHK_A4.IsChecked.Value ? "PaymentA4.rdlc" : "Payment.rdlc", "Sales", new List<Bill>(), ps).Print();
 
         }
+        private void printSupplierPayment(DaftarToDay daftar, Supplier sup)
+        {
+            Model.Helper.Profile Profile = ProfileManagment.Load_My();
+            if (Profile == null)
+            {
+                System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
+                return;
+            }
+
+            ReportParameter[] ps = new ReportParameter[]
+            {
+                new ReportParameter("ImagePath","file:///"+Profile.ImagePath) ,
+                new ReportParameter("TaxNum",daftar.Bill_ID.ToString()),
+                new ReportParameter("Date",DateTime.Now.ToString()),
+                new ReportParameter("To_Name",daftar.NameX),
+                new ReportParameter("To_Address",daftar.Issuer.Name_Store),
+                new ReportParameter("To_Phone",""),
+                new ReportParameter("Code",(sup.CurrentWallet-daftar.Paid).ToString("F2")),
+                new ReportParameter("Paid",daftar.Paid.ToString()),
+                new ReportParameter("Cmp_City",sup.CurrentWalletRep),
+            };
+            new RDCLDirectPrint(CHK_A4.IsChecked.Value ? "PaymentA4.rdlc" : "Payment.rdlc", "Sales", new List<Bill>(), ps).Print();
+        }
 
         private void Button_Click_17(object sender, RoutedEventArgs e)
         {
             _BillSaleLog.Visibility = Visibility.Visible;
             dgv_DaftarToday.Visibility = Visibility.Hidden;
             DateTime gg = DateTime.Now.AddDays(-30);
-            // Compares only the day of year, so the year of DateAdd plays no part. Both conditions
-            // say the same thing.
-            var data = My.Entities.Stores_Products.Local.Where(z => z.Product.DateAdd.DayOfYear <= gg.DayOfYear && gg.DayOfYear > z.Product.DateAdd.DayOfYear).ToList();
+            // Lists products added on or before the date 30 days ago, year included.
+            var data = My.Entities.Stores_Products.Local.Where(z => z.Product.DateAdd <= gg).ToList();
             _BillSaleLog.ItemsSource = CollectionViewSource.GetDefaultView(data);
         }
 
@@ -1858,8 +1905,9 @@ namespace QuateFen.Windows.Dafter
 
             foreach (var item in billItems)
             {
-                // Every line here must have a SelectedConnector with a Product. There is no null
-                // skip as in displayAllData.
+                // Lines without a SelectedConnector are skipped, as in displayAllData.
+                if (item.SelectedConnector == null)
+                    continue;
                 int productId = item.SelectedConnector.Product.ID;
 
                 if (!allSoldProducts.TryGetValue(productId, out var tempProduct))
@@ -2166,13 +2214,13 @@ namespace QuateFen.Windows.Dafter
                 {
                     if (item.TheMenu.SelectedConnectorGroup != null)
                     {
-                        // Lines are grouped by the menu item's connector group. The stored object
-                        // is the line's own SelectedConnectorGroup, which can differ or be null.
+                        // Lines are grouped by the menu item's connector group, which is also the
+                        // stored object.
                         int productId = item.TheMenu.SelectedConnectorGroup.ID;
 
                         if (!allSoldProducts.TryGetValue(productId, out var tempProduct))
                         {
-                            tempProduct = new TempSoldProducts { Grou = item.SelectedConnectorGroup };
+                            tempProduct = new TempSoldProducts { Grou = item.TheMenu.SelectedConnectorGroup };
                             allSoldProducts[productId] = tempProduct;
                         }
 
