@@ -32,7 +32,7 @@ namespace QuateFen.Windows.Dafter
             InitializeComponent();
             Entities.Shifts.Load();
             this.Language = System.Windows.Markup.XmlLanguage.GetLanguage(My.MyLanguage);
-            LoadDataAsync_Cust().GetAwaiter().GetResult();
+            _ = LoadDataAsync_Cust();
             TXT_From.SelectedDate = DateTime.Today;
             TXT_To.SelectedDate = DateTime.Now;
             Loaded += MainWindow_Loaded;
@@ -95,9 +95,9 @@ namespace QuateFen.Windows.Dafter
             // though from/to may carry a time. data must already be loaded, otherwise this throws.
             data2 = data.Where(q => q.Time.Date >= from && q.Time.Date <= to).ToList();
             MyBills.ItemsSource = CollectionViewSource.GetDefaultView(data2);
-            // After the earlier widening, from and to differ, so this branch falls to the else
-            // path and shifts both bounds again.
-            if (from == to)
+            // A single-day range keeps the full day from the earlier widening; other ranges
+            // shift both bounds.
+            if (from.Date == to.Date)
             {
                 to = from.AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(100);
             }
@@ -121,8 +121,7 @@ namespace QuateFen.Windows.Dafter
 
                 // 1. فاتورة مبيعات - الخصم
                 decimal totalSales = daftar.Where(x => x.Type_Sand == "فاتورة مبيعات" && x.Time >= from && x.Time <= to).Sum(x => x.Amount);
-                // Sales total here sums Amount; LoadDataAsync sums Paid for the same box, so the
-                // figure depends on which path refreshed it last.
+                // Sales total here sums Amount, as LoadDataAsync does for the same box.
                 txt_TotalSales.Text = totalSales.ToString("F2");
 
                 // 2. تكاليف خدمة
@@ -267,7 +266,7 @@ namespace QuateFen.Windows.Dafter
             using (var matrixEntities = new QuateFen.Model.MatrixEntities())
             {
                 // 1. فاتورة مبيعات - الخصم
-                decimal totalSales = await matrixEntities.DaftarToDays.Where(x => x.Type_Sand == "فاتورة مبيعات" && x.Shift.ID == selectedShift.ID).SumAsync(x => (decimal?)x.Paid) ?? 0;
+                decimal totalSales = await matrixEntities.DaftarToDays.Where(x => x.Type_Sand == "فاتورة مبيعات" && x.Shift.ID == selectedShift.ID).SumAsync(x => (decimal?)x.Amount) ?? 0;
                 txt_TotalSales.Text = totalSales.ToString("F2");
 
                 // 2. تكاليف خدمة
@@ -464,12 +463,12 @@ new ReportParameter("RasedNow",txt_TotalSales.Text.ToString())
                     return;
                 }
 
-                // Range is widened by a day on each side, e.g. From 5 May and To 7 May match bills
-                // from 4 May 00:00 through 8 May 00:00.
-                var fromDate = TXT_From.SelectedDate.Value.AddDays(-1);
-                var toDate = TXT_To.SelectedDate.Value.AddDays(+1);
+                // Range covers whole days, e.g. From 5 May and To 7 May match bills from 5 May
+                // 00:00 up to but not including 8 May 00:00.
+                var fromDate = TXT_From.SelectedDate.Value.Date;
+                var toDate = TXT_To.SelectedDate.Value.Date.AddDays(+1);
 
-                var items = allBillItems.Where(z => z.OwnerBill != null && z.OwnerBill.Time >= fromDate && z.OwnerBill.Time <= toDate);
+                var items = allBillItems.Where(z => z.OwnerBill != null && z.OwnerBill.Time >= fromDate && z.OwnerBill.Time < toDate);
 
                 // An empty range leaves the best-seller grid showing its previous contents while
                 // the ledger grid stays hidden.
@@ -1056,17 +1055,17 @@ new ReportParameter("Cmp_Phone",Profile.Phone),
 new ReportParameter("TaxNum",SalesBill.ID.ToString()),
 new ReportParameter("Date",SalesBill.Time.ToString()),
 new ReportParameter("BarCode"," "),
-new ReportParameter("To_Name",SalesBill.Customer.Name.ToString()),
+new ReportParameter("To_Name",SalesBill.Customer?.Name.ToString() ?? ""),
 new ReportParameter("To_Address",My.Account.Username.ToString()),
 new ReportParameter("To_Phone",SalesBill.Discount.ToString("F1")),
-new ReportParameter("To_Email",SalesBill.Customer.CodeCust.ToString()),
+new ReportParameter("To_Email",SalesBill.Customer?.CodeCust.ToString() ?? ""),
 new ReportParameter("Paid",SalesBill.PaidPrice.ToString("F1")),
 new ReportParameter("Remain",Remain.ToString("F1")),
 new ReportParameter("TotalAfterDis",SalesBill.TotalPrice.ToString("F1")),
 new ReportParameter("Total",TotalPrice.ToString("F1")),
 new ReportParameter("Footer",Profile.Footer),
-new ReportParameter("OldTotal",(SalesBill.Customer.CurrentWallet+Remain).ToString("F1")),
-new ReportParameter("RasedNow",SalesBill.Customer.CurrentWalletRep)
+new ReportParameter("OldTotal",((SalesBill.Customer?.CurrentWallet ?? 0)+Remain).ToString("F1")),
+new ReportParameter("RasedNow",SalesBill.Customer?.CurrentWalletRep ?? "")
 
             };
 
@@ -1127,7 +1126,7 @@ new ReportParameter("RasedNow",SalesBill.Supplier.CurrentWalletRep)
         /// Prints a payment receipt; the report gets an empty data set and takes everything from
         /// parameters.
         /// </summary>
-        void printCustomerPayment(DaftarToDay daftar, Customer cust)
+        void printPayment(DaftarToDay daftar, decimal wallet, string walletRep)
         {
             var Profile = QuateFen.Helper.ProfileManagment.Load_My();
             if (Profile == null)
@@ -1145,9 +1144,9 @@ new ReportParameter("Date",DateTime.Now.ToString()),
 new ReportParameter("To_Name",daftar.NameX),
 new ReportParameter("To_Address",""),
 new ReportParameter("To_Phone",""),
-new ReportParameter("Code",(cust.CurrentWallet-daftar.Paid).ToString("F2")),
+new ReportParameter("Code",(wallet-daftar.Paid).ToString("F2")),
 new ReportParameter("Paid",daftar.Paid.ToString()),
-new ReportParameter("Cmp_City",cust.CurrentWalletRep)
+new ReportParameter("Cmp_City",walletRep)
 
             };
             string rdlcFile = CHK_A4.IsChecked.Value ? "PaymentA4.rdlc" : "Payment.rdlc";
@@ -1162,17 +1161,26 @@ new ReportParameter("Cmp_City",cust.CurrentWalletRep)
             var c = MyBills.SelectedItem;
             if (c is DaftarToDay daftar)
             {
-                if (daftar.Type_Sand == "تحصيل دفعة من عميل" ||
-                    daftar.Type_Sand == "تسديد دفعة للمورد")
+                // Supplier payments are looked up among suppliers and customer collections among
+                // customers by XCode; with no match nothing prints.
+                if (daftar.Type_Sand == "تسديد دفعة للمورد")
                 {
-                    // Supplier payments are also looked up among customers by XCode, so with no
-                    // matching customer nothing prints.
+                    var sup = My.Entities.Suppliers.FirstOrDefault(q => q.CodeSup == daftar.XCode);
+                    if (sup == null)
+                    {
+                        return;
+                    }
+                    printPayment(daftar, sup.CurrentWallet, sup.CurrentWalletRep);
+                    return;
+                }
+                if (daftar.Type_Sand == "تحصيل دفعة من عميل")
+                {
                     var cust = My.Entities.Customers.FirstOrDefault(q => q.CodeCust == daftar.XCode);
                     if (cust == null)
                     {
                         return;
                     }
-                    printCustomerPayment(daftar, cust);
+                    printPayment(daftar, cust.CurrentWallet, cust.CurrentWalletRep);
                     return;
                 }
 
