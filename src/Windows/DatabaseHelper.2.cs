@@ -525,7 +525,11 @@ VALUES (1, 0, datetime('now'))";
                         if (db.objectStoreNames.contains(storeName)) {
                             const tx = db.transaction(storeName, 'readonly');
                             const store = tx.objectStore(storeName);
-                            const data = await store.getAll();
+                            const data = await new Promise((resolve, reject) => {
+                                const getReq = store.getAll();
+                                getReq.onsuccess = () => resolve(getReq.result);
+                                getReq.onerror = () => reject(getReq.error);
+                            });
                             
                             data.forEach(item => {
                                 if (item.phoneNumber) allNumbers.add(item.phoneNumber);
