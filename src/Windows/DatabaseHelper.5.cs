@@ -560,6 +560,7 @@ namespace QuateFen.Windows
                 using (var conn = new SQLiteConnection(connectionString))
                 {
                     conn.Open();
+                    using var tx = conn.BeginTransaction();
 
                     // تحديث الرسالة
                     var cmd1 = new SQLiteCommand(@"
@@ -604,14 +605,16 @@ namespace QuateFen.Windows
                     cmd4.Parameters.AddWithValue("@time", DateTime.Now);
                     cmd4.Parameters.AddWithValue("@success", success ? 1 : 0);
                     cmd4.ExecuteNonQuery();
+                    tx.Commit();
 
                     // تحديث إحصائيات الكلمات المفتاحية
                     UpdateKeywordStats(originalMessage);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // تجاهل بصمت
+                // تسجيل الخطأ
+                QuateFen.Helper.ErrorLog.Write(ex, "DatabaseHelper.SaveReply");
             }
         }
 
