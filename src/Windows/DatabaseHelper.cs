@@ -44,6 +44,7 @@ namespace QuateFen.Windows
             }
             catch (Exception ex)
             {
+                QuateFen.Helper.ErrorLog.Write(ex, "DatabaseHelper");
             }
         }
 
@@ -196,6 +197,16 @@ namespace QuateFen.Windows
                 conn.Open();
                 using (var transaction = conn.BeginTransaction())
                 {
+                    // إعادة الأرقام التي ستُحذف من الطابور الرئيسي إلى pending في طابور الحملة
+                    string resetSql = @"
+                UPDATE WhatsAppCampaignQueue SET Status = 'pending'
+                WHERE CampaignId = @id AND Status = 'processing'
+                AND PhoneNumber IN (SELECT PhoneNumber FROM MessageQueue WHERE CampaignId = @id AND Status = 'pending')";
+                    using (var cmd = new SQLiteCommand(resetSql, conn, transaction))
+                    {
+                        cmd.Parameters.AddWithValue("@id", campaignId);
+                        cmd.ExecuteNonQuery();
+                    }
                     // حذف الرسائل المعلقة لهذه الحملة من الطابور الرئيسي
                     string deleteSql = @"
                 DELETE FROM MessageQueue 
