@@ -33,11 +33,10 @@ namespace QuateFen.Windows.Expenses
             }
 
 
-            // Opening amount comes from the highest-ID shift, while the movements come from
-            // My.CurrentShift.
-            var currentShift = My.Entities.Shifts.OrderByDescending(i => i.ID).FirstOrDefault();
+            // Opening amount and movements both come from My.CurrentShift.
+            var currentShift = My.CurrentShift;
 
-            // With no shift at all the balance box is left empty, so it parses to 0 on save.
+            // With no current shift the balance box is left empty, so it parses to 0 on save.
             if (currentShift == null) return;
 
             decimal fixedPart = currentShift.StartRasedCashDrawer;
@@ -219,6 +218,12 @@ namespace QuateFen.Windows.Expenses
             _ = decimal.TryParse(ExpenseAmount.Text, out decimal dbMasarafy);
 
             /************************************************************/
+            if (My.CurrentShift == null)
+            {
+                MessageBox.Show(Loc.T("Msg.Shift.ShiftNotFound"), Loc.T("Msg.Common.ErrorTitle"),
+                   MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
             var now = DateTime.Now;
             Expense newNewEx = new Expense()
             {
