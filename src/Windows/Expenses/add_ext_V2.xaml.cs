@@ -406,10 +406,11 @@ namespace QuateFen.Windows.Expenses
             // The period is applied to locally tracked expenses only, and it replaces dataE.
             dataE = My.Entities.Expenses.Local.Where(x => x.Time >= fromDay && x.Time < afterToDay).ToList();
 
-            // This view gets no Filter, and MyExpensesCollection still points at the earlier list.
-            // The text filter therefore does not narrow period results, although the totals follow
-            // the period.
-            Expenss.ItemsSource = CollectionViewSource.GetDefaultView(dataE);
+            // The new view gets the text filter too, so it also narrows period results, and the
+            // totals follow the period.
+            this.MyExpensesCollection = CollectionViewSource.GetDefaultView(dataE);
+            this.MyExpensesCollection.Filter = Expenses_Filter;
+            Expenss.ItemsSource = MyExpensesCollection;
             LoadData(dataE);
 
         }
