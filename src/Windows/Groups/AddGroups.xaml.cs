@@ -67,8 +67,8 @@ namespace QuateFen.Windows.Groups
         /// <summary>
         /// Passes every group while the filter text is empty and passes groups with no name.
         /// Otherwise it matches on name followed by ID, so "Pizza" with ID 12 is tested as
-        /// "Pizza12". The filter text is trimmed and lower-cased, but the name is not, so a
-        /// capitalised name never matches typed capitals.
+        /// "Pizza12". The filter text is trimmed and lower-cased, and so is the name, so the
+        /// match ignores case.
         /// </summary>
         public bool Groups_Filter(object obj)
         {
@@ -76,7 +76,7 @@ namespace QuateFen.Windows.Groups
             return d != null
                        && (string.IsNullOrEmpty(GroupsFilterString)
                            || d.Type_Group == null
-                           || string.Format("{0}{1}", d.Type_Group, d.ID).Contains(GroupsFilterString.Trim().ToLower()));
+                           || string.Format("{0}{1}", d.Type_Group, d.ID).ToLower().Contains(GroupsFilterString.Trim().ToLower()));
         }
 
         /// <summary>
