@@ -171,10 +171,11 @@ namespace QuateFen.Windows.Items
         private void AddNewProduct_Click(object sender, RoutedEventArgs e)
         {
             // In edit mode the same button saves the edited product instead of adding a new one.
-            // SaveUpdateing's result is ignored, so the form resets even when parsing failed.
+            // If SaveUpdateing fails to parse, edit mode stays active and the form is kept.
             if (updateProduct != null)
             {
-                SaveUpdateing(updateProduct);
+                if (!SaveUpdateing(updateProduct))
+                    return;
                 updateProduct = null;
                 Tabs.SelectedIndex = 1;
                 ClearItems();
