@@ -230,16 +230,15 @@ namespace QuateFen.Windows.Items {
             Products.ItemsSource = MyProductsCollection;
             UpdateCalculations();
 
-            // Each row is converted with Convert.ToInt32, which rounds to the nearest even integer
-            // before adding. For example, totals of 2.5 and 3.5 add up as 2 + 4 = 6.
-            int sum = 0;
-            int sumRep = 0;
+            // Totals and quantities are added as decimals, so fractional amounts are kept.
+            decimal sum = 0;
+            decimal sumRep = 0;
             // Only the filtered rows in Products.Items are counted, so the totals follow the
             // current filter text at the time of the search.
             for (int i = 0; i < Products.Items.Count; i++) {
                 Product_Log row = (Product_Log)Products.Items[i];
-                sum += Convert.ToInt32(row.Total);
-                sumRep += Convert.ToInt32(row.QTY);
+                sum += Convert.ToDecimal(row.Total);
+                sumRep += Convert.ToDecimal(row.QTY);
             }
             txt_Total.Text = sum.ToString();
             txt_Total_Qty.Text = sumRep.ToString();
