@@ -12,9 +12,9 @@ namespace QuateFen.Windows.Items
         public EditPriceP(decimal amount = 1)
         {
             InitializeComponent();
-            // Invariant culture writes a dot decimal separator, while TryParse on save reads with
+            // Current culture writes the decimal separator, matching TryParse on save, which reads with
             // the current culture.
-            AmountTxt.Text = amount.ToString(CultureInfo.InvariantCulture);
+            AmountTxt.Text = amount.ToString(CultureInfo.CurrentCulture);
             AmountTxt.Focus();
             AmountTxt.SelectAll();
         }
