@@ -244,16 +244,15 @@ namespace QuateFen.Windows.Items
 
                 UpdateCalculations();
 
-                int sumtotal = 0;
-                int sumqty = 0;
+                decimal sumtotal = 0;
+                decimal sumqty = 0;
                 // Items holds only the rows that pass Products_Filter, so these totals follow the
                 // current barcode filter, unlike the unfiltered sums set in the constructor.
                 for (int c = 0; c < Products.Items.Count; c++)
                 {
-                    // Convert.ToInt32 rounds each value to the nearest even integer before adding,
-                    // so fractional amounts are lost and a sum past int range throws.
-                    sumtotal += Convert.ToInt32((Products.Items[c] as Product_Log).Total);
-                    sumqty += Convert.ToInt32((Products.Items[c] as Product_Log).QTY);
+                    // Each value is added as a decimal, so fractional amounts are kept.
+                    sumtotal += Convert.ToDecimal((Products.Items[c] as Product_Log).Total);
+                    sumqty += Convert.ToDecimal((Products.Items[c] as Product_Log).QTY);
                 }
 
                 txt_Total.Text = sumtotal.ToString();
@@ -286,12 +285,12 @@ namespace QuateFen.Windows.Items
 
                 UpdateCalculations();
 
-                int sumtotal = 0;
-                int sumqty = 0;
+                decimal sumtotal = 0;
+                decimal sumqty = 0;
                 for (int c = 0; c < Products.Items.Count; c++)
                 {
-                    sumtotal += Convert.ToInt32((Products.Items[c] as Product_Log).Total);
-                    sumqty += Convert.ToInt32((Products.Items[c] as Product_Log).QTY);
+                    sumtotal += Convert.ToDecimal((Products.Items[c] as Product_Log).Total);
+                    sumqty += Convert.ToDecimal((Products.Items[c] as Product_Log).QTY);
                 }
 
                 txt_Total.Text = sumtotal.ToString();
