@@ -76,7 +76,7 @@ namespace QuateFen.Windows.Items
                 product.Barcode == null || string.Format("{0} {1} {2}",
                     product.Barcode.ToString(),
                     product.Name,
-                    product.ID.ToString()).Contains(ProductsFilterString.Trim().ToLower());
+                    product.ID.ToString()).ToLower().Contains(ProductsFilterString.Trim().ToLower());
         }
 
         private void ShowCartWindow()
