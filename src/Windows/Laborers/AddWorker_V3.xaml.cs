@@ -124,6 +124,7 @@ public partial class AddWorker_V3 : Window
         }
 
         insertAcc();
+        if (txt_nameGro.Text != "") return;
         Usernames.ItemsSource = My.Entities.Accountants.Local.OrderByDescending(i => i.LastLogin).Where(x => x.TypeU != "تم حذف المستخدم");
 
         MessageBox.Show(Loc.T("Msg.AddWorker_V3.Added"));
@@ -254,7 +255,7 @@ public partial class AddWorker_V3 : Window
                 return;
             }
 
-            var LastSHift = My.Entities.Shifts.OrderByDescending(i => i.ID).FirstOrDefault();
+            var LastSHift = My.CurrentShift ?? My.Entities.Shifts.OrderByDescending(i => i.ID).FirstOrDefault();
 
             if (LastSHift == null)
                 return;
