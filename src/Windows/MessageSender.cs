@@ -61,7 +61,7 @@ namespace QuateFen.Windows
                     string url = $"send?phone={cleanNumber}";
                     // Reloading the chat URL when it is already open would drop the half-typed
                     // state, so navigation happens only on a different chat.
-                    if (!_driver.Url.Contains(url))
+                    if (!(_driver.Url.EndsWith(url) || _driver.Url.Contains(url + "&")))
                     {
                         _driver.Navigate().GoToUrl($"https://web.whatsapp.com/send?phone={cleanNumber}");
                         await Task.Delay(2000);
