@@ -124,6 +124,7 @@ namespace QuateFen.Windows.Onboarding
             // on.
             if (step == 4) // Summary → apply
             {
+                if (!ValidatePassword()) { StepTabs.SelectedIndex = 2; return; }
                 if (ApplyAll())
                 { WizardCompleted = true; Close(); }
                 return;
