@@ -169,50 +169,6 @@ namespace QuateFen.Windows
                 _ = MessageBox.Show(Loc.T("Msg.Tables.EnterValidTableCount"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
-            int active_D = 0;
-            if (com_Active_D.SelectedIndex == 0)
-            {
-                active_D = 0;
-            }
-            else
-            {
-                active_D = 1;
-            }
-            //***************Add values**********// 
-            var R_Calc = My.Entities.Configs.FirstOrDefault();
-            // Convert.To* throws on empty or non-numeric text and uses the current culture. Short
-            // counts also throw when above 32767.
-            R_Calc.ServiceDelivery = Convert.ToDecimal(ServiceDelivery.Text);
-            R_Calc.Active_Delivery = active_D;
-            R_Calc.Count_AddWating_Bill = Convert.ToInt16(txt_Count_R_AddWating_T.Text);
-            R_Calc.Count_AddWating_Delivery_Bill = Convert.ToInt16(txt_Count_R_AddWating_Delievery.Text);
-            R_Calc.Count_PE_Bill = Convert.ToInt16(txt_Count_R_T_Takaway.Text);
-            R_Calc.PointTorvirel = Convert.ToInt16(txt_PointTorvirel.Text);
-            // Persist the chosen screen-size preset by its stable tag.
-            R_Calc.TargetResolution = (com_TargetResolution.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag as string ?? "Auto";
-            // Persist the chosen business type by its stable tag.
-            R_Calc.BusinessType = (com_BusinessType.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag as string ?? "RestaurantCafe";
-            //profile
-            _Profile.Name = TXT_CmpName.Text;
-            _Profile.Address = TXT_CmpAddress.Text;
-            _Profile.Footer = TXT_CmpPhone.Text;
-            _Profile.NameC = txt_LineLogo.Text;
-            // Single currency now; expansions are derived. Any lingering "|"
-            // from earlier builds is stripped defensively.
-            _Profile.Currency = (txt_Currency.Text ?? "").Replace("|", "").Trim();
-            _Profile.Is8CM = CHK_8CM.IsChecked.Value;
-            _Profile.PrinterName = TXT_PrinterName.Text;
-            _Profile.PrinterName8CM = TXT_PrinterName_8CM.Text;
-            // The profile is written here, before the table, service and VAT checks below. If one
-            // of those checks fails, the profile stays saved, while the Config changes are not yet
-            // committed.
-            ProfileManagment.SaveProfile(_Profile);
-            //company
-            R_Calc.CompanyName = TXT_CmpName.Text;
-            R_Calc.CompanyAddress = TXT_CmpAddress.Text;
-
-            // This check runs after the profile save, so a bad table count still leaves the
-            // profile changes saved.
             if (!int.TryParse(Tables.Text, out int tableNum))
             {
                 _ = MessageBox.Show(Loc.T("Msg.Tables.EnterValidTableCount"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -231,6 +187,55 @@ namespace QuateFen.Windows
                 MessageBox.Show(Loc.T("Msg.Settings.EnterValidVat"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
+            // The delivery charge and counts use the current culture; counts above 32767 are refused.
+            if (!decimal.TryParse(ServiceDelivery.Text, out decimal serviceDelivery)
+                || !short.TryParse(txt_Count_R_AddWating_T.Text, out short countAddWating)
+                || !short.TryParse(txt_Count_R_AddWating_Delievery.Text, out short countAddWatingDelivery)
+                || !short.TryParse(txt_Count_R_T_Takaway.Text, out short countPe)
+                || !short.TryParse(txt_PointTorvirel.Text, out short pointTorvirel))
+            {
+                _ = MessageBox.Show(Loc.T("Msg.Settings.EnterValidData"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
+                return;
+            }
+            int active_D = 0;
+            if (com_Active_D.SelectedIndex == 0)
+            {
+                active_D = 0;
+            }
+            else
+            {
+                active_D = 1;
+            }
+            //***************Add values**********// 
+            var R_Calc = My.Entities.Configs.FirstOrDefault();
+            // The delivery charge and counts were parsed and checked above.
+            R_Calc.ServiceDelivery = serviceDelivery;
+            R_Calc.Active_Delivery = active_D;
+            R_Calc.Count_AddWating_Bill = countAddWating;
+            R_Calc.Count_AddWating_Delivery_Bill = countAddWatingDelivery;
+            R_Calc.Count_PE_Bill = countPe;
+            R_Calc.PointTorvirel = pointTorvirel;
+            // Persist the chosen screen-size preset by its stable tag.
+            R_Calc.TargetResolution = (com_TargetResolution.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag as string ?? "Auto";
+            // Persist the chosen business type by its stable tag.
+            R_Calc.BusinessType = (com_BusinessType.SelectedItem as System.Windows.Controls.ComboBoxItem)?.Tag as string ?? "RestaurantCafe";
+            //profile
+            _Profile.Name = TXT_CmpName.Text;
+            _Profile.Address = TXT_CmpAddress.Text;
+            _Profile.Footer = TXT_CmpPhone.Text;
+            _Profile.NameC = txt_LineLogo.Text;
+            // Single currency now; expansions are derived. Any lingering "|"
+            // from earlier builds is stripped defensively.
+            _Profile.Currency = (txt_Currency.Text ?? "").Replace("|", "").Trim();
+            _Profile.Is8CM = CHK_8CM.IsChecked.Value;
+            _Profile.PrinterName = TXT_PrinterName.Text;
+            _Profile.PrinterName8CM = TXT_PrinterName_8CM.Text;
+            // The profile is written here, after all input checks above have passed.
+            ProfileManagment.SaveProfile(_Profile);
+            //company
+            R_Calc.CompanyName = TXT_CmpName.Text;
+            R_Calc.CompanyAddress = TXT_CmpAddress.Text;
+
             // Only this call commits the Config edits made above, because it alone calls
             // SaveChanges.
             _ = SaveTablesNum(tableNum, serviceVal, vatVal);
@@ -271,8 +276,8 @@ namespace QuateFen.Windows
             {
                 return;
             }
-            Service.Text = (c.Service * 100).ToString("0.##");
-            VAT.Text = (c.VAT * 100).ToString("0.##");
+            Service.Text = (c.Service * 100).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
+            VAT.Text = (c.VAT * 100).ToString("0.##", System.Globalization.CultureInfo.InvariantCulture);
         }
         bool SaveTablesNum(int num, decimal servce, decimal vat)
         {
