@@ -308,8 +308,7 @@ namespace QuateFen.Windows.Purchases
             }
             foreach (var i in selectedItems)
             {
-                // The bill's Supplier is read without a null check, unlike in the filter. A bill
-                // without a supplier throws here.
+                // A bill without a supplier is printed with empty supplier fields.
                 var item = i as BillSuplier;
                 // This is the sum of price times amount over the bill's lines. For example, 3 ×
                 // 2.5 + 1 × 4 = 11.5. It is printed as "Total", next to TotalPrice as
@@ -325,16 +324,16 @@ namespace QuateFen.Windows.Purchases
                         new ReportParameter("ImagePath", "file:///"+ profile.ImagePath),
                         new ReportParameter("Cmp_Address", profile.Address),
                         new ReportParameter("Cmp_City", item.TotalPrice.ToString("F1")),
-                        new ReportParameter("Cmp_Phone", item.Supplier.Numper_Phone.ToString()),
+                        new ReportParameter("Cmp_Phone", item.Supplier?.Numper_Phone.ToString() ?? ""),
 
                         new ReportParameter("TaxNum", item.ID.ToString()),
                         new ReportParameter("Date", item.Time.ToString()),
                         new ReportParameter("BarCode", " "),
 
-                        new ReportParameter("To_Name", item.Supplier.Name.ToString()),
+                        new ReportParameter("To_Name", item.Supplier?.Name.ToString() ?? ""),
                         new ReportParameter("To_Address", My.Account.Username.ToString()),
                         new ReportParameter("To_Phone", item.Discount.ToString("F1")),
-                        new ReportParameter("To_Email", item.Supplier.CodeSup.ToString()),
+                        new ReportParameter("To_Email", item.Supplier?.CodeSup.ToString() ?? ""),
                         
                         new ReportParameter("Paid", item.PaidPrice.ToString("F1")),
                         new ReportParameter("Remain", (item.TotalPrice-item.PaidPrice).ToString("F1")),
@@ -397,17 +396,16 @@ namespace QuateFen.Windows.Purchases
         {
             using (MatrixEntities context = new MatrixEntities())
             {
-                // DateTime.Parse throws if either picker's text is empty or not a date in the
-                // current culture.
-                DateTime from = DateTime.Parse(fromDP.Text);
-                DateTime to = DateTime.Parse(toDP.Text);
-                from = from.Date;
-                to = to.Date.AddDays(1).AddTicks(-1);
+                // An empty picker leaves that bound of the search open.
+                DateTime? from = fromDP.SelectedDate;
+                DateTime? to = toDP.SelectedDate;
+                if (from.HasValue) from = from.Value.Date;
+                if (to.HasValue) to = to.Value.Date.AddDays(1).AddTicks(-1);
 
                 // The date range is widened to whole days. "from" starts at midnight, and "to"
                 // ends one tick before the next midnight, so a single day's search covers 00:00:00
                 // through 23:59:59.9999999 and includes bills from that whole day.
-                data = My.Entities.BillSupliers.Where(q => q.Time >= from && q.Time <= to).ToList();
+                data = My.Entities.BillSupliers.Where(q => (!from.HasValue || q.Time >= from.Value) && (!to.HasValue || q.Time <= to.Value)).ToList();
                 // Each search replaces the list and the view, so the filter and ItemsSource are
                 // attached again. Without this, the grid would keep showing the previous view.
                 MyBillsCollection = CollectionViewSource.GetDefaultView(data);
