@@ -1041,7 +1041,10 @@ namespace QuateFen.Windows.Purchases
             {
                 if (MBarcode.IsChecked == true)
                 {
-                    var _scaleResult = new WeightBarcodeInfo(tb.Text);
+                    WeightBarcodeInfo _scaleResult;
+                    try { _scaleResult = new WeightBarcodeInfo(tb.Text); }
+                    catch (FormatException) { return; }
+                    catch (OverflowException) { return; }
                     // The scale code is parsed to an int, so leading zeros are lost. It matches
                     // only products whose stored Barcode string has no leading zeros, such as
                     // "123" and not "00123".
