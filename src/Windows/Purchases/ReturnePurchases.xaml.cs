@@ -165,10 +165,10 @@ namespace QuateFen.Windows.Purchases
                     new ReportParameter("Cmp_Phone", my.Phone),
                     new ReportParameter("TaxNum", CurrentBill.ID.ToString()),
                     new ReportParameter("Date", DateTime.Now.ToString()),
-                    new ReportParameter("To_Name", CurrentBill.Supplier.Name.ToString()),
+                    new ReportParameter("To_Name", CurrentBill.Supplier?.Name.ToString() ?? ""),
                     new ReportParameter("To_Address", My.Account.Username),
                     new ReportParameter("To_Phone", CurrentBill.Discount.ToString("F1")),
-                    new ReportParameter("To_Email", CurrentBill.Supplier.ID.ToString()),
+                    new ReportParameter("To_Email", CurrentBill.Supplier?.ID.ToString() ?? ""),
                     new ReportParameter("ImagePath", "file:///" + my.ImagePath),
                     new ReportParameter("BarCode", "file:///" + System.IO.Directory.GetCurrentDirectory() + "\\" + imageName)
                 };
@@ -218,10 +218,13 @@ namespace QuateFen.Windows.Purchases
                         Issuer = My.Account,
                         Shift = My.CurrentShift,
                         NameStore = My.CurrentShift.Name_Store,
-                        NameX = CurrentBill.Supplier.Name,
-                        XCode = CurrentBill.Supplier.CodeSup,
                         ID_Store = My.Account.ID_Store
                     };
+                    if (CurrentBill.Supplier != null)
+                    {
+                        DaftarRow.NameX = CurrentBill.Supplier.Name;
+                        DaftarRow.XCode = CurrentBill.Supplier.CodeSup;
+                    }
                     My.Entities.DaftarToDays.Add(DaftarRow);
                     _pendingDaftarRows.Add(DaftarRow);
                     // Deferred: the caller commits on success or rolls back
@@ -243,10 +246,13 @@ namespace QuateFen.Windows.Purchases
                         Issuer = My.Account,
                         Shift = My.CurrentShift,
                         NameStore = My.CurrentShift.Name_Store,
-                        NameX = CurrentBill.Supplier.Name,
-                        XCode = CurrentBill.Supplier.CodeSup,
                         ID_Store = My.Account.ID_Store
                     };
+                    if (CurrentBill.Supplier != null)
+                    {
+                        DaftarRow.NameX = CurrentBill.Supplier.Name;
+                        DaftarRow.XCode = CurrentBill.Supplier.CodeSup;
+                    }
                     My.Entities.DaftarToDays.Add(DaftarRow);
                     _pendingDaftarRows.Add(DaftarRow);
                     return;
@@ -509,8 +515,8 @@ namespace QuateFen.Windows.Purchases
                     Issuer = My.Account,
                     Shift = My.CurrentShift,
                     NameStore = My.CurrentShift.Name_Store,
-                    NameX = CurrentBill.Supplier.Name,
-                    XCode = CurrentBill.Supplier.CodeSup,
+                    NameX = CurrentBill.Supplier?.Name,
+                    XCode = CurrentBill.Supplier?.CodeSup,
                     ID_Store = My.Account.ID_Store
                 };
                 My.Entities.DaftarToDays.Add(daftarRow);
