@@ -84,6 +84,7 @@ namespace QuateFen.Windows.Reports
             System.Windows.Documents.TextRange source = new
                 System.Windows.Documents.TextRange(document.ContentStart, document.ContentEnd);
             source.Save(stream, System.Windows.DataFormats.Xaml);
+            stream.Position = 0;
             FlowDocument FlowDoc = new FlowDocument();
             TextRange dest = new TextRange(FlowDoc.ContentStart, FlowDoc.ContentEnd);
             dest.Load(stream, System.Windows.DataFormats.Xaml);
