@@ -14,15 +14,15 @@ namespace QuateFen.Windows.Sales
         public EditPrice(decimal amount = 1)
         {
             InitializeComponent();
-            AmountTxt.Text = amount.ToString(CultureInfo.InvariantCulture);
+            AmountTxt.Text = amount.ToString(CultureInfo.CurrentCulture);
             AmountTxt.Focus();
             AmountTxt.SelectAll();
         }
 
         private void Save(object sender, RoutedEventArgs e)
         {
-            // DialogResult is false on unparsable input; parsing uses the current culture while
-            // the initial text is invariant.
+            // DialogResult is false on unparsable input; parsing uses the current culture, as
+            // does the initial text.
             DialogResult = decimal.TryParse(AmountTxt.Text, out Amount);
             Close();
         }
