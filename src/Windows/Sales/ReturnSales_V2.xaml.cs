@@ -135,7 +135,7 @@ namespace QuateFen.Windows.Sales
             // Commits a cell still in edit so a typed quantity counts before the rows are read.
             try { ReturnItemsDg.CommitEdit(DataGridEditingUnit.Row, true); } catch { }
             // Rows with zero are skipped; an empty list means nothing was entered.
-            var items = Rows.Where(r => r.ReturnQty > 0).ToList();
+            var items = Rows.Where(r => r.ReturnQty != 0).ToList();
             if (items.Count == 0)
             {
                 MessageBox.Show(Loc.T("Msg.Returns.EnterReturnQty"), Loc.T("Data.مرتجع مبيعات"), MessageBoxButton.OK, MessageBoxImage.Warning);
