@@ -146,7 +146,7 @@ namespace QuateFen.Windows.Sales
                     // A fixed amount is turned into a percent of the current total and rounded to
                     // 2 places. For example, 30 off a total of 200 gives 15.00. The result is then
                     // clamped.
-                    CurrentBill.Discount = ClampDiscountPercent(Math.Round((disWin.Amount * 100m) / paid2, 2));
+                    CurrentBill.Discount = ClampDiscountPercent(paid2 == 0 ? 0 : Math.Round((disWin.Amount * 100m) / paid2, 2));
                 }
             }
             // TotalPrice is read again after the discount, so points and payments use the
@@ -322,7 +322,18 @@ namespace QuateFen.Windows.Sales
                 // CurrentBill before the queued print runs.
                 var billSnapshot = CurrentBill;
                 var itemsSnapshot = CurrentBill.BillItems.ToList();
-                // Print after SaveBill returns.
+                // The kitchen ticket prints now, while CurrentBill and the notes still belong to
+                // this bill. Delivery orders get no kitchen ticket here.
+                try
+                {
+                    if (Txt_ID_Table.Text == "0" && billSnapshot.OrderType != OrderTypes.Delivery)
+                        PrintWaitingBillFast(itemsSnapshot);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(Loc.F("Msg.SalesCNewDesV3.SavedButPrintFailed", ex.Message));
+                }
+                // Print the receipt after SaveBill returns.
                 _ = System.Threading.Tasks.Task.Run(() =>
                 {
                     try
@@ -333,11 +344,7 @@ namespace QuateFen.Windows.Sales
                         {
                             try
                             {
-                                // Txt_ID_Table is read when the print runs, not at save time.
-                                // Delivery orders get neither the kitchen ticket nor the receipt
-                                // here.
-                                if (Txt_ID_Table.Text == "0" && billSnapshot.OrderType != OrderTypes.Delivery)
-                                    PrintWaitingBillFast(itemsSnapshot);
+                                // Delivery orders get no receipt here.
                                 if (billSnapshot.OrderType != OrderTypes.Delivery)
                                     PrintBill8C(itemsSnapshot, billSnapshot);
                             }
