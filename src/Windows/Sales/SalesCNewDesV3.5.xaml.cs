@@ -46,7 +46,8 @@ namespace QuateFen.Windows.Sales
 
             // Only entities already loaded into the context are searched, and only the first
             // waiting bill held for the old table is moved to the new number.
-            My.Entities.WaitingBills.Local.FirstOrDefault(x => x.TableID == OldTable).TableID = NewTable;
+            var waitingBill = My.Entities.WaitingBills.Local.FirstOrDefault(x => x.TableID == OldTable);
+            if (waitingBill != null) waitingBill.TableID = NewTable;
             My.Entities.SaveChanges();
 
             // The waiting list is refreshed after the save so it shows the new table number before
@@ -610,9 +611,9 @@ namespace QuateFen.Windows.Sales
             Txt_Total.Text = total.ToString("F2");
             Type = OrderTypes.Delivery;
 
-            // The delivery fee comes from the first Configs row, which must exist here.
+            // The delivery fee comes from the first Configs row, or 0 when there is none.
             var Delivery = My.Entities.Configs.FirstOrDefault();
-            DeliveryPrice.Text = Delivery.ServiceDelivery.ToString();
+            DeliveryPrice.Text = Delivery?.ServiceDelivery.ToString() ?? "0";
         }
 
         private void DeliveryTextChanged(object sender, TextChangedEventArgs e)
