@@ -464,12 +464,12 @@ namespace QuateFen.Windows.Sales.Win_WA
                             // Only the time of day is written, so messages from different days
                             // cannot be told apart in the file.
                             writer.WriteLine($"\"{msg.MessageTime:HH:mm:ss}\"," +
-                                           $"\"{msg.Sender}\"," +
-                                           $"\"{msg.PhoneNumber}\"," +
-                                           $"\"{msg.Message}\"," +
-                                           $"\"{msg.Reply}\"," +
-                                           $"\"{msg.Status}\"," +
-                                           $"\"{msg.ContentType}\"");
+                                           $"\"{CsvField(msg.Sender)}\"," +
+                                           $"\"{CsvField(msg.PhoneNumber)}\"," +
+                                           $"\"{CsvField(msg.Message)}\"," +
+                                           $"\"{CsvField(msg.Reply)}\"," +
+                                           $"\"{CsvField(msg.Status)}\"," +
+                                           $"\"{CsvField(msg.ContentType)}\"");
                         }
                     }
                     LogMessage($"📤 تم تصدير {_allMessages.Count} رسالة");
@@ -479,6 +479,11 @@ namespace QuateFen.Windows.Sales.Win_WA
             {
                 LogMessage($"❌ خطأ في التصدير: {ex.Message}");
             }
+        }
+
+        private static string CsvField(object value)
+        {
+            return (value?.ToString() ?? "").Replace("\"", "\"\"");
         }
 
         // ==================== الصفحات والبحث ====================
