@@ -157,6 +157,7 @@ namespace QuateFen.Windows
 
         private void AddUser(object sender, System.Windows.RoutedEventArgs e)
         {
+            if (!PermissionGate.Require(PermissionGate.Fields.Perm_AddUser, this, null)) return;
             DateTime.TryParse(date_salary.Text, out DateTime Dt);
             decimal.TryParse(txt_salary.Text, out decimal salas);
 
@@ -267,8 +268,8 @@ namespace QuateFen.Windows
 
         private void Button_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            var Dt = date_Sal123ary.DisplayDate;
-            var Date22 = date_Sal123ary.DisplayDate;
+            var Dt = date_Sal123ary.SelectedDate ?? date_Sal123ary.DisplayDate;
+            var Date22 = date_Sal123ary.SelectedDate ?? date_Sal123ary.DisplayDate;
 
             if (DateTime.Now <= Dt)
             {
