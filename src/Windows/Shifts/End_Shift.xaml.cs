@@ -68,18 +68,18 @@ namespace QuateFen.Windows.Shifts
         }
 
         /// <summary>
-        /// Undoes a failed shift close: the new entries are marked unchanged
+        /// Undoes a failed shift close: the new entries are detached
         /// and the shift is reloaded from the database.
         /// </summary>
         private static void RollbackFailedShiftClose(RasedE rasedE, DaftarToDay daftartoday, Shift closingShift)
         {
             if (rasedE != null)
             {
-                My.Entities.Entry(rasedE).State = System.Data.Entity.EntityState.Unchanged;
+                My.Entities.Entry(rasedE).State = System.Data.Entity.EntityState.Detached;
             }
             if (daftartoday != null)
             {
-                My.Entities.Entry(daftartoday).State = System.Data.Entity.EntityState.Unchanged;
+                My.Entities.Entry(daftartoday).State = System.Data.Entity.EntityState.Detached;
             }
             if (closingShift != null)
             {
