@@ -91,6 +91,11 @@ namespace QuateFen.Windows.Shifts
 
         private async void Btn_LoadData_Click(object sender, RoutedEventArgs e)
         {
+            if (!TXT_From.SelectedDate.HasValue || !TXT_To.SelectedDate.HasValue)
+            {
+                return;
+            }
+
             using (QuateFen.Model.MatrixEntities MatrixE = new QuateFen.Model.MatrixEntities())
             {
                 DateTime date1 = DateTime.Parse(TXT_From.Text);
