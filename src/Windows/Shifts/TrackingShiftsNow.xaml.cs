@@ -213,7 +213,7 @@ namespace QuateFen.Windows.Shifts
 
             txt_SumTotalSales.Text = totalSales.ToString("F2");
             txt_SumTotalRecallSales.Text = totalRecallSales.ToString("F2");
-            txt_SumTotalPu.Text = totalPaidPuToDay.ToString("F2");
+            txt_SumTotalPu.Text = totalPu.ToString("F2");
             txt_sumTotalRecallPu.Text = totalRecallPu.ToString("F2");
             txt_SumTotalExp.Text = totalExpenses.ToString("F2");
             txt_SumTotalCashDrawerConvertToRasedE.Content = totalExp.ToString("F2");
@@ -464,8 +464,8 @@ namespace QuateFen.Windows.Shifts
 
             // The transfer may not exceed the drawer balance shown on screen, so this check relies
             // on LoadData having filled txt_SumTotalCashDrawerNow first; if that box is empty or
-            // unparsable, rasedNow stays 0 and every positive amount is refused.
-            if (amount > rasedNow)
+            // unparsable, rasedNow stays 0 and every positive transfer is refused.
+            if (Type_SandCashDr.SelectedIndex == 0 && amount > rasedNow)
             {
                 MessageBox.Show(Loc.T("Msg.TrackingShiftsNow.AmountExceedsDrawer"), Loc.T("Msg.Common.ImportantWarning"), MessageBoxButton.OK, MessageBoxImage.Error);
                 return;
