@@ -28,10 +28,11 @@ namespace QuateFen.Windows
             new Regex(@"\d{10,13}", RegexOptions.Compiled);
 
         // Quantity prefix: "2x pizza", "1 صابلاك", or postfix "pizza x2".
-        // [^\d×xX] forces the leading char to be a letter/space/punct so digit-only
-        // lines (e.g. "4.0" alone) can never be captured as a parsed item.
+        // [^\d×xX] forces the leading char to be a letter/space/punct, and (?![.\-]\d) keeps
+        // the rest of a number ("4.0", "010-1234") from becoming the name, so digit-only
+        // lines can never be captured as a parsed item.
         private static readonly Regex ItemLine =
-            new Regex(@"^\s*(?:(?<qty1>\d+(?:\.\d+)?)\s*(?:[xX×]\s*)?(?<name1>[^\d×xX].*?)\s*$|(?<name2>.+?)\s*[xX×]\s*(?<qty2>\d+(?:\.\d+)?)\s*$)",
+            new Regex(@"^\s*(?:(?<qty1>\d+(?:\.\d+)?)\s*(?:[xX×]\s*)?(?<name1>(?![.\-]\d)[^\d×xX].*?)\s*$|(?<name2>.+?)\s*[xX×]\s*(?<qty2>\d+(?:\.\d+)?)\s*$)",
                       RegexOptions.Compiled);
 
         private readonly IEnumerable<QuateFen.Model.TheMenu> _menus;
