@@ -296,7 +296,7 @@ namespace QuateFen.Windows
                 }
 
                 // Sources are ranked: an explicit data-phone attribute is 100, selectable profile
-                // text is 10, and any page text is 1.
+                // text is 10, and any page text outside the chat list is 1.
                 var candidates = new List<(string phone, int priority)>();
 
                 foreach (var el in _driver.FindElements(
@@ -328,7 +328,7 @@ namespace QuateFen.Windows
                 if (candidates.Count == 0)
                 {
                     foreach (var el in _driver.FindElements(
-                        By.XPath("//*[text()]")))
+                        By.XPath("//*[text()][not(ancestor-or-self::div[@id='side' or @id='pane-side'] or .//div[@id='side' or @id='pane-side'])]")))
                     {
                         try
                         {
@@ -614,7 +614,7 @@ namespace QuateFen.Windows
         }
 
         private long GetScrollTop(IJavaScriptExecutor js, IWebElement el)
-        { try { return (long)(js.ExecuteScript("return arguments[0].scrollTop;", el) ?? 0L); } catch { return 0L; } }
+        { try { return Convert.ToInt64(js.ExecuteScript("return arguments[0].scrollTop;", el) ?? 0L); } catch { return 0L; } }
 
         private void SetScrollTop(IJavaScriptExecutor js, IWebElement el, long pos)
         { try { js.ExecuteScript($"arguments[0].scrollTop = {pos};", el); } catch (Exception) { } }
