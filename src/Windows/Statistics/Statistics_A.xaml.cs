@@ -44,7 +44,7 @@ namespace QuateFen.Windows.Statistics
 
             var oldDate = DateTime.Now.AddDays(-30);
             List<Store_Product_Connector> q = (from z in My.Entities.Stores_Products.Local
-                                               where z.Store.ID != 7 && (z.Product.DateAdd.DayOfYear <= oldDate.DayOfYear && oldDate.DayOfYear > z.Product.DateAdd.DayOfYear)
+                                               where z.Store.ID != 7 && z.Product.DateAdd.Date < oldDate.Date
                                                select z).ToList();
             // Store ID 7 is left out of both stock counts. The out-of-stock count takes only rows
             // whose Amount is exactly zero, so negative stock is not counted.
