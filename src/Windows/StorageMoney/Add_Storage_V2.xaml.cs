@@ -57,7 +57,7 @@ namespace QuateFen.Windows.StorageMoney
         {
             // An unparsable amount leaves numberVal at 0 and a zero entry would be saved; the save
             // handler checks the amount before this runs.
-            decimal.TryParse(txt_Amount.Text, out var numberVal);
+            var numberVal = ParseAmount(txt_Amount.Text);
             var RasedEObj = new RasedE()
             {
                 Amount = -numberVal,
@@ -80,6 +80,13 @@ namespace QuateFen.Windows.StorageMoney
 
         }
 
+        private static decimal ParseAmount(string text)
+        {
+            if (!decimal.TryParse(text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out var value))
+                decimal.TryParse(text, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out value);
+            return value;
+        }
+
         void clearitems()
         {
             txt_Amount.Text = "";
@@ -98,7 +105,7 @@ namespace QuateFen.Windows.StorageMoney
                 MessageBox.Show(Loc.T("Msg.Add_Storage_V2.SelectVoucherType"));
                 return;
             }
-            decimal.TryParse(txt_Amount.Text, out var numberVal);
+            var numberVal = ParseAmount(txt_Amount.Text);
             var AddRasedToCashDreObj = new AddRasedToCashDrawe()
             {
                 Amount = numberVal,
@@ -130,7 +137,7 @@ namespace QuateFen.Windows.StorageMoney
                 MessageBox.Show(Loc.T("Msg.Add_Storage_V2.SelectRecipientEmployee"));
                 return;
             }
-            decimal.TryParse(txt_Amount.Text, out var numberVal);
+            var numberVal = ParseAmount(txt_Amount.Text);
             var timeval = DateTime.Now;
             var DaftarToDayObj = new DaftarToDay()
             {
@@ -285,6 +292,11 @@ namespace QuateFen.Windows.StorageMoney
                 Tr7elRasedE();
                 AddToCashDrawe();
                 insertDaftarToDat();
+            }
+            if ((Type_Sand.SelectedIndex == 0 || Type_Sand.SelectedIndex == 1) && (!decimal.TryParse(txt_Amount.Text, out var balanceAmount) || balanceAmount <= 0))
+            {
+                MessageBox.Show(Loc.T("Msg.Safe.AmountMustBePositive"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
             }
             if (Type_Sand.SelectedIndex == 1)
             {
