@@ -803,7 +803,7 @@ namespace QuateFen.Windows.Stores1
         private void Ch_QTYM_Checked(object sender, RoutedEventArgs e)
         {
 
-            if (Ch_QTYK.IsChecked == true)
+            if (Ch_QTYK.IsChecked == true && Ch_QTYM.IsChecked != true)
             {
                 Ch_QTYM.IsChecked = false;
                 ProductAmount.IsEnabled = false;
@@ -861,8 +861,8 @@ namespace QuateFen.Windows.Stores1
             ProductAmount.Text = result.ToString();
         }
         /// <summary>
-        /// With piece entry selected, the amount is recomputed from the piece count times the pack
-        /// quantity. Each TextChanged handler writes the other box, and the check on the entry mode
+        /// With piece entry selected, the amount is recomputed from the piece count divided by the
+        /// pack quantity. Each TextChanged handler writes the other box, and the check on the entry mode
         /// is what keeps them from bouncing back and forth.
         /// </summary>
         private void ProductQtyK_TextChanged(object sender, TextChangedEventArgs e)
@@ -878,7 +878,7 @@ namespace QuateFen.Windows.Stores1
                 ProductAmount.IsEnabled = false;
                 decimal.TryParse(ProductQtyK.Text, out decimal qtyk);
                 decimal.TryParse(ProductQtyInPackage.Text, out decimal qtyinpack);
-                decimal result = qtyk * qtyinpack;
+                decimal result = qtyinpack == 0 ? 0 : qtyk / qtyinpack;
                 ProductAmount.Text = result.ToString("F2");
             }
 
