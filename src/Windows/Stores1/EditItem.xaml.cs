@@ -39,6 +39,7 @@ namespace QuateFen.Windows.Stores1
             ProductPrice.Text = storeProduct.Product.Price.ToString();
             PriceCash.Text = storeProduct.Product.PriceCash.ToString();
 
+            ProductQtyInPackage.Text = storeProduct.Product.qtyinqty.ToString();
             // The invariant culture and "0.#####" keep the amount short, so 3 shows as "3" and 2.5
             // as "2.5", with up to five decimals.
             ProductAmount.Text = storeProduct.Amount.ToString("0.#####", System.Globalization.CultureInfo.InvariantCulture);
@@ -49,7 +50,6 @@ namespace QuateFen.Windows.Stores1
             Marka.IsEditable = false;
             this.Suppliers.Text = storeProduct.Supplier.Name;
             this.Suppliers.IsEditable = false;
-            ProductQtyInPackage.Text = storeProduct.Product.qtyinqty.ToString();
             com_we7da.Text = storeProduct.Product.Type_QTY;
             com_we7da.IsEditable = false;
         }
@@ -95,9 +95,9 @@ namespace QuateFen.Windows.Stores1
             // Demandlimit goes to qtyinqty.
             decimal Total, Total2, Total3, Total4;
             int Vlimit, Demandlimit;
-            // The parse short-circuits, so the first bad field stops the checks. Decimals use the
-            // current culture here.
-            if (!decimal.TryParse(ProductAmount.Text, out Total ) || !decimal.TryParse(ProductPrice.Text, out Total2) || !decimal.TryParse(PriceCash.Text, out Total3) ||
+            // The parse short-circuits, so the first bad field stops the checks. The amount is read
+            // in the invariant culture it is shown in; other decimals use the current culture here.
+            if (!decimal.TryParse(ProductAmount.Text, NumberStyles.Number, CultureInfo.InvariantCulture, out Total ) || !decimal.TryParse(ProductPrice.Text, out Total2) || !decimal.TryParse(PriceCash.Text, out Total3) ||
               !decimal.TryParse( ProductCost.Text, out Total4) ||
               !int.TryParse(txt_Limted_Qty.Text, out Vlimit) || !int.TryParse(ProductQtyInPackage.Text, out Demandlimit))
             {
@@ -211,7 +211,7 @@ namespace QuateFen.Windows.Stores1
 
         /// <summary>
         /// Builds a log row from the product as it is at the moment of the call and adds it to the
-        /// context without saving. Marka is taken from the combo box text, not from the product.
+        /// context without saving. Marka is taken from the product, like the other fields.
         /// Barcode holds the product ID as text.
         /// </summary>
         private Product_Log AddToProductLog(Store_Product_Connector storeLog, string des)
@@ -225,7 +225,7 @@ namespace QuateFen.Windows.Stores1
                 Issuer_Username = My.Account != null ? My.Account.Username : null,
                 Shift = My.CurrentShift,
                 DateAdd = DateTime.Now,
-                Marka = Marka.Text,
+                Marka = item.Marka,
                 Price = item.Price,
                 PriceCash = item.PriceCash,
                 QTY = item.Amount,
@@ -347,7 +347,7 @@ namespace QuateFen.Windows.Stores1
 
         private void Ch_QTYM_Checked(object sender, RoutedEventArgs e)
         {
-            if (Ch_QTYK.IsChecked == true)
+            if (Ch_QTYK.IsChecked == true && Ch_QTYM.IsChecked != true)
             {
                 Ch_QTYM.IsChecked = false;
                 ProductAmount.IsEnabled = false;
