@@ -200,7 +200,7 @@ namespace QuateFen.Windows.Stores1
                 My.Entities.Product_Log.Add(new Product_Log
                 {
                     Barcode = pro.ID.ToString(), DateAdd = DateTime.Now,
-                    Marka = Marka.Text, Price = pro.Price, PriceCash = pro.Price,
+                    Marka = pro.Marka, Price = pro.Price, PriceCash = pro.Price,
                     QTY = 0, SanedType = des
                 });
             }
