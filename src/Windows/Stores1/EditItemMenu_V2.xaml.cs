@@ -529,8 +529,9 @@ namespace QuateFen.Windows.Stores1
 
             Directory.CreateDirectory(folderPath);
 
-            // The file keeps the original file name, and FileMode.Create overwrites an existing
-            // file of that name. The content is always PNG-encoded, whatever the extension says.
+            // The file keeps the original file name behind a unique prefix given when the picture
+            // is chosen, and FileMode.Create overwrites an existing file of that name. The
+            // content is always PNG-encoded, whatever the extension says.
             string fileName = Path.Combine(folderPath, filename);
 
             using (FileStream fileStream = new FileStream(fileName, FileMode.Create))
@@ -758,8 +759,8 @@ namespace QuateFen.Windows.Stores1
                 // The uncropped bitmap is what gets saved. The circular crop is only for the
                 // preview.
                 image = bitmap;
-                filename = Path.GetFileName(filePath);
-                ImageFileName.Text = filename;
+                filename = Guid.NewGuid().ToString("N") + "_" + Path.GetFileName(filePath);
+                ImageFileName.Text = Path.GetFileName(filePath);
                 RemoveImageBtn.IsEnabled = true;
             }
             catch (Exception ex)
