@@ -241,6 +241,7 @@ namespace QuateFen.Windows.Stores1
             }
             My.Entities.Stores.Add(addGroup);
             My.Entities.SaveChanges();
+            MyStoresCollection.Refresh();
             MessageBox.Show(Loc.T("Msg.AddStores.StoreAdded"));
         }
 
