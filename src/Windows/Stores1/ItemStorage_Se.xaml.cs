@@ -59,6 +59,7 @@ namespace QuateFen.Windows.Stores1
             // fills the totals.
             StoresDG.SelectedIndex = 0;
             _BillSaleLog.ItemsSource = MyItemsCollection;
+            UpdateCalculations();
             com_Store.ItemsSource = MyStoresCollection;
             com_Store.DisplayMemberPath = "Name";
             // This preselects the seventh store in the list; if the list has fewer stores, the
@@ -488,6 +489,7 @@ namespace QuateFen.Windows.Stores1
                     // Refresh runs the filter again; the item now belongs to another store, so it
                     // drops out of the current store's list.
                     MyItemsCollection.Refresh();
+                    UpdateCalculations();
                 }
             }
         }
