@@ -180,8 +180,8 @@ namespace QuateFen.Windows.Stuff
             }
             if (workerRecord.Type_Salary == "اسبوعي")
             {
-                workerRecord.DateSallary = workerRecord.DateSallary.AddDays(6);
-                workerRecord.DateAdd = workerRecord.DateAdd.AddDays(6);
+                workerRecord.DateSallary = workerRecord.DateSallary.AddDays(7);
+                workerRecord.DateAdd = workerRecord.DateAdd.AddDays(7);
             }
             if (workerRecord.Type_Salary == "يومي")
             {
