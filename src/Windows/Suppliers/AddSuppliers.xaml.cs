@@ -147,8 +147,8 @@ namespace QuateFen.Windows.Suppliers
 
                     }
 
-                    // The context is saved after each bill. A failure partway through leaves the
-                    // earlier payments already committed.
+                    // The context is saved after each bill inside the caller's transaction. A failure
+                    // partway through is rolled back by the caller.
                     if (rest != 0)
                     {
 
@@ -183,7 +183,10 @@ namespace QuateFen.Windows.Suppliers
                         MessageBox.Show(Loc.T("Msg.Suppliers.AmountExceedsDebt"), Loc.T("Msg.Suppliers.Title"), MessageBoxButton.OK, MessageBoxImage.Error);
                         return;
                     }
-                    MakePayment(amount, c);
+                    var paymentsBefore = My.Entities.PaymentSupliers.Local.ToList();
+                    var tx = My.Entities.Database.BeginTransaction();
+                    try { MakePayment(amount, c); }
+                    catch { tx.Rollback(); tx.Dispose(); throw; }
 
 
                     // The wallet value from before the change is kept so it can be restored if the
@@ -210,10 +213,14 @@ namespace QuateFen.Windows.Suppliers
 
 
                     My.Entities.DaftarToDays.Add(MyDb);
-                    // On failure the in-memory wallet and ledger entry are rolled back. Bill
-                    // payments already saved inside MakePayment are not undone.
+                    // On failure the in-memory wallet and ledger entry are rolled back, and the
+                    // bill payments saved inside MakePayment are rolled back with the transaction.
                     if (!SafeSaveExtensions.TrySaveChangesWithMessageBox(My.Entities, "تسديد دفعة للمورد"))
                     {
+                        tx.Rollback();
+                        tx.Dispose();
+                        foreach (var p in My.Entities.PaymentSupliers.Local.Except(paymentsBefore).ToList())
+                            My.Entities.Entry(p).State = System.Data.Entity.EntityState.Detached;
                         c.CurrentWallet = wBefor;
                         // Detaching can throw if the entry is in an unexpected state. The entry is
                         // removed from Local afterwards either way.
@@ -222,6 +229,8 @@ namespace QuateFen.Windows.Suppliers
                         MyDebtorsCollection.Refresh();
                         return;
                     }
+                    tx.Commit();
+                    tx.Dispose();
                     My.Entities.Suppliers.Load();
                     MyDebtorsCollection.Refresh();
 
