@@ -405,6 +405,7 @@ public partial class CollectPaymentSup : Page
 			string cellValue = Methods.GetCellValue(_Debtors, index, num);
 			if (My.Entities.Suppliers.Local.Any((QuateFen.Model.Supplier x) => x.Name == cellValue))
 			{
+				e.Cancel = true;
 				System.Windows.MessageBox.Show(Loc.T("Msg.AddSuppliers.NameExists"));
 				_Debtors.ItemsSource = null;
 				_Debtors.ItemsSource = MyDebtorsCollection;
@@ -416,6 +417,7 @@ public partial class CollectPaymentSup : Page
 			string cellValue2 = Methods.GetCellValue(_Debtors, e.Row.GetIndex(), e.Column.DisplayIndex);
 			if (My.Entities.Suppliers.Local.Any((QuateFen.Model.Supplier x) => x.CodeSup == cellValue2))
 			{
+				e.Cancel = true;
 				System.Windows.MessageBox.Show(Loc.T("Msg.A_Sup.CodeExists"));
 				_Debtors.ItemsSource = null;
 				_Debtors.ItemsSource = MyDebtorsCollection;
@@ -558,8 +560,10 @@ public partial class CollectPaymentSup : Page
 		}
 		supplier.Deleted = true;
 		My.Entities.SaveChanges();
-		// The grid is bound to a new filtered query rather than MyDebtorsCollection, so the search
-		// filter no longer applies until the page is rebuilt.
-		_Debtors.ItemsSource = My.Entities.Suppliers.Local.Where((QuateFen.Model.Supplier i) => !i.Deleted);
+		// The grid is bound to a new view of the non-deleted suppliers, with the search filter
+		// applied again.
+		MyDebtorsCollection = CollectionViewSource.GetDefaultView(My.Entities.Suppliers.Local.Where((QuateFen.Model.Supplier i) => !i.Deleted));
+		MyDebtorsCollection.Filter = Debtors_Filter;
+		_Debtors.ItemsSource = MyDebtorsCollection;
 	}
 }
