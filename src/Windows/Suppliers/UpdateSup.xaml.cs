@@ -67,6 +67,8 @@ namespace QuateFen.Windows.Suppliers
 
             // The ledger entry is replaced only when the opening balance changes; name or phone
             // edits alone add no entry.
+            DaftarToDay previousInitialWallet = null;
+            DaftarToDay c = null;
             if (newInitialWallet != Sup.InitialWallet)
             {
                 // Shifts the current wallet by the difference so movements since opening are kept.
@@ -75,14 +77,14 @@ namespace QuateFen.Windows.Suppliers
                 Sup.InitialWallet = newInitialWallet;
                 // Only the first matching opening entry for this code is removed before the new
                 // one is added.
-                var previousInitialWallet = My.Entities.DaftarToDays.FirstOrDefault(i => i.XCode == Sup.CodeSup && i.Type_Sand == "رصيد أول المده");
+                previousInitialWallet = My.Entities.DaftarToDays.FirstOrDefault(i => i.XCode == Sup.CodeSup && i.Type_Sand == "رصيد أول المده");
                 if (previousInitialWallet != null)
                 {
                     My.Entities.DaftarToDays.Remove(previousInitialWallet);
                 }
                 // The entry is stored unsigned, like the add windows, with the direction in
                 // Description.
-                DaftarToDay c = new DaftarToDay()
+                c = new DaftarToDay()
                 {
                     Bill_ID = My.CurrentShift.SoldBills.Count + 1,
                     Type_Sand = "رصيد أول المده",
@@ -105,8 +107,17 @@ namespace QuateFen.Windows.Suppliers
             // ✅ الحفظ + التحقق من نجاحه قبل رسالة النجاح وإغلاق النافذة
             if (!QuateFen.Helper.SafeSaveExtensions.TrySaveChangesWithMessageBox(My.Entities, "تعديل بيانات المورد"))
             {
-                // On a failed save the supplier is reloaded so the window and context don't keep
-                // unsaved values; any reload error is swallowed so the window stays open.
+                // On a failed save the queued ledger changes are undone and the supplier is reloaded
+                // so the window and context don't keep unsaved values; any reload error is swallowed
+                // so the window stays open.
+                if (c != null)
+                {
+                    try { My.Entities.DaftarToDays.Remove(c); } catch { }
+                }
+                if (previousInitialWallet != null)
+                {
+                    try { My.Entities.Entry(previousInitialWallet).Reload(); } catch { }
+                }
                 try { My.Entities.Entry(Sup).Reload(); } catch { }
                 return;
             }
