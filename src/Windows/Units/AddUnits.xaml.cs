@@ -35,13 +35,22 @@ namespace QuateFen.Windows.Units
 
         protected override void OnClosed(EventArgs e)
         {
-            // Only modified entries are rolled back to their original values. Added or deleted
-            // entries keep their state in the shared context.
+            // Modified entries are rolled back to their original values. Added units are
+            // detached and deleted units are restored; other screens' added or deleted entries
+            // keep their state in the shared context.
             foreach (var entity in My.Entities.ChangeTracker.Entries().Where(x => x.State != EntityState.Unchanged).ToList())
             {
                 if (entity.State == EntityState.Modified)
                 {
                     entity.CurrentValues.SetValues(entity.OriginalValues);
+                    entity.State = EntityState.Unchanged;
+                }
+                else if (entity.State == EntityState.Added && entity.Entity is Unit)
+                {
+                    entity.State = EntityState.Detached;
+                }
+                else if (entity.State == EntityState.Deleted && entity.Entity is Unit)
+                {
                     entity.State = EntityState.Unchanged;
                 }
             }
