@@ -64,7 +64,8 @@ namespace QuateFen.Windows.WhatsApp
             SelectComboByTag(StrategyCombo, ((int)_working.Strategy).ToString());
 
             // Model
-            ModelCombo.Text = _working.Model ?? "";
+            if (!string.IsNullOrEmpty(_working.Model))
+                ModelCombo.Text = _working.Model;
 
             // API Key
             ApiKeyBox.Password = _working.ApiKey ?? "";
