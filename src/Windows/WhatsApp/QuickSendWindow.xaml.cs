@@ -23,6 +23,7 @@ namespace QuateFen.Windows.WhatsApp
             // Failures from the screen override are swallowed so the window still opens.
             try { App.ApplyScreenOverride(this); } catch { }
             Loaded += (s, e) => RefreshActiveSessionLabel();
+            Closed += (s, e) => { try { _cts?.Cancel(); } catch { } };
         }
 
         private void RefreshActiveSessionLabel()
