@@ -18,9 +18,8 @@ namespace QuateFen.Windows
             InitializeComponent();
             if (desc != "")
                 EditQuantityTextBlock.Text = desc;
-            // Invariant culture always gives a dot separator, but Save parses with the current
-            // culture, so the two may read the number differently.
-            AmountTxt.Text = amount.ToString(System.Globalization.CultureInfo.InvariantCulture);
+            // Current culture matches the parse in Save, so the number reads back the same.
+            AmountTxt.Text = amount.ToString(System.Globalization.CultureInfo.CurrentCulture);
             AmountTxt.Focus();
             AmountTxt.SelectAll();
         }
