@@ -19,6 +19,7 @@ namespace QuateFen.Windows
         private DatabaseHelper _dbHelper;
         private DispatcherTimer _autoRefreshTimer;
         private string _connectionString;
+        private bool _isShowingLoadError;
 
         public QueueWindow(DatabaseHelper dbHelper)
         {
@@ -106,7 +107,17 @@ namespace QuateFen.Windows
             }
             catch (Exception ex)
             {
-                MessageBox.Show(Loc.F("Msg.QueueWindow.LoadFailed", ex.Message));
+                if (_isShowingLoadError)
+                    return;
+                _isShowingLoadError = true;
+                try
+                {
+                    MessageBox.Show(Loc.F("Msg.QueueWindow.LoadFailed", ex.Message));
+                }
+                finally
+                {
+                    _isShowingLoadError = false;
+                }
             }
         }
 
