@@ -72,7 +72,7 @@ namespace QuateFen.Windows
                     overTransfers.AppendLine(Loc.F("Msg.TransferInventory.QtyMustBePositive", n));
                 else if (source == null)
                     overTransfers.AppendLine(Loc.F("Msg.TransferInventory.NotInSourceStore", n));
-                else if (t.Amount > source.Amount)
+                else if (dg.Where(r => r != null && r.Product == t.Product).Sum(r => r.Amount) > source.Amount)
                     overTransfers.AppendLine(Loc.F("Msg.TransferInventory.RequestedOverAvailable", n, t.Amount.ToString("0.##"), source.Amount.ToString("0.##")));
             }
             if (overTransfers.Length > 0)
@@ -89,6 +89,7 @@ namespace QuateFen.Windows
                     MessageBox.Show(Loc.T("Msg.TransferInventory.SelectItem"));
                     return;
                 }
+                if (item.Product == null) continue;
 
                 // Relies on the validation pass having found a source row for every product, so
                 // columnStore is not expected to be null here.
