@@ -79,10 +79,10 @@ namespace QuateFen.Model
         }
 
         /// <summary>
-        /// Setting it raises no notification itself, so IsCashBill and IsPostpayBill refresh only
-        /// when BillType is announced from elsewhere.
+        /// Setting it raises a notification, so IsCashBill and IsPostpayBill refresh with it.
         /// </summary>
-        public BillTypes BillType { get; set; }
+        private BillTypes m_BillType;
+        public BillTypes BillType { get => m_BillType; set => SetWithNotif(ref m_BillType, value); }
 
         public bool IsCashBill => BillType == BillTypes.Cash;
 
