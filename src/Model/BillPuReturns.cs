@@ -19,10 +19,10 @@ namespace QuateFen.Model
         [Key]
         public int ID { get => m_ID; set => SetWithNotif(ref m_ID, value); }
         /// <summary>
-        /// Plain auto-property with no SetWithNotif, so the relations keyed on BillType fire only
-        /// if NotifyBase is told of the change some other way.
+        /// Set through SetWithNotif, so the relations keyed on BillType fire with it.
         /// </summary>
-        public BillTypesPuReturns BillType { get; set; }
+        private BillTypesPuReturns m_BillType;
+        public BillTypesPuReturns BillType { get => m_BillType; set => SetWithNotif(ref m_BillType, value); }
         public bool IsCashBill
         {
             get
