@@ -127,10 +127,11 @@ namespace QuateFen.Model
         }
 
         /// <summary>
-        /// Plain auto-property: assigning it raises no notification, so the IsCashBill,
-        /// IsInstallmentBill and IsPostpayBill relations registered above never fire from it.
+        /// Assigning it raises a notification, so the IsCashBill, IsInstallmentBill and
+        /// IsPostpayBill relations registered above fire from it.
         /// </summary>
-        public BillTypesPrice BillType { get; set; }
+        private BillTypesPrice m_BillType;
+        public BillTypesPrice BillType { get => m_BillType; set => SetWithNotif(ref m_BillType, value); }
 
         public bool IsCashBill => BillType == BillTypesPrice.Cash;
         public bool IsInstallmentBill => BillType == BillTypesPrice.Installment;
