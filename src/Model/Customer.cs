@@ -35,7 +35,8 @@ namespace QuateFen.Model
                 nameof(IsCustomerNeutral),
                 nameof(DoesCustomerOweStore),
                 nameof(DoesStoreOweCustomer),
-                nameof(ToStore)
+                nameof(ToStore),
+                nameof(CurrentWalletRep)
             );
         }
 
