@@ -44,7 +44,7 @@ namespace QuateFen.Model
 
         private void NotifyBase_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (RelatedProps.TryGetValue(e.PropertyName, out var l))
+            if (e.PropertyName != null && RelatedProps.TryGetValue(e.PropertyName, out var l))
             {
                 foreach (var item in l)
                 {
@@ -52,7 +52,7 @@ namespace QuateFen.Model
                 }
             }
             // Only one action per property; a removed action is stored as null and skipped here.
-            if (RelatedActions.TryGetValue(e.PropertyName, out var a) && a != null)
+            if (e.PropertyName != null && RelatedActions.TryGetValue(e.PropertyName, out var a) && a != null)
                 a();
         }
 
