@@ -42,6 +42,11 @@ namespace QuateFen.Tests
                 Assert.Empty(PrinterRouting.ResolveForBillItem(new BillItem { SubGroup = "لا يوجد" }));
             }
 
+            // Once its last printer is unbound, the group no longer routes to it.
+            PrinterRouting.Unbind(bound, "Grill");
+            PrinterRouting.Unbind(bound, "Fryer");
+            Assert.Equal(new[] { "Own" }, PrinterRouting.ResolveForBillItem(new BillItem { SelectedConnectorGroup = bound, Printer = "Own" }));
+
             // The strict flag only decides whether the misroute warning may stop printing; it is
             // kept in a file, so a new session (an empty cache) reads it back.
             PrinterRoutingStrictSelector.Set(true);
