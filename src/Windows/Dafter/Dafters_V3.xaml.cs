@@ -89,9 +89,9 @@ namespace QuateFen.Windows.Dafter
             // affects which rows are listed.
             data2 = data.Where(q => q.Time.Date >= from && q.Time.Date <= to).ToList();
             MyBills.ItemsSource = CollectionViewSource.GetDefaultView(data2);
-            // The totals query below uses its own time window. For a From date of 5 March, the
-            // else branch starts that window at 00:01:59.100 on 5 March.
-            if (from == to)
+            // The totals query below uses its own time window: a single-day range covers that
+            // whole day; other ranges shift both bounds.
+            if (from.Date == to.Date)
             {
                 to = from.AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(100);
             }
@@ -154,9 +154,9 @@ namespace QuateFen.Windows.Dafter
                 var query = entities.DaftarToDays.Where(q => q.Time >= from && q.Time <= to);
 
                 // Casting to decimal? makes SumAsync return null instead of throwing when no row
-                // matches in EF6. The ?? 0 then shows 0.00. The sales total here sums Paid, not
-                // Amount.
-                decimal totalSales = await query.Where(x => x.Type_Sand == "فاتورة مبيعات").SumAsync(x => (decimal?)x.Paid) ?? 0;
+                // matches in EF6. The ?? 0 then shows 0.00. The sales total sums Amount, as
+                // LoadData does.
+                decimal totalSales = await query.Where(x => x.Type_Sand == "فاتورة مبيعات").SumAsync(x => (decimal?)x.Amount) ?? 0;
                 txt_TotalSales.Text = totalSales.ToString("F2");
 
                 decimal vodCash = await query.Where(x => x.Type_Sand == "تكاليف خدمة").SumAsync(x => (decimal?)x.Amount) ?? 0;
@@ -184,7 +184,7 @@ namespace QuateFen.Windows.Dafter
                 // Read for completeness; this value is not displayed or subtracted anywhere below.
                 decimal returnPayment = await query.Where(x => x.Type_Sand == "صرف مرتجع مبيعات").SumAsync(x => (decimal?)x.Amount) ?? 0;
 
-                // Unlike LoadData, net sales here is paid sales minus sales-return amounts.
+                // As in LoadData, net sales is invoice amounts minus sales-return amounts.
                 decimal netSales = totalSales - returnSales;
                 txt_Total_S_Sales.Text = netSales.ToString("F2");
 
@@ -729,7 +729,18 @@ namespace QuateFen.Windows.Dafter
         {
             if (MyBills.SelectedItem is DaftarToDay row)
             {
-                if (row.Type_Sand == "تحصيل دفعة من عميل" || row.Type_Sand == "تسديد دفعة للمورد")
+                if (row.Type_Sand == "تسديد دفعة للمورد")
+                {
+                    // Supplier payment rows find their supplier by XCode matched to CodeSup. No
+                    // receipt is printed when no supplier has that code.
+                    Supplier sup = My.Entities.Suppliers.FirstOrDefault(q => q.CodeSup == row.XCode);
+                    if (sup == null)
+                    {
+                        return;
+                    }
+                    printPayment(row, sup.CurrentWallet, sup.CurrentWalletRep);
+                }
+                else if (row.Type_Sand == "تحصيل دفعة من عميل")
                 {
                     // Payment rows find their customer by XCode matched to CodeCust. No receipt is
                     // printed when no customer has that code.
@@ -738,7 +749,7 @@ namespace QuateFen.Windows.Dafter
                     {
                         return;
                     }
-                    printCustomerPayment(row, cust);
+                    printPayment(row, cust.CurrentWallet, cust.CurrentWalletRep);
                 }
                 else if (row.Type_Sand == "فاتورة مبيعات")
                 {
@@ -784,17 +795,17 @@ namespace QuateFen.Windows.Dafter
                         new ReportParameter("TaxNum", docM.ID.ToString()),
                         new ReportParameter("Date", docM.Time.ToString()),
                         new ReportParameter("BarCode", " "),
-                        new ReportParameter("To_Name", docM.Customer.Name.ToString()),
+                        new ReportParameter("To_Name", docM.Customer?.Name.ToString() ?? ""),
                         new ReportParameter("To_Address", My.Account.Username.ToString()),
                         new ReportParameter("To_Phone", docM.Discount.ToString("F1")),
-                        new ReportParameter("To_Email", docM.Customer.CodeCust.ToString()),
+                        new ReportParameter("To_Email", docM.Customer?.CodeCust.ToString() ?? ""),
                         new ReportParameter("Paid", docM.PaidPrice.ToString("F1")),
                         new ReportParameter("Remain", OldTotal.ToString("F1")),
                         new ReportParameter("TotalAfterDis", docM.TotalPrice.ToString("F1")),
                         new ReportParameter("Total", total.ToString("F1")),
                         new ReportParameter("Footer", profile.Footer),
-                        new ReportParameter("OldTotal", (docM.Customer.CurrentWallet + OldTotal).ToString("F1")),
-                        new ReportParameter("RasedNow", docM.Customer.CurrentWalletRep)
+                        new ReportParameter("OldTotal", ((docM.Customer?.CurrentWallet ?? 0) + OldTotal).ToString("F1")),
+                        new ReportParameter("RasedNow", docM.Customer?.CurrentWalletRep ?? "")
             };
             new RDCLDirectPrint((CHK_A4.IsChecked ?? false) ? "BillsA4.rdlc" : "Bills8Cm.rdlc", "DataSet1", docM.BillItems, reportParameters).Print();
         }
@@ -841,7 +852,7 @@ namespace QuateFen.Windows.Dafter
             new RDCLDirectPrint((CHK_A4.IsChecked ?? false) ? "BillsA4.rdlc" : "Bills8Cm.rdlc", "DataSet1", docM.BillItemSupliers, reportParameters).Print();
         }
 
-        private void printCustomerPayment(DaftarToDay daftar, Customer cust)
+        private void printPayment(DaftarToDay daftar, decimal wallet, string walletRep)
         {
             Model.Helper.Profile profile = ProfileManagment.Load_My();
             if (profile == null)
@@ -857,9 +868,9 @@ namespace QuateFen.Windows.Dafter
                         new ReportParameter("To_Name", daftar.NameX),
                         new ReportParameter("To_Address", ""),
                         new ReportParameter("To_Phone", ""),
-                        new ReportParameter("Code", (cust.CurrentWallet -daftar.Paid).ToString("F2")),
+                        new ReportParameter("Code", (wallet -daftar.Paid).ToString("F2")),
                         new ReportParameter("Paid", daftar.Paid.ToString()),
-                        new ReportParameter("Cmp_City", cust.CurrentWalletRep)
+                        new ReportParameter("Cmp_City", walletRep)
             };
             // The receipt layout reads only parameters, so an empty Bill list is passed for the
             // "Sales" dataset.
@@ -897,13 +908,13 @@ namespace QuateFen.Windows.Dafter
                     System.Windows.MessageBox.Show(Loc.T("Msg.Reports.SelectValidDates"));
                     return;
                 }
-                // The window is widened by one day on each side. For example, 5 to 7 March covers
-                // 4 March 00:00 through 8 March 00:00 inclusive.
-                DateTime fromDate = TXT_From.SelectedDate.Value.AddDays(-1.0);
-                DateTime toDate = TXT_To.SelectedDate.Value.AddDays(1.0);
+                // The window covers whole days. For example, 5 to 7 March covers 5 March 00:00 up
+                // to but not including 8 March 00:00.
+                DateTime fromDate = TXT_From.SelectedDate.Value.Date;
+                DateTime toDate = TXT_To.SelectedDate.Value.Date.AddDays(1.0);
                 // Lines with no owning bill are skipped. Bills of any type reachable through
                 // OwnerBill are counted.
-                IEnumerable<BillItem> filteredBillItemsSAle = allBillItems.Where((BillItem z) => z.OwnerBill != null && z.OwnerBill.Time >= fromDate && z.OwnerBill.Time <= toDate);
+                IEnumerable<BillItem> filteredBillItemsSAle = allBillItems.Where((BillItem z) => z.OwnerBill != null && z.OwnerBill.Time >= fromDate && z.OwnerBill.Time < toDate);
                 if (filteredBillItemsSAle.Count() == 0)
                 {
                     return;
