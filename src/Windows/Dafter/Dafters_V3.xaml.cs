@@ -222,6 +222,10 @@ namespace QuateFen.Windows.Dafter
                 System.Windows.MessageBox.Show(Loc.T("Msg.Reports.SelectCustomer"), Loc.T("Cust.Plural"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
             }
+            if (!TXT_From.SelectedDate.HasValue || !TXT_To.SelectedDate.HasValue)
+            {
+                return;
+            }
             using (MatrixEntities entity = new MatrixEntities())
             {
                 DbSet<DaftarToDay> daftarToDays = entity.DaftarToDays;

@@ -77,14 +77,13 @@ namespace QuateFen.Windows.Notifications
         public bool Products_Filter(object obj)
         {
             Store_Product_Connector product = obj as Store_Product_Connector;
-            // Rows whose product has a null Name always pass. The search text is trimmed and
-            // lower-cased, but the joined name, barcode and ID text is compared as is, so the
-            // match is case-sensitive against stored values.
+            // Rows whose product has a null Name always pass. The search text and the joined
+            // name, barcode and ID text are both lower-cased, so the match ignores case.
             if (product != null)
                 return string.IsNullOrEmpty(ProductsFilterString) || product.Product.Name == null ||
                         string.Format("{0} {1} {2}", product.Product.Name,
                                                      product.Product.Barcode,
-                                                     product.Product.ID).Contains(ProductsFilterString.Trim().ToLower());
+                                                     product.Product.ID).ToLower().Contains(ProductsFilterString.Trim().ToLower());
             return false;
         }
         private void AddNewProduct_Click(object sender, RoutedEventArgs e)
