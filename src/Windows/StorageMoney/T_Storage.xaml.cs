@@ -122,7 +122,8 @@ namespace QuateFen.Windows.StorageMoney
                 return;
             }
 
-            // An unparseable amount leaves Amount at zero and the movement is still recorded.
+            // An unparseable amount would leave Amount at zero; the save handler refuses amounts
+            // that are not positive before this runs.
             decimal.TryParse(txt_Amount.Text, out var Amount);
             var e = new RasedE
             {
@@ -332,6 +333,11 @@ namespace QuateFen.Windows.StorageMoney
         {
 
 
+            if (Type_Sand.SelectedIndex >= 0 && (!decimal.TryParse(txt_Amount.Text, out var balanceAmount) || balanceAmount <= 0))
+            {
+                MessageBox.Show(QuateFen.Helper.Loc.T("Msg.Safe.AmountMustBePositive"), QuateFen.Helper.Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Warning);
+                return;
+            }
             if (Type_Sand.SelectedIndex == 2)
             {
                 if (txt_Convert_To_User.SelectedItem == null)
