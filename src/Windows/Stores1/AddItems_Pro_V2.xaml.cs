@@ -280,7 +280,7 @@ namespace QuateFen.Windows.Stores1
 
         private void Ch_QTYM_Checked(object sender, RoutedEventArgs e)
         {
-            if (Ch_QTYK.IsChecked ?? false)
+            if ((Ch_QTYK.IsChecked ?? false) && !(Ch_QTYM.IsChecked ?? false))
 
             {
                 Ch_QTYM.IsChecked = false;
