@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
+using QuateFen.WhatsApp.Models;
 using QuateFen.Windows;
 using Xunit;
 
@@ -42,6 +43,32 @@ namespace QuateFen.Tests
             Assert.Equal(id, found.Id);
             Assert.Equal("الكنافة متوفرة اليوم", found.TextContent);
             Assert.Null(db.FindReplyByKeyword("   "));
+        }
+
+        /// <summary>Pausing a running campaign and resuming it queues its unsent numbers again.</summary>
+        [SqliteFact]
+        public void APausedCampaign_ResumesWithItsUnsentNumbers()
+        {
+            var db = new DatabaseHelper();
+            db.CreateCampaign(new WhatsAppCampaign { Name = "عرض الإيقاف", Message = "خصم اليوم", CreatedAt = DateTime.Now, Status = "Ready" },
+                new List<string> { "201000000001", "201000000002" });
+            int id = db.GetAllCampaigns().Find(c => c.Name == "عرض الإيقاف").Id;
+
+            db.ToggleCampaignStatus(id);
+            db.ToggleCampaignStatus(id);
+            Assert.Equal("Paused", db.GetCampaign(id).Status);
+            db.ToggleCampaignStatus(id);
+
+            Assert.Equal("Running", db.GetCampaign(id).Status);
+            using (var conn = new SQLiteConnection("Data Source=" + BotDb + ";Version=3;"))
+            {
+                conn.Open();
+                using (var cmd = new SQLiteCommand("SELECT COUNT(*) FROM MessageQueue WHERE CampaignId = @id AND Status = 'pending'", conn))
+                {
+                    cmd.Parameters.AddWithValue("@id", id);
+                    Assert.Equal(2L, (long)cmd.ExecuteScalar());
+                }
+            }
         }
     }
 }
