@@ -97,6 +97,8 @@ namespace QuateFen.Tests
             Assert.Equal(3m, order.Items[1].Quantity);
             Assert.Null(order.Items[1].MenuId);
             Assert.Equal(65, order.ParserConfidence);
+            // A price with decimals or a phone number with separators is not an item.
+            Assert.Single(parser.TryParse("عاوز اطلب:\n٢ برجر دبل\n45.50\n010-1234-5678", "chat-3", "محمد").Items);
 
             Assert.Null(parser.TryParse("صباح الخير، هل المطعم بيفتح يوم الجمعة؟", "chat-2", "زبون"));
             Assert.Null(parser.TryParse("عاوز اعرف مواعيد الفتح", "chat-2", "زبون"));
