@@ -800,7 +800,7 @@ namespace QuateFen.Windows.Dafter
         }
         private void Btn_PrintData_Click(object sender, RoutedEventArgs e)
         {
-            if (TxTxT.Text == "" || TxTxTTO.Text == "")
+            if (Txt_FromDate.Text == "" || Txt_ToDate.Text == "")
             {
                 MessageBox.Show(Loc.T("Msg.Reports.PrintSelectValidPeriodAlert"), Loc.T("Ledger.Main.WindowTitle"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -816,8 +816,8 @@ namespace QuateFen.Windows.Dafter
                 ReportParameter[] ps = new ReportParameter[18]{
 
                       new ReportParameter("Name"," ") ,
-                      new ReportParameter("DateFrom",TxTxT.Text),
-                      new ReportParameter("DateTo",TxTxTTO.Text),
+                      new ReportParameter("DateFrom",Txt_FromDate.Text),
+                      new ReportParameter("DateTo",Txt_ToDate.Text),
 
                       new ReportParameter("ToDate",TXT_To.Text),
                       new ReportParameter("ToDate",TXT_To.Text),
@@ -961,7 +961,7 @@ namespace QuateFen.Windows.Dafter
         {
             // The read-only text boxes mirror the picked dates. The print and filter buttons check
             // them for empty text to decide whether a period was chosen.
-            TxTxT.Text = TXT_From.Value.Date.ToShortDateString();
+            Txt_FromDate.Text = TXT_From.Value.Date.ToShortDateString();
             lb_from.Content = TXT_From.Value.Date.ToShortDateString();
 
         }
@@ -977,7 +977,7 @@ namespace QuateFen.Windows.Dafter
 
         private void TXT_To_ValueChanged(object sender, EventArgs e)
         {
-            TxTxTTO.Text = TXT_To.Value.Date.ToShortDateString();
+            Txt_ToDate.Text = TXT_To.Value.Date.ToShortDateString();
         }
 
         /// <summary>
@@ -1105,34 +1105,34 @@ namespace QuateFen.Windows.Dafter
             System.Windows.Forms.MessageBox.Show("Done");
         }
 
-        private void Dt_Frooooom_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
+        private void Dt_From_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             // The message shows only when both pickers are empty. Otherwise the From date is
             // copied to TXT_From.
-            if (Dt_Frooooom.Text == "" && Dt_Toooooooooooo.Text == "")
+            if (Dt_From.Text == "" && Dt_To.Text == "")
             {
                 MessageBox.Show("M1");
                 return;
             }
             // Nothing is copied while the From picker holds no date.
-            if (Dt_Frooooom.SelectedDate == null)
+            if (Dt_From.SelectedDate == null)
                 return;
-            TXT_From.Value = Dt_Frooooom.SelectedDate.Value;
-            TxTxT.Text = Dt_Frooooom.Text;
-            lb_from.Content = Dt_Frooooom.Text;
+            TXT_From.Value = Dt_From.SelectedDate.Value;
+            Txt_FromDate.Text = Dt_From.Text;
+            lb_from.Content = Dt_From.Text;
 
 
         }
 
-        private void Dt_Toooooooooooo_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
+        private void Dt_To_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
             // Nothing is copied while the To picker holds no date.
-            if (Dt_Toooooooooooo.SelectedDate == null)
+            if (Dt_To.SelectedDate == null)
                 return;
             // The end date gets 23 hours added so that the inclusive time comparisons in
             // LoadDaftarRangeRows reach late in that day.
-            TXT_To.Value = Dt_Toooooooooooo.SelectedDate.Value.AddHours(23);
-            TxTxTTO.Text = Dt_Toooooooooooo.Text;
+            TXT_To.Value = Dt_To.SelectedDate.Value.AddHours(23);
+            Txt_ToDate.Text = Dt_To.Text;
         }
 
         private void Button_Click_2(object sender, RoutedEventArgs e)
@@ -1198,8 +1198,8 @@ namespace QuateFen.Windows.Dafter
 
 
             st_T.Visibility = Visibility.Visible;
-            lb_from.Content = TxTxT.Text;
-            lb_to.Content = TxTxTTO.Text;
+            lb_from.Content = Txt_FromDate.Text;
+            lb_to.Content = Txt_ToDate.Text;
 
 
 
@@ -1742,7 +1742,7 @@ namespace QuateFen.Windows.Dafter
 
             // Total is the line sum before any discount. TotalAfterDis and Remain come from the
             // bill's stored totals.
-            decimal Totalll = bill.BillItems.Sum(q => q.Price * q.Amount);
+            decimal itemsTotal = bill.BillItems.Sum(q => q.Price * q.Amount);
 
             decimal remain = bill.TotalPrice - bill.PaidPrice;
             ReportParameter[] ps = new ReportParameter[]
@@ -1764,7 +1764,7 @@ namespace QuateFen.Windows.Dafter
                 new ReportParameter("Paid",bill.PaidPrice.ToString("F1")),
                 new ReportParameter("Remain",remain.ToString("F1")),
                 new ReportParameter("TotalAfterDis",bill.TotalPrice.ToString("F1")),
-                new ReportParameter("Total",Totalll.ToString("F1")),
+                new ReportParameter("Total",itemsTotal.ToString("F1")),
                 new ReportParameter("Footer",Profile.Footer),
                   new ReportParameter("OldTotal",((bill.Customer?.CurrentWallet ?? 0) + remain).ToString("F1")),
                  new ReportParameter("RasedNow",bill.Customer?.CurrentWalletRep ?? ""),
@@ -1789,7 +1789,7 @@ namespace QuateFen.Windows.Dafter
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                 return;
             }
-            decimal Totalll = bill.BillItemSupliers.Sum(q => q.Price * q.Amount);
+            decimal itemsTotal = bill.BillItemSupliers.Sum(q => q.Price * q.Amount);
             decimal remain = bill.TotalPrice - bill.PaidPrice;
             ReportParameter[] ps = new ReportParameter[]
             {
@@ -1810,7 +1810,7 @@ namespace QuateFen.Windows.Dafter
                            new ReportParameter("Paid",bill.PaidPrice.ToString("F1")),
                     new ReportParameter("Remain",remain.ToString("F1")),
                            new ReportParameter("TotalAfterDis",bill.TotalPrice.ToString("F1")),
-                    new ReportParameter("Total",Totalll.ToString("F1")),
+                    new ReportParameter("Total",itemsTotal.ToString("F1")),
                     new ReportParameter("Footer",Profile.Footer),
                     new ReportParameter("OldTotal",(bill.Supplier.CurrentWallet + remain).ToString("F1")),
                  new ReportParameter("RasedNow",bill.Supplier.CurrentWalletRep),
@@ -2047,7 +2047,7 @@ namespace QuateFen.Windows.Dafter
             ItemsDg.Visibility = Visibility.Visible;
 
             // TextBox.Text is an empty string rather than null when nothing is picked.
-            if (TxTxTTO.Text == null || TxTxT.Text == null)
+            if (Txt_ToDate.Text == null || Txt_FromDate.Text == null)
             {
                 MessageBox.Show(Loc.T("Msg.Reports.SelectDate"));
                 return;
@@ -2079,7 +2079,7 @@ namespace QuateFen.Windows.Dafter
 
             dg2_Copy1.Visibility = Visibility.Hidden;
             dg2_Copy2.Visibility = Visibility.Hidden;
-            if (TxTxTTO.Text == "" || TxTxT.Text == "")
+            if (Txt_ToDate.Text == "" || Txt_FromDate.Text == "")
             {
                 MessageBox.Show(Loc.T("Msg.Reports.SelectValidPeriod"), Loc.T("Ledger.Main.WindowTitle"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -2105,7 +2105,7 @@ namespace QuateFen.Windows.Dafter
 
             dg2_Copy1.Visibility = Visibility.Hidden;
             dg2_Copy2.Visibility = Visibility.Hidden;
-            if (TxTxTTO.Text == "" || TxTxT.Text == "")
+            if (Txt_ToDate.Text == "" || Txt_FromDate.Text == "")
             {
                 MessageBox.Show(Loc.T("Msg.Reports.SelectValidPeriod"), Loc.T("Ledger.Main.WindowTitle"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -2128,7 +2128,7 @@ namespace QuateFen.Windows.Dafter
 
             dg2_Copy1.Visibility = Visibility.Hidden;
             dg2_Copy2.Visibility = Visibility.Hidden;
-            if (TxTxTTO.Text == "" || TxTxT.Text == "")
+            if (Txt_ToDate.Text == "" || Txt_FromDate.Text == "")
             {
                 MessageBox.Show(Loc.T("Msg.Reports.SelectValidPeriod"), Loc.T("Ledger.Main.WindowTitle"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -2152,7 +2152,7 @@ namespace QuateFen.Windows.Dafter
 
             dg2_Copy1.Visibility = Visibility.Hidden;
             dg2_Copy2.Visibility = Visibility.Hidden;
-            if (TxTxTTO.Text == "" || TxTxT.Text == "")
+            if (Txt_ToDate.Text == "" || Txt_FromDate.Text == "")
             {
                 MessageBox.Show(Loc.T("Msg.Reports.SelectValidPeriod"), Loc.T("Ledger.Main.WindowTitle"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -2176,7 +2176,7 @@ namespace QuateFen.Windows.Dafter
 
             dg2_Copy1.Visibility = Visibility.Hidden;
             dg2_Copy2.Visibility = Visibility.Hidden;
-            if (TxTxTTO.Text == "" || TxTxT.Text == "")
+            if (Txt_ToDate.Text == "" || Txt_FromDate.Text == "")
             {
                 MessageBox.Show(Loc.T("Msg.Reports.SelectValidPeriod"), Loc.T("Ledger.Main.WindowTitle"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;

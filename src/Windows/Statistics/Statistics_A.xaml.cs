@@ -327,12 +327,12 @@ namespace QuateFen.Windows.Statistics
         private void TXT_From_ValueChanged(object sender, EventArgs e)
         {
             // The shown dates are what displayAllData checks to confirm a custom range was chosen.
-            TxTxT.Text = TXT_From.Value.Date.ToShortDateString();
+            Txt_FromDate.Text = TXT_From.Value.Date.ToShortDateString();
         }
 
         private void TXT_To_ValueChanged(object sender, EventArgs e)
         {
-            TxTxTTO.Text = TXT_To.Value.Date.ToShortDateString();
+            Txt_ToDate.Text = TXT_To.Value.Date.ToShortDateString();
         }
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
@@ -737,7 +737,7 @@ namespace QuateFen.Windows.Statistics
         /// </summary>
         void displayAllData(object sender, RoutedEventArgs e)
         {
-            if (TxTxTTO.Text == "" || TxTxT.Text == "")
+            if (Txt_ToDate.Text == "" || Txt_FromDate.Text == "")
             {
                 MessageBox.Show(QuateFen.Helper.Loc.T("Msg.Reports.SelectValidPeriod"), QuateFen.Helper.Loc.T("Ledger.Main.WindowTitle"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;

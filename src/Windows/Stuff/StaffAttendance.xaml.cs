@@ -276,7 +276,7 @@ namespace QuateFen.Windows.Stuff
         }
         private void TXT_From_ValueChanged(object sender, EventArgs e)
         {
-            TxTxT.Text = TXT_From.Value.Date.ToShortDateString();
+            Txt_FromDate.Text = TXT_From.Value.Date.ToShortDateString();
         }
     }
 }

@@ -269,7 +269,7 @@ namespace QuateFen.Windows.Stuff
         {
            
                 // Mirrors the picker's date into the read-only box; the time part is dropped.
-                TxTxT.Text = TXT_From.Value.Date.ToShortDateString();
+                Txt_FromDate.Text = TXT_From.Value.Date.ToShortDateString();
         }
     }
 }
