@@ -25,13 +25,13 @@ namespace QuateFen.Windows
             // Without a settings row yet, the company fields fill a new one that Save adds.
             DataContext = My.Config ?? new Config();
 
-            date_Sal123ary.SelectedDate = DateTime.Now;
+            date_SalaryDue.SelectedDate = DateTime.Now;
             Usernames.ItemsSource  = My.Entities.Accountants.Local.OrderByDescending(i => i.LastLogin);
             Usernames.DisplayMemberPath = "Username";
-            Username123s.ItemsSource  = My.Entities.Accountants.Local.OrderByDescending(i => i.LastLogin);
-            Username123s.DisplayMemberPath = "Username";
-            User2name123s.ItemsSource  = My.Entities.Accountants.Local.OrderByDescending(i => i.LastLogin);
-            User2name123s.DisplayMemberPath = "Username";
+            VoucherUsernames.ItemsSource  = My.Entities.Accountants.Local.OrderByDescending(i => i.LastLogin);
+            VoucherUsernames.DisplayMemberPath = "Username";
+            SalaryUsernames.ItemsSource  = My.Entities.Accountants.Local.OrderByDescending(i => i.LastLogin);
+            SalaryUsernames.DisplayMemberPath = "Username";
             Usernames2.ItemsSource  = My.Entities.Accountants.Local.OrderByDescending(i => i.LastLogin);
             Usernames2.DisplayMemberPath = "Username";
             MarkaViewers.ItemsSource    = My.Entities.Accountants.GroupBy(x => x.Username).Select(x => x.Key).ToList();
@@ -252,7 +252,7 @@ namespace QuateFen.Windows
         /// </summary>
         private void AddSandSarf()
         {
-            decimal.TryParse(txt_Salary123.Text, out decimal winnings);
+            decimal.TryParse(txt_VoucherAmount.Text, out decimal winnings);
             var item = new Expense
             {
                 Description = "سند صرف",
@@ -268,15 +268,14 @@ namespace QuateFen.Windows
 
         private void Button_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            var Dt = date_Sal123ary.SelectedDate ?? date_Sal123ary.DisplayDate;
-            var Date22 = date_Sal123ary.SelectedDate ?? date_Sal123ary.DisplayDate;
+            var Dt = date_SalaryDue.SelectedDate ?? date_SalaryDue.DisplayDate;
 
             if (DateTime.Now <= Dt)
             {
-                System.Windows.MessageBox.Show(Loc.F("Msg.Settings.CannotPayBeforeDate", Environment.NewLine + Date22.ToString()));
+                System.Windows.MessageBox.Show(Loc.F("Msg.Settings.CannotPayBeforeDate", Environment.NewLine + Dt.ToString()));
                 return;
             }
-            switch (System.Windows.MessageBox.Show(Loc.F("Msg.Settings.ConfirmSalaryVoucher", txt_Salary123.Text), Loc.T("Msg.Common.AttentionExclaim"), System.Windows.MessageBoxButton.YesNoCancel))
+            switch (System.Windows.MessageBox.Show(Loc.F("Msg.Settings.ConfirmSalaryVoucher", txt_VoucherAmount.Text), Loc.T("Msg.Common.AttentionExclaim"), System.Windows.MessageBoxButton.YesNoCancel))
             {
                 case System.Windows.MessageBoxResult.Yes:
                     System.Windows.MessageBox.Show(Loc.T("Msg.Staff.IssuingVoucher"));
@@ -288,26 +287,26 @@ namespace QuateFen.Windows
                     return;
             }
 
-            fromDP.SelectedDate = new DateTime(Date22.Year, Date22.Month, 1);
-            date_Sal123ary.SelectedDate = new DateTime(Date22.Year, Date22.Month, Date22.Day).AddMonths(1);
+            fromDP.SelectedDate = new DateTime(Dt.Year, Dt.Month, 1);
+            date_SalaryDue.SelectedDate = new DateTime(Dt.Year, Dt.Month, Dt.Day).AddMonths(1);
         }
 
         private void MarkaClicked(object sender, System.Windows.RoutedEventArgs e)
         {
             if (sender is System.Windows.FrameworkElement element && element.DataContext is string name)
             {
-                User2name123s.Text = name;
+                SalaryUsernames.Text = name;
             }
         }
 
         private void Button_Click_1(object sender, System.Windows.RoutedEventArgs e)
         {
-            decimal.TryParse(txt_Sa2lary123.Text, out decimal Winnings22);
+            decimal.TryParse(txt_SalaryAmount.Text, out decimal salaryAmount);
             var Creditor = new SalaryMangment
             {
-                NameUser    = User2name123s.Text,
-                Description = txt_Des2cri123ption.Text,
-                Amount      = Winnings22,
+                NameUser    = SalaryUsernames.Text,
+                Description = txt_SalaryDescription.Text,
+                Amount      = salaryAmount,
                 Time        = DateTime.Now
             };
 
