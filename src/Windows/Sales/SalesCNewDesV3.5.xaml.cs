@@ -452,14 +452,14 @@ namespace QuateFen.Windows.Sales
 
         private void NewWaterTextChanged(object sender, TextChangedEventArgs e)
         {
-            int.TryParse(NewWater.Text, out int heddd);
+            int.TryParse(NewWater.Text, out int waterCount);
 
             // Text that does not parse, or a value of zero or less, leaves the amount unchanged.
-            if (heddd == 0)
+            if (waterCount == 0)
             {
                 return;
             }
-            if (heddd <= 0)
+            if (waterCount <= 0)
             {
                 return;
             }
@@ -468,7 +468,7 @@ namespace QuateFen.Windows.Sales
             {
                 if (item.Name == "مياة معدنية")
                 {
-                    item.Amount = heddd;
+                    item.Amount = waterCount;
                     decimal total = CurrentBill.BillItems.Sum(q => q.Total);
                     Txt_Total.Text = total.ToString("F2");
                     return;

@@ -27,7 +27,7 @@ namespace QuateFen.Windows.Stuff
             Salary.Text = Math.Abs(price).ToString();
             Company.Text = worker.Address;
             joinDate.Text = worker.DateAdd.ToLongDateString();
-            tooo.Text = worker.DateSallary.ToLongDateString();
+            salaryDate.Text = worker.DateSallary.ToLongDateString();
 
         }
 
@@ -62,7 +62,7 @@ namespace QuateFen.Windows.Stuff
             // SelectedDate.Value throws InvalidOperationException when a picker has no date, so
             // both dates must be set before saving.
             Workers.DateAdd = joinDate.SelectedDate.Value;
-            Workers.DateSallary = tooo.SelectedDate.Value;
+            Workers.DateSallary = salaryDate.SelectedDate.Value;
             Workers.Type_Salary = com_TypeSalary.Text;
             Workers.Name = DebtorName.Text;
             Workers.Phone = Number.Text;
