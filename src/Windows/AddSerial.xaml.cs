@@ -78,11 +78,11 @@ namespace QuateFen.Windows
 
         private string GetStrongFingerPrint()
         {
-            // Phase 99: يستخدم الكلاس الموحّد (أفضل عتاد + عدة بدائل) بدل بناء البصمة هنا
+            // يستخدم الكلاس الموحّد (أفضل عتاد + عدة بدائل) بدل بناء البصمة هنا
             return Security.FingerPrint.Value();
         }
 
-        // Phase 95: a hardware ID is meaningful only if it is not missing, not a
+        // A hardware ID is meaningful only if it is not missing, not a
         // placeholder/default value, and not trivially repetitive. Used to decide
         // whether a stored identifier can serve as stable hardware evidence for the
         // reinstall-migration path. Missing/placeholder/trivial values are never
@@ -149,7 +149,7 @@ namespace QuateFen.Windows
                 return;
             }
 
-            // Phase 90: the authoritative update check is ALWAYS the stable channel,
+            // The authoritative update check is ALWAYS the stable channel,
             // never the serial's own UrlUpdate. Otherwise a stale/copied beta URL for
             // this (possibly stable) serial would pin the device to beta forever.
             var btn = sender as Button;
@@ -235,7 +235,7 @@ namespace QuateFen.Windows
                     // the batch script's ZIP variable also expects.
                     await client.DownloadFileTaskAsync(new Uri(urlUpdate), zipPath);
 
-                    // Phase 99: verify the download against the server's integrity hash
+                    // Verify the download against the server's integrity hash
                     // before extracting/replacing any files. A missing hash or a mismatch
                     // means the package cannot be confirmed, so we discard it and never apply it.
                     string expectedHash = offSerial.UpdateSha256?.Trim();
@@ -648,7 +648,7 @@ namespace QuateFen.Windows
                 string currentS3 = getVolumeSeriall("C");
 
                 // =============================================================
-                // Phase 95: HARDWARE-EVIDENCE-FIRST REBIND FOR ONLINE ACTIVATION
+                // HARDWARE-EVIDENCE-FIRST REBIND FOR ONLINE ACTIVATION
                 // =============================================================
                 // A stored strong fingerprint is NOT proof of identity on its own.
                 // We therefore only accept a fingerprint change when BOTH the device
@@ -956,7 +956,7 @@ namespace QuateFen.Windows
                 }
 
                 // ============================================================
-                // Phase 90: التحقق من مطابقة السيريال المخزّن أولاً، قبل أي استعلام عن الريستري
+                // التحقق من مطابقة السيريال المخزّن أولاً، قبل أي استعلام عن الريستري
                 // ============================================================
                 if (serialFromFile.Code_2026 != enteredSerial)
                 {
@@ -1048,7 +1048,7 @@ namespace QuateFen.Windows
                 }
 
                 // ============================================================
-                // Phase 92: تحديث البصمة القوية المخزّنة عند عدم تطابقها بدل رفض التفعيل،
+                // تحديث البصمة القوية المخزّنة عند عدم تطابقها بدل رفض التفعيل،
                 // طالما أن اللوح الأم والمعالج والقرص الصلب قد تطابقت أعلاه.
                 // الترخيص الذي لا يحوي بصمة قوية مخزّنة لا يتغيّر هنا.
                 // ============================================================
@@ -1186,7 +1186,7 @@ namespace QuateFen.Windows
 
         protected override void OnClosed(EventArgs e)
         {
-            // Phase 108: gate-mode abandonment. Only meaningful when this window is the
+            // Gate-mode abandonment. Only meaningful when this window is the
             // startup activation gate (IsStartupGate) and no activation path confirmed
             // success by setting DialogResult to true before Close(). Restore any pending
             // language before exiting so abandoning the window does not reset the
