@@ -292,7 +292,7 @@ namespace QuateFen.Model
         {
             get
             {
-                return (decimal)this.BillChanges.Where(i => i.Description == "اضافة كمية" ||i.Description=="أضافة جديدة").Sum(i => i.Total);
+                return this.BillChanges.Where(i => i.Description == "اضافة كمية" ||i.Description=="أضافة جديدة").Sum(i => i.Total);
 
             }
 
@@ -303,7 +303,7 @@ namespace QuateFen.Model
             {
                 // Removal totals sum positive stored values; the sign of the change comes from the
                 // Description, not the Amount.
-                return (decimal)this.BillChanges.Where(i => i.Description == "تقليل الكمية" || i.Description == "حذف").Sum(i => i.Amount);
+                return this.BillChanges.Where(i => i.Description == "تقليل الكمية" || i.Description == "حذف").Sum(i => i.Amount);
 
             }
 
@@ -312,7 +312,7 @@ namespace QuateFen.Model
         {
             get
             {
-                return (decimal)this.BillChanges.Where(i => i.Description == "تقليل الكمية" || i.Description == "حذف").Sum(i => i.Total);
+                return this.BillChanges.Where(i => i.Description == "تقليل الكمية" || i.Description == "حذف").Sum(i => i.Total);
 
             }
 

@@ -55,7 +55,7 @@ namespace QuateFen.Windows
             await ClickAllTabSafe(cancellationToken);
             await Task.Delay(400, cancellationToken);
 
-            IJavaScriptExecutor js = (IJavaScriptExecutor)_driver;
+            IJavaScriptExecutor js = _driver;
             IWebElement scrollPanel = GetScrollPanel();
             int noNewCount = 0;
 

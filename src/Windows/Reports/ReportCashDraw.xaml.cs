@@ -115,7 +115,7 @@ namespace QuateFen.Windows.Reports
             {
                 // A row is included when its amount is at or below the product's Demandlimit. A
                 // limit of 5 includes an amount of exactly 5.
-                var b =My.Entities.Stores_Products.Local.Where(x => x.Amount<= (decimal)x.Product.Demandlimit);
+                var b =My.Entities.Stores_Products.Local.Where(x => x.Amount<= x.Product.Demandlimit);
                 var bb =My.Entities.Products.Local.Where(x => x.Amount <= 1);
                 sumRun.Text = b.Sum(x => x.Amount).ToString();
                 sumRun1.Text = bb.Sum(x => x.Amount).ToString();

@@ -530,7 +530,7 @@ namespace QuateFen.Windows.Sales
 
                 M = new BillItem
                 {
-                    Amount = pg == null ? 1 : (decimal)pg.Count,
+                    Amount = pg == null ? 1 : pg.Count,
                     OwnerBill = CurrentBill,
                     TheMenu = menu,
                     Marka = gname,

@@ -158,7 +158,7 @@ namespace QuateFen.Windows.Sales
             int dirty = _allTables.Count(t => IsColor(t, "Yellow"));
             // Only busy tables count toward occupancy; cleaning ones do not. With 7 busy of 12 the
             // rate is 58.33, shown as 58%.
-            int occupancy = total > 0 ? (int)Math.Round((double)busy * 100.0 / total) : 0;
+            int occupancy = total > 0 ? (int)Math.Round(busy * 100.0 / total) : 0;
 
             KpiTotal.Text = total.ToString();
             KpiFree.Text = free.ToString();

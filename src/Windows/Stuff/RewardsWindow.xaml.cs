@@ -190,7 +190,7 @@ namespace QuateFen.Windows.Stuff
                 DateAdd = DateTime.Now,
                 SanedType = type,
                 Description = description,
-                WorkerId = (int)worker.ID,
+                WorkerId = worker.ID,
                 Name = worker.Name
             };
             My.Entities.WorkerLogs.Add(log);

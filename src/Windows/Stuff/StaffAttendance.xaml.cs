@@ -250,7 +250,7 @@ namespace QuateFen.Windows.Stuff
                 CheckoutDate = DateTime.MinValue,
                 SanedType = type,
                 Description = description,
-                WorkerId = (int)worker.ID,
+                WorkerId = worker.ID,
                 Name = worker.Name
             };
             My.Entities.WorkerLogs.Add(attendance);
