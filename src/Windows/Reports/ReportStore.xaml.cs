@@ -112,8 +112,7 @@ namespace QuateFen.Windows.Reports
             {
 
                 // Keeps store entries whose quantity is at or below the product's reorder limit. A
-                // quantity equal to the limit is included. The limit is cast to decimal to compare
-                // it with Amount.
+                // quantity equal to the limit is included.
                 var productStores = My.Entities.Stores_Products.Local.Where(x => x.Amount <= x.Product.Demandlimit);
 
                 var prods = My.Entities.Products.Local.Where(x => x.Amount < 1);
