@@ -55,8 +55,8 @@ namespace QuateFen.Helper.Updates
             string[] pa = a.Split('.');
             string[] pb = b.Split('.');
             // When all shared parts are equal, the longer version is greater: "4.8.0" > "4.8".
-            int max = Math.Min(pa.Length, pb.Length);
-            for (int i = 0; i < max; i++)
+            int shared = Math.Min(pa.Length, pb.Length);
+            for (int i = 0; i < shared; i++)
             {
                 int cmp = CompareNumeric(pa[i], pb[i]);
                 if (cmp != 0) return cmp;
