@@ -50,7 +50,7 @@ namespace QuateFen.Helper
                 decimal TotalSales = Daftar.Where(x => x.Type_Sand == "فاتورة مبيعات" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Paid);
                 // Service-cost rows are summed by Paid rather than Amount, and this total is added
                 // to the balance separately from sales.
-                decimal TotalSalesRecall = Daftar.Where(x => x.Type_Sand == "تكاليف خدمة" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Paid);
+                decimal TotalServiceCosts = Daftar.Where(x => x.Type_Sand == "تكاليف خدمة" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Paid);
                 decimal TotalRecallSanedSales = Daftar.Where(x => x.Type_Sand == "صرف مرتجع مبيعات" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
                 decimal TotalInput = Daftar.Where(x => x.Type_Sand == "تحصيل دفعة من عميل" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
                 decimal TotalOutput = Daftar.Where(x => x.Type_Sand == "تسديد دفعة لعميل" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
@@ -61,26 +61,26 @@ namespace QuateFen.Helper
 
                 decimal TotalPu = Daftar.Where(x => x.Type_Sand == "فاتورة مشتريات" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Paid);
                 decimal TotalRecallSanedPu = Daftar.Where(x => x.Type_Sand == "صرف مرتجع مشتريات" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
-                decimal TotalInput2 = Daftar.Where(x => x.Type_Sand == "تسديد دفعة للمورد" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
-                decimal TotalOutput2 = Daftar.Where(x => x.Type_Sand == "تحصيل دفعة من المورد" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
+                decimal TotalPaidToSupplier = Daftar.Where(x => x.Type_Sand == "تسديد دفعة للمورد" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
+                decimal TotalCollectedFromSupplier = Daftar.Where(x => x.Type_Sand == "تحصيل دفعة من المورد" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
 
                 // Net purchase cash: purchases paid plus supplier payments, minus purchase refunds
                 // and money collected from suppliers; this whole figure is subtracted from the
                 // drawer.
-                decimal TotalPuF = TotalPu + TotalInput2 - TotalRecallSanedPu - TotalOutput2;
+                decimal TotalPuF = TotalPu + TotalPaidToSupplier - TotalRecallSanedPu - TotalCollectedFromSupplier;
 
                 decimal TotalMoneyReceive = Daftar.Where(x => x.Type_Sand == "رصيد مستلم من الخزنة" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
                 decimal TotalSheekReceive = Daftar.Where(x => x.Type_Sand == "رصيد مستلم من شيك" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
                 decimal TotalSheekPaid = Daftar.Where(x => x.Type_Sand == "دفع شيك" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
                 decimal TotalTransfeedToCashbox = Daftar.Where(x => x.Type_Sand == "ترحيل الي الخزنة" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
                 decimal TotalExpenses = Daftar.Where(x => x.Type_Sand == "سند مصروفات" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
-                decimal TotalFixedAsset = Daftar.Where(x => x.Type_Sand == "جلسات" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
+                decimal TotalSessions = Daftar.Where(x => x.Type_Sand == "جلسات" && x.Shift.ID == My.CurrentShift.ID).Sum(x => x.Amount);
 
                 // Drawer balance: money and cheques received, session rows and service costs add;
                 // cheques paid, net purchases, expenses and transfers to the cashbox subtract.
                 // Example: 1000 + 300 + 0 - 100 + 0 - 400 - 50 - 500 + 20 = 270.
-                decimal returnExpenses = TotalSalesF + TotalMoneyReceive + TotalSheekReceive
-                    - TotalSheekPaid + TotalFixedAsset - TotalPuF - TotalExpenses - TotalTransfeedToCashbox + TotalSalesRecall;
+                decimal drawerBalance = TotalSalesF + TotalMoneyReceive + TotalSheekReceive
+                    - TotalSheekPaid + TotalSessions - TotalPuF - TotalExpenses - TotalTransfeedToCashbox + TotalServiceCosts;
 
                 // These assignments change the in-memory shift object only; nothing here saves
                 // them to the database.
@@ -93,7 +93,7 @@ namespace QuateFen.Helper
                 My.CurrentShift.TotalPu = TotalPu;
                 My.CurrentShift.TotalRecallPu = TotalRecallSanedPu;
 
-                return returnExpenses;
+                return drawerBalance;
             }
 
         }
