@@ -93,8 +93,8 @@ namespace QuateFen.Helper
         private static string InfPathIn(string folder)
         {
             if (string.IsNullOrEmpty(folder)) return null;
-            string arch = Path.Combine(folder, "XPDRVx64.INF");
-            return File.Exists(arch) ? arch
+            string x64Inf = Path.Combine(folder, "XPDRVx64.INF");
+            return File.Exists(x64Inf) ? x64Inf
                 : Path.Combine(folder, "XPDRV.INF");
         }
 
