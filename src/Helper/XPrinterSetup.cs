@@ -193,7 +193,7 @@ namespace QuateFen.Helper
         }
 
         public static XPrinterResult AddNetworkPrinter(string ip, string printerName,
-            string model = "XP-80C", int port = 9100)
+            string model = DefaultModel, int port = DefaultRawPort)
         {
             if (!IsValidIPv4(ip))
                 return XPrinterResult.Fail(Loc.T("Ui.XPrinterSetup.BadIp"));
