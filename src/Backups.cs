@@ -13,8 +13,8 @@ namespace QuateFen
     /// </summary>
     class BackUps
     {
-        static string filePath = AppDomain.CurrentDomain.BaseDirectory;
-        static string DesPath = Path.Combine(filePath, "Backups");
+        static string appDir = AppDomain.CurrentDomain.BaseDirectory;
+        static string backupDir = Path.Combine(appDir, "Backups");
 
         /// <summary>
         /// srcFilename is resolved against the application folder. Any failure is swallowed, so a
@@ -24,21 +24,21 @@ namespace QuateFen
         {
             try
             {
-                if (!Directory.Exists(DesPath))
+                if (!Directory.Exists(backupDir))
                 {
-                    Directory.CreateDirectory(DesPath);
+                    Directory.CreateDirectory(backupDir);
                 }
 
                 // Prune parses this exact pattern back, so both formats must change together. Two
                 // backups in the same second get the same name, and the copy overwrites the first.
-                string uniqueTimestamp = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss", CultureInfo.InvariantCulture);
+                string timestamp = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss", CultureInfo.InvariantCulture);
 
                 string fileNameWithoutExt = Path.GetFileNameWithoutExtension(srcFilename);
                 string extension = Path.GetExtension(srcFilename);
-                string newFilename = fileNameWithoutExt + "_" + uniqueTimestamp + extension;
+                string newFilename = fileNameWithoutExt + "_" + timestamp + extension;
 
-                string srcFilePath = Path.Combine(filePath, srcFilename);
-                string destFilePath = Path.Combine(DesPath, newFilename);
+                string srcFilePath = Path.Combine(appDir, srcFilename);
+                string destFilePath = Path.Combine(backupDir, newFilename);
 
                 if (File.Exists(srcFilePath))
                 {
@@ -62,10 +62,10 @@ namespace QuateFen
         {
             try
             {
-                if (!Directory.Exists(DesPath)) return;
+                if (!Directory.Exists(backupDir)) return;
                 // The wildcard can match other names. Files whose suffix does not parse as a
                 // timestamp are never deleted.
-                string[] all = Directory.GetFiles(DesPath, fileNameWithoutExt + "_*" + extension);
+                string[] all = Directory.GetFiles(backupDir, fileNameWithoutExt + "_*" + extension);
                 if (all.Length <= minKeep) return;
 
                 var parsed = new List<Tuple<DateTime, string>>();
