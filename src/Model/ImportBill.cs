@@ -62,9 +62,9 @@ namespace QuateFen.Model
         /// </summary>
         public ImportBill()
         {
-            var Count = new NotifyCollectionBase<ImportBillItem>();
-            Count.RegisterItemRelation("Total", this, nameof(TotalPrice));
-            ImportBillItems = Count;
+            var items = new NotifyCollectionBase<ImportBillItem>();
+            items.RegisterItemRelation("Total", this, nameof(TotalPrice));
+            ImportBillItems = items;
             RegisterRelation(nameof(Discount), this, nameof(TotalPrice));
         }
     }
