@@ -71,7 +71,7 @@ namespace QuateFen
                 totalAfterDiscount = totalAmount - discountAmount;
             }
             Amount = discountAmount;
-            RemainingText.Text = totalAfterDiscount.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
+            Txt_TotalAfterDiscount.Text = totalAfterDiscount.ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
             RefreshChange();
         }
 
@@ -161,14 +161,14 @@ namespace QuateFen
         private void RefreshChange()
         {
             // Handlers can fire during loading, before these controls are created.
-            if (txt_B2ai == null || TxtPerview_Paid == null || RemainingText == null)
+            if (txt_B2ai == null || TxtPerview_Paid == null || Txt_TotalAfterDiscount == null)
                 return;
 
             decimal total;
             decimal paid;
 
             if (!decimal.TryParse(
-                    RemainingText.Text,
+                    Txt_TotalAfterDiscount.Text,
                     System.Globalization.NumberStyles.Any,
                     System.Globalization.CultureInfo.InvariantCulture,
                     out total))
