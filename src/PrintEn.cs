@@ -196,11 +196,11 @@ namespace QuateFen
         {
             int itemsFlag = 0;
             int lineper = 20;
-            int barcodeCenter = 290 - ((int)g.MeasureString(".", _invoiceFont).Width) - 4; 
+            int discountColumnX = 290 - ((int)g.MeasureString(".", _invoiceFont).Width) - 4; 
             _currentY += _invoiceFontHeight;
-            g.DrawString(".", _invoiceFont, _blueBrush, barcodeCenter, _currentY);
+            g.DrawString(".", _invoiceFont, _blueBrush, discountColumnX, _currentY);
 
-            int productNameCenter = barcodeCenter -
+            int productNameCenter = discountColumnX -
                 (int)g.MeasureString("الــــــــصــــنــف", _invoiceFont).Width - 32; ;
             g.DrawString("الــــــــصــــنــف", _invoiceFont, _blueBrush, productNameCenter, _currentY);
 
@@ -225,7 +225,7 @@ namespace QuateFen
                     // The first column shows the product discount under the "." header.
                     string text = item.SelectedConnector.Product.Discount.ToString();
 
-                    g.DrawString(text, _invoiceFont, _blackBrush, barcodeCenter, _currentY);
+                    g.DrawString(text, _invoiceFont, _blackBrush, discountColumnX, _currentY);
                     text = item.SelectedConnector.Product.Name;
                     if (text.Length > 40)
                         text = text.Remove(40, text.Length - 40);
