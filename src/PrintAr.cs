@@ -296,8 +296,7 @@ namespace QuateFen
                     g.DrawString(text, _invoiceFont, _blackBrush, productAmountCenter, _currentY);
                     text = $"{item.SelectedConnector.Product.Type_QTY}";
                     g.DrawString(text, _invoiceFont, _blackBrush, productUnitCenter, _currentY);
-                    decimal total = item.Total;
-                    text = $"{total}";
+                    text = $"{item.Total}";
                     int totalCenter = _amountPosition - (int)g.MeasureString("السعر الكلي", _invoiceFont).Width;
                     totalCenter -= (int)g.MeasureString(text, _invoiceFont).Width;
                     g.DrawString(text, _invoiceFont, _blackBrush, totalCenter + 50, _currentY);

@@ -246,8 +246,7 @@ namespace QuateFen
                     g.DrawString(text, _invoiceFont, _blackBrush, unitPriceCenter, _currentY);
 
 
-                    decimal total = item.Total;
-                    text = $"{total}";
+                    text = $"{item.Total}";
                     int totalCenter = _amountPosition - (int)g.MeasureString("السعر الكلي", _invoiceFont).Width;
                     totalCenter -= (int)g.MeasureString(text, _invoiceFont).Width;
                     g.DrawString(text, _invoiceFont, _blackBrush, totalCenter + 40, _currentY);
