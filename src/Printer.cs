@@ -33,8 +33,7 @@ namespace QuateFen
             if (data.Printer == null)
             {
 
-                PrinterSettings Prns = new PrinterSettings();
-                data.Printer = Prns.PrinterName;
+                data.Printer = new PrinterSettings().PrinterName;
             }
             // Missing keys return null here, because the default of the key/value pair holds a
             // null value, which selects the create branch.
