@@ -51,8 +51,7 @@ namespace QuateFen.Helper
                     using (var cmd = conn.CreateCommand())
                     {
                         cmd.CommandText = "PRAGMA integrity_check;";
-                        object r = cmd.ExecuteScalar();
-                        string ic = Convert.ToString(r);
+                        string ic = Convert.ToString(cmd.ExecuteScalar());
                         if (!string.Equals(ic, "ok", StringComparison.OrdinalIgnoreCase))
                         { reason = Loc.F("Ui.DbSafeCopy.IntegrityCheckFailed", ic); return false; }
 
