@@ -99,7 +99,7 @@ namespace QuateFen.Helper
                 {
                     // مهلة ٥ث فقط — الترحيل لا يجوز أن يجمّد تسجيل الدخول إذا العميل
                     // في نسخة أحدث يحمل قفلاً لحظياً على الملف المشترك.
-                    cmd.CommandTimeout = 5;
+                    cmd.CommandTimeout = WriteTimeoutSeconds;
                     cmd.CommandText =
                         "UPDATE Accountants SET TypeU = 'مدير' " +
                         "WHERE (TypeU IS NULL OR TRIM(TypeU) = '') " +
