@@ -170,35 +170,35 @@ namespace QuateFen.Windows.Items
         {
             // Matching uses the exact stored type strings and the exact text in txt_NameItems, so
             // an empty or differently spaced barcode matches nothing and every label shows 0.00.
-            var RST = My.Entities.Product_Log.Local.Where(x => x.SanedType == "رصيد إفتتاحي للصنف" && x.Barcode == txt_NameItems.Text.ToString());
-            var RSL = My.Entities.Product_Log.Local.Where(x => x.SanedType == "مبيعات" && x.Barcode == txt_NameItems.Text.ToString());
+            var firstBalanceList = My.Entities.Product_Log.Local.Where(x => x.SanedType == "رصيد إفتتاحي للصنف" && x.Barcode == txt_NameItems.Text.ToString());
+            var salesList = My.Entities.Product_Log.Local.Where(x => x.SanedType == "مبيعات" && x.Barcode == txt_NameItems.Text.ToString());
 
-            var RPSL = My.Entities.Product_Log.Local.Where(x => x.SanedType == "مشتريات" && x.Barcode == txt_NameItems.Text.ToString());
-            var RPSLL = My.Entities.Product_Log.Local.Where(x => x.SanedType == "مرتجع مبيعات" && x.Barcode == txt_NameItems.Text.ToString());
-            var RPSLLL = My.Entities.Product_Log.Local.Where(x => x.SanedType == "مرتجع مشتريات" && x.Barcode == txt_NameItems.Text.ToString());
+            var buysList = My.Entities.Product_Log.Local.Where(x => x.SanedType == "مشتريات" && x.Barcode == txt_NameItems.Text.ToString());
+            var returnSalesList = My.Entities.Product_Log.Local.Where(x => x.SanedType == "مرتجع مبيعات" && x.Barcode == txt_NameItems.Text.ToString());
+            var returnBuysList = My.Entities.Product_Log.Local.Where(x => x.SanedType == "مرتجع مشتريات" && x.Barcode == txt_NameItems.Text.ToString());
 
-            decimal Price1 = RST.Sum(x => x.QTY);
-            decimal ReportL = RSL.Sum(x => x.QTY);
+            decimal startBalance = firstBalanceList.Sum(x => x.QTY);
+            decimal sales = salesList.Sum(x => x.QTY);
 
-            decimal PRows = RPSLL.Sum(x => x.QTY);
-            decimal ReportP = RPSL.Sum(x => x.QTY);
-            decimal PPrice1 = RPSLLL.Sum(x => x.QTY);
+            decimal returnSales = returnSalesList.Sum(x => x.QTY);
+            decimal buys = buysList.Sum(x => x.QTY);
+            decimal returnBuys = returnBuysList.Sum(x => x.QTY);
 
-            Lable_StartR.Content = string.Format("{0} :  {1}", My.MyLanguage == "ar-EG" ? "رصيد إفتتاحي" : "Opening Balance", Convert.ToDecimal(Price1).ToString("F2"));
+            Lable_StartR.Content = string.Format("{0} :  {1}", My.MyLanguage == "ar-EG" ? "رصيد إفتتاحي" : "Opening Balance", Convert.ToDecimal(startBalance).ToString("F2"));
 
 
-            label_Sales.Content = string.Format("{0} :  {1}", My.MyLanguage == "ar-EG" ? "المبيعات" : "Sales", Convert.ToDecimal(ReportL).ToString("F2"));
+            label_Sales.Content = string.Format("{0} :  {1}", My.MyLanguage == "ar-EG" ? "المبيعات" : "Sales", Convert.ToDecimal(sales).ToString("F2"));
 
 
 
             // Current stock is opening balance minus sales plus purchases plus sales returns minus
             // purchase returns, e.g. 10 - 4 + 6 + 1 - 2 = 11.
-            var total = Price1 - ReportL + ReportP + PRows - PPrice1;
+            var total = startBalance - sales + buys + returnSales - returnBuys;
 
 
-            label_Pu.Content = string.Format("{0} :  {1}", My.MyLanguage == "ar-EG" ? "المشتريات" : "Purchases", Convert.ToDecimal(ReportP).ToString("F2"));
-            label_RecallSales.Content = string.Format("{0} :  {1}", My.MyLanguage == "ar-EG" ? "مرتجع مبيعات" : "Sales Returns", Convert.ToDecimal(PRows).ToString("F2"));
-            label_RecallPu.Content = string.Format("{0} :  {1}", My.MyLanguage == "ar-EG" ? "مرتجع مشتريات" : "Purchase Returns", Convert.ToDecimal(PPrice1).ToString("F2"));
+            label_Pu.Content = string.Format("{0} :  {1}", My.MyLanguage == "ar-EG" ? "المشتريات" : "Purchases", Convert.ToDecimal(buys).ToString("F2"));
+            label_RecallSales.Content = string.Format("{0} :  {1}", My.MyLanguage == "ar-EG" ? "مرتجع مبيعات" : "Sales Returns", Convert.ToDecimal(returnSales).ToString("F2"));
+            label_RecallPu.Content = string.Format("{0} :  {1}", My.MyLanguage == "ar-EG" ? "مرتجع مشتريات" : "Purchase Returns", Convert.ToDecimal(returnBuys).ToString("F2"));
 
 
 
