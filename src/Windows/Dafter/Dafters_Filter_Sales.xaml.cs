@@ -1945,8 +1945,8 @@ namespace QuateFen.Windows.Dafter
                 return;
             }
 
-            decimal toot = printeditems.Sum(i => i.TotalSoldAmount);
-            decimal paiss = printeditems.Sum(i => i.TotalSoldValue);
+            decimal totalQty = printeditems.Sum(i => i.TotalSoldAmount);
+            decimal totalValue = printeditems.Sum(i => i.TotalSoldValue);
             ReportParameter[] ps = new ReportParameter[]
             {
                 new ReportParameter("Title", Loc.P("Print.Title.BestSelling")),
@@ -1955,8 +1955,8 @@ namespace QuateFen.Windows.Dafter
                 new ReportParameter("ImagePath","file:///"+Profile.ImagePath) ,
                 new ReportParameter("Cmp_Address",Profile.Address),
                 new ReportParameter("Date",DateTime.Now.ToString()),
-                new ReportParameter("Total",toot.ToString()),
-                new ReportParameter("Paid",paiss.ToString()),
+                new ReportParameter("Total",totalQty.ToString()),
+                new ReportParameter("Paid",totalValue.ToString()),
             };
             new global::QuateFen.Reports.RDCLDirectPrint("topSales.rdlc", "DataSet1", printeditems, ps).Print();
         }
@@ -2013,8 +2013,8 @@ namespace QuateFen.Windows.Dafter
                 return;
             }
 
-            decimal toot = printeditems.Sum(i => i.TotalBuyAmount);
-            decimal paiss = printeditems.Sum(i => i.TotalBuyValue);
+            decimal totalQty = printeditems.Sum(i => i.TotalBuyAmount);
+            decimal totalValue = printeditems.Sum(i => i.TotalBuyValue);
             ReportParameter[] ps = new ReportParameter[]
             {
                 new ReportParameter("Title", Loc.P("Print.Title.MostPurchased")),
@@ -2023,8 +2023,8 @@ namespace QuateFen.Windows.Dafter
                 new ReportParameter("ImagePath","file:///"+Profile.ImagePath) ,
                 new ReportParameter("Cmp_Address",Profile.Address),
                 new ReportParameter("Date",DateTime.Now.ToString()),
-                new ReportParameter("Total",toot.ToString()),
-                new ReportParameter("Paid",paiss.ToString()),
+                new ReportParameter("Total",totalQty.ToString()),
+                new ReportParameter("Paid",totalValue.ToString()),
             };
             // Top purchases are printed through the same layout as top sales, with buy totals
             // passed as Total and Paid.
