@@ -1052,11 +1052,11 @@ namespace QuateFen.Windows.Dafter
             int qty2 = arx.Where(x => x.Type_Sand == "تسجيل مشترك").Count();
             txt_CountCust.Text = qty2.ToString();
 
-            int update2 = arx.Where(x => x.Type_Sand == "تجديد إشتراك").Count();
-            Txt_UpdateC.Text = update2.ToString();
+            int renewalCount = arx.Where(x => x.Type_Sand == "تجديد إشتراك").Count();
+            Txt_UpdateC.Text = renewalCount.ToString();
 
-            decimal xvx = arx.Where(x => x.Type_Sand == "تسجيل مشترك").Sum(x => x.Paid);
-            decimal update22 = arx.Where(x => x.Type_Sand == "تجديد إشتراك").Sum(x => x.Paid);
+            decimal newSubscriptionsPaid = arx.Where(x => x.Type_Sand == "تسجيل مشترك").Sum(x => x.Paid);
+            decimal renewalsPaid = arx.Where(x => x.Type_Sand == "تجديد إشتراك").Sum(x => x.Paid);
             decimal c1 = arx.Where(x => x.Type_Sand == "تحصيل دفعة من المشترك").Sum(x => x.Paid);
 
 
@@ -1065,7 +1065,7 @@ namespace QuateFen.Windows.Dafter
 
             // The total paid adds the Paid column of three row types: new registrations, renewals
             // and subscriber payments.
-            decimal AllPaids = xvx + update22 + c1;
+            decimal AllPaids = newSubscriptionsPaid + renewalsPaid + c1;
             Txt_TotalPaidG.Text = AllPaids.ToString("F2");
         }
 
