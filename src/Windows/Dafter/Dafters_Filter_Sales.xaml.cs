@@ -1873,9 +1873,9 @@ namespace QuateFen.Windows.Dafter
         {
             _BillSaleLog.Visibility = Visibility.Visible;
             dgv_DaftarToday.Visibility = Visibility.Hidden;
-            DateTime gg = DateTime.Now.AddDays(-30);
+            DateTime cutoff = DateTime.Now.AddDays(-30);
             // Lists products added on or before the date 30 days ago, year included.
-            var data = My.Entities.Stores_Products.Local.Where(z => z.Product.DateAdd <= gg).ToList();
+            var data = My.Entities.Stores_Products.Local.Where(z => z.Product.DateAdd <= cutoff).ToList();
             _BillSaleLog.ItemsSource = CollectionViewSource.GetDefaultView(data);
         }
 
