@@ -175,7 +175,7 @@ namespace QuateFen.Windows
             e.Handled = regex.IsMatch(e.Text);
       
         }
-        private void Txt_Amount1111_TextChanged(object sender,TextChangedEventArgs e)
+        private void txt_QTY_Day_TextChanged(object sender,TextChangedEventArgs e)
         {
             if (dt_Date.Text == "")
             {
