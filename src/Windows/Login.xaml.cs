@@ -37,7 +37,7 @@ public partial class Login
     /// Makes sure Count_IDs has an AUTOINCREMENT key, dropping and recreating the table when the
     /// stored schema lacks it; any error is swallowed so login goes on.
     /// </summary>
-    private void dt()
+    private void EnsureCountIdsAutoIncrement()
     {
         try
         {
@@ -71,7 +71,7 @@ public partial class Login
                 .Cast<PermissionFields>()
                 .ToList();
             // The table is rebuilt before a row is added to Count_IDs further down.
-            dt();
+            EnsureCountIdsAutoIncrement();
             var accountant = new Accountant
             {
                 Username = "مدير",
