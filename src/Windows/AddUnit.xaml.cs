@@ -104,9 +104,9 @@ namespace QuateFen.Windows
 
             // The duplicate check looks only at units already loaded locally, and the comparison
             // is exact and case-sensitive.
-            var CheckLicen = (My.Entities.Units.Local.Where(x => x.Type_Unit == Unit.Type_Unit).ToList());
+            var duplicates = (My.Entities.Units.Local.Where(x => x.Type_Unit == Unit.Type_Unit).ToList());
 
-            if (CheckLicen.Count != 0)
+            if (duplicates.Count != 0)
             {
                 _ = MessageBox.Show(QuateFen.Helper.Loc.T("Msg.AddUnit.Duplicate"));
                 return;
