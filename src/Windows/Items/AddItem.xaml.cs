@@ -316,8 +316,7 @@ namespace QuateFen.Windows.Items
                 }
                 else
                 {
-                    var TransactionModel = (count + 1000).ToString();
-                    ProductId.Text = TransactionModel;
+                    ProductId.Text = (count + 1000).ToString();
                 }
             }
             else if (ch_AutoCode.IsChecked == false)
@@ -510,9 +509,7 @@ namespace QuateFen.Windows.Items
                     // The code here is based on the visible grid item count, which depends on the
                     // filter and the excluded group. It can therefore differ from the database
                     // count used after saving and from the Local count used by CheckBox_Checked.
-                    var TransactionModel = (Products.Items.Count + 1000).ToString();
-
-                    ProductId.Text = TransactionModel;
+                    ProductId.Text = (Products.Items.Count + 1000).ToString();
                 }
             }
             else if (ch_AutoCode.IsChecked == false)
@@ -537,9 +534,7 @@ namespace QuateFen.Windows.Items
                 }
                 else
                 {
-                    var TransactionModel = (My.Entities.Products.Local.Count + 1000).ToString();
-
-                    ProductId.Text = TransactionModel;
+                    ProductId.Text = (My.Entities.Products.Local.Count + 1000).ToString();
                 }
             }
             else if (ch_AutoCode.IsChecked == false)
