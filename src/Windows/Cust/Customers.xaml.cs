@@ -54,13 +54,13 @@ namespace QuateFen.Windows.Cust
         /// </summary>
         public bool Debtors_Filter(object obj)
         {
-            var stor = obj as Customer;
-            if (stor != null)
+            var customer = obj as Customer;
+            if (customer != null)
             {
                 if (!String.IsNullOrEmpty(DebtorsFilterString))
                 {
-                    if (Byid.IsChecked.GetValueOrDefault()) return stor.CodeCust.ToString().Contains(DebtorsFilterString);
-                    else if (stor.Name != null) return String.Format("{0} {1} {2} {3} {4}", stor.Name, stor.Numper_Phone, stor.Company, stor.CodeCust, stor.ID).ToLower().Contains(DebtorsFilterString.Trim().ToLower());
+                    if (Byid.IsChecked.GetValueOrDefault()) return customer.CodeCust.ToString().Contains(DebtorsFilterString);
+                    else if (customer.Name != null) return String.Format("{0} {1} {2} {3} {4}", customer.Name, customer.Numper_Phone, customer.Company, customer.CodeCust, customer.ID).ToLower().Contains(DebtorsFilterString.Trim().ToLower());
                 }
                 return true;
             }

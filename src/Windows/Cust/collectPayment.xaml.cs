@@ -60,13 +60,13 @@ namespace QuateFen.Windows.Cust
         /// </summary>
         public bool Debtors_Filter(object obj)
         {
-            var stor = obj as Customer;
-            if (stor != null)
+            var customer = obj as Customer;
+            if (customer != null)
             {
                 if (!String.IsNullOrEmpty(DebtorsFilterString))
                 {
-                    if (Byid.IsChecked.GetValueOrDefault()) return stor.CodeCust.ToString().Contains(DebtorsFilterString);
-                    else if (stor.Name != null) return String.Format("{0} {1} {2} {3} {4}", stor.Name, stor.Numper_Phone, stor.Company, stor.CodeCust, stor.ID).ToLower().Contains(DebtorsFilterString.Trim().ToLower());
+                    if (Byid.IsChecked.GetValueOrDefault()) return customer.CodeCust.ToString().Contains(DebtorsFilterString);
+                    else if (customer.Name != null) return String.Format("{0} {1} {2} {3} {4}", customer.Name, customer.Numper_Phone, customer.Company, customer.CodeCust, customer.ID).ToLower().Contains(DebtorsFilterString.Trim().ToLower());
                 }
                 return true;
             }
@@ -136,7 +136,7 @@ namespace QuateFen.Windows.Cust
             {
                 // The balance text is captured before the change, so the receipt can show the
                 // balance before and after the payment.
-                String NBalance = cust.CurrentWalletRep;
+                String balanceBefore = cust.CurrentWalletRep;
                 AmountEntryWindow dialog = new AmountEntryWindow(cust);
                 dialog.ShowDialog();
                 if (!dialog.saved) return;
@@ -176,7 +176,7 @@ namespace QuateFen.Windows.Cust
                 {
                     // The receipt is printed only after a successful save. The A4 radio state
                     // chooses the layout.
-                    Print(NBalance, cust, tmpin, dialog.A4.IsChecked.Value);
+                    Print(balanceBefore, cust, tmpin, dialog.A4.IsChecked.Value);
                 }
             }
         }
@@ -197,7 +197,7 @@ namespace QuateFen.Windows.Cust
                 if (!dialog.saved) return;
                 // Captured after the dialog closes but before the subtraction, so the receipt
                 // still shows the balance before the payout.
-                String NBalance = receiver.CurrentWalletRep;
+                String balanceBefore = receiver.CurrentWalletRep;
                 var damount = dialog.Amount;
                 var store = receiver.ToStore;
                 if (!QuateFen.Helper.PayoutGuard.RequirePositiveAmount(damount, this)) return;
@@ -231,7 +231,7 @@ namespace QuateFen.Windows.Cust
                 MyDebtorsCollection.Refresh();
                 if (dialog.printing)
                 {
-                    Print(NBalance, receiver, damount, dialog.A4.IsChecked.Value);
+                    Print(balanceBefore, receiver, damount, dialog.A4.IsChecked.Value);
                 }
             }
         }
@@ -396,12 +396,12 @@ namespace QuateFen.Windows.Cust
 
         private void EditCustBtnClick(object sender, RoutedEventArgs e)
         {
-            var sender2 = _Debtors.SelectedItem as Customer;
-            if (sender2 == null)
+            var customer = _Debtors.SelectedItem as Customer;
+            if (customer == null)
             {
                 return;
             }
-            QuateFen.Helper.WindowHelpers.ShowDialogOwned(new UpdateCust(sender2), this);
+            QuateFen.Helper.WindowHelpers.ShowDialogOwned(new UpdateCust(customer), this);
             My.Entities.Customers.Load();
             MyDebtorsCollection.Refresh();
         }
@@ -469,8 +469,8 @@ namespace QuateFen.Windows.Cust
         /// </summary>
         private void DeleteCustBtnClick(object sender, RoutedEventArgs e)
         {
-            var sender2 = _Debtors.SelectedItem as Customer;
-            if (sender2 == null)
+            var customer = _Debtors.SelectedItem as Customer;
+            if (customer == null)
             {
                 return;
             }
@@ -478,14 +478,14 @@ namespace QuateFen.Windows.Cust
             {
                 return;
             }
-            if (sender2.CurrentWallet != 0)
+            if (customer.CurrentWallet != 0)
             {
                 System.Windows.MessageBox.Show(QuateFen.Helper.Loc.T("Msg.Customers.CannotDeleteWithTransactions"), QuateFen.Helper.Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Warning);
                 return;
             }
             else
             {
-                sender2.Deleted = true;
+                customer.Deleted = true;
                 My.Entities.SaveChanges();
                 // The view is refreshed so its query re-runs and the flagged customer disappears,
                 // while the search filter still applies to this grid.
