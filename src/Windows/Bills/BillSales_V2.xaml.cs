@@ -286,7 +286,7 @@ namespace QuateFen.Windows.Bills
                 // Total is the gross sum of price times amount for each line. Remain is TotalPrice
                 // minus PaidPrice, for example 150 - 100 = 50.
                 decimal total = bill.BillItems.Sum(q => q.Price * q.Amount);
-                decimal Total_amount = bill.TotalPrice - bill.PaidPrice;
+                decimal remain = bill.TotalPrice - bill.PaidPrice;
                 // Parameter names must match the ones declared in BillsA4.rdlc and Bills8Cm.rdlc.
                 // Some slots carry other data: To_Address holds the current username, To_Phone the
                 // discount and To_Email the customer code.
@@ -312,13 +312,13 @@ namespace QuateFen.Windows.Bills
 
 
                   new ReportParameter("Paid",bill.PaidPrice.ToString("F1")),
-                  new ReportParameter("Remain",Total_amount.ToString("F1")),
+                  new ReportParameter("Remain",remain.ToString("F1")),
                   new ReportParameter("TotalAfterDis",bill.TotalPrice.ToString("F1")),
                   new ReportParameter("Total",total.ToString("F1")),
 
                   new ReportParameter("Footer", profile.Footer),
                   //Previous amount
-                  new ReportParameter("OldTotal", bill.Customer != null ? (bill.Customer.CurrentWallet + Total_amount).ToString("F1") : ""),
+                  new ReportParameter("OldTotal", bill.Customer != null ? (bill.Customer.CurrentWallet + remain).ToString("F1") : ""),
 
 
             new ReportParameter("RasedNow",bill.Customer?.CurrentWalletRep ?? "")

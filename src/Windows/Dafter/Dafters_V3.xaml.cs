@@ -783,9 +783,9 @@ namespace QuateFen.Windows.Dafter
             // Total is the line sum before discount, for example 3 × 10.00 + 2 × 5.00 = 40.00.
             // TotalPrice is the figure after discount.
             decimal total = docM.BillItems.Sum((BillItem q) => q.Price * q.Amount);
-            // The unpaid part of this invoice. OldTotal adds it to the customer's CurrentWallet
-            // for the printed balance.
-            decimal OldTotal = docM.TotalPrice - docM.PaidPrice;
+            // The unpaid part of this invoice. The "OldTotal" report parameter adds it to the
+            // customer's CurrentWallet for the printed balance.
+            decimal remain = docM.TotalPrice - docM.PaidPrice;
             // The report's parameter names are reused for other values: To_Phone carries the
             // discount, To_Email the customer code and To_Address the logged-in user.
             ReportParameter[] reportParameters = new ReportParameter[20]
@@ -804,11 +804,11 @@ namespace QuateFen.Windows.Dafter
                         new ReportParameter("To_Phone", docM.Discount.ToString("F1")),
                         new ReportParameter("To_Email", docM.Customer?.CodeCust.ToString() ?? ""),
                         new ReportParameter("Paid", docM.PaidPrice.ToString("F1")),
-                        new ReportParameter("Remain", OldTotal.ToString("F1")),
+                        new ReportParameter("Remain", remain.ToString("F1")),
                         new ReportParameter("TotalAfterDis", docM.TotalPrice.ToString("F1")),
                         new ReportParameter("Total", total.ToString("F1")),
                         new ReportParameter("Footer", profile.Footer),
-                        new ReportParameter("OldTotal", ((docM.Customer?.CurrentWallet ?? 0) + OldTotal).ToString("F1")),
+                        new ReportParameter("OldTotal", ((docM.Customer?.CurrentWallet ?? 0) + remain).ToString("F1")),
                         new ReportParameter("RasedNow", docM.Customer?.CurrentWalletRep ?? "")
             };
             new RDCLDirectPrint((CHK_A4.IsChecked ?? false) ? "BillsA4.rdlc" : "Bills8Cm.rdlc", "DataSet1", docM.BillItems, reportParameters).Print();
@@ -829,7 +829,7 @@ namespace QuateFen.Windows.Dafter
                 return;
             }
             decimal total = docM.BillItemSupliers.Sum((BillItemSuplier q) => q.Price * q.Amount);
-            decimal OldTotal = docM.TotalPrice - docM.PaidPrice;
+            decimal remain = docM.TotalPrice - docM.PaidPrice;
             ReportParameter[] reportParameters = new ReportParameter[20]
             {
                         new ReportParameter("Title",Loc.P("Print.Title.PurchaseInvoice")),
@@ -846,11 +846,11 @@ namespace QuateFen.Windows.Dafter
                         new ReportParameter("To_Phone", docM.Discount.ToString("F1")),
                         new ReportParameter("To_Email", docM.Supplier.CodeSup.ToString()),
                         new ReportParameter("Paid", docM.PaidPrice.ToString("F1")),
-                        new ReportParameter("Remain", OldTotal.ToString("F1")),
+                        new ReportParameter("Remain", remain.ToString("F1")),
                         new ReportParameter("TotalAfterDis", docM.TotalPrice.ToString("F1")),
                         new ReportParameter("Total", total.ToString("F1")),
                         new ReportParameter("Footer", profile.Footer),
-                        new ReportParameter("OldTotal", (docM.Supplier.CurrentWallet + OldTotal).ToString("F1")),
+                        new ReportParameter("OldTotal", (docM.Supplier.CurrentWallet + remain).ToString("F1")),
                         new ReportParameter("RasedNow", docM.Supplier.CurrentWalletRep)
             };
             new RDCLDirectPrint((CHK_A4.IsChecked ?? false) ? "BillsA4.rdlc" : "Bills8Cm.rdlc", "DataSet1", docM.BillItemSupliers, reportParameters).Print();
