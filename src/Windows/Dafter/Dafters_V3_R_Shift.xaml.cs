@@ -1077,8 +1077,8 @@ new ReportParameter("RasedNow",SalesBill.Customer?.CurrentWalletRep ?? "")
         #region فاتورة مشتريات
         void pritnPurBill(int? BillId)
         {
-            var SalesBill = My.Entities.BillSupliers.FirstOrDefault(i => i.ID == BillId);
-            if (SalesBill == null)
+            var purchaseBill = My.Entities.BillSupliers.FirstOrDefault(i => i.ID == BillId);
+            if (purchaseBill == null)
             {
                 MessageBox.Show(Loc.T("Msg.Reports.InvoiceNotFound"), Loc.T("Common.Warning"), MessageBoxButton.OK, MessageBoxImage.Hand);
                 return;
@@ -1091,8 +1091,8 @@ new ReportParameter("RasedNow",SalesBill.Customer?.CurrentWalletRep ?? "")
                 return;
             }
 
-            var TotalPrice = SalesBill.BillItemSupliers.Sum(q => q.Price * q.Amount);
-            var Remain = (SalesBill.TotalPrice - SalesBill.PaidPrice);
+            var TotalPrice = purchaseBill.BillItemSupliers.Sum(q => q.Price * q.Amount);
+            var Remain = (purchaseBill.TotalPrice - purchaseBill.PaidPrice);
             var ReportParameterArray = new ReportParameter[]
             {
 new ReportParameter("Title",Loc.P("Print.Title.PurchaseInvoice")),
@@ -1101,25 +1101,25 @@ new ReportParameter("ImagePath","file:///"+Profile.ImagePath),
 new ReportParameter("Cmp_Address",Profile.Address),
 new ReportParameter("Cmp_City","" ),
 new ReportParameter("Cmp_Phone",Profile.Phone),
-new ReportParameter("TaxNum",SalesBill.ID.ToString()),
-new ReportParameter("Date",SalesBill.Time.ToString()),
+new ReportParameter("TaxNum",purchaseBill.ID.ToString()),
+new ReportParameter("Date",purchaseBill.Time.ToString()),
 new ReportParameter("BarCode"," "),
-new ReportParameter("To_Name",SalesBill.Supplier.Name.ToString()),
+new ReportParameter("To_Name",purchaseBill.Supplier.Name.ToString()),
 new ReportParameter("To_Address",My.Account.Username.ToString()),
-new ReportParameter("To_Phone",SalesBill.Discount.ToString("F1")),
-new ReportParameter("To_Email",SalesBill.Supplier.CodeSup.ToString()),
-new ReportParameter("Paid",SalesBill.PaidPrice.ToString("F1")),
+new ReportParameter("To_Phone",purchaseBill.Discount.ToString("F1")),
+new ReportParameter("To_Email",purchaseBill.Supplier.CodeSup.ToString()),
+new ReportParameter("Paid",purchaseBill.PaidPrice.ToString("F1")),
 new ReportParameter("Remain",Remain.ToString("F1")),
-new ReportParameter("TotalAfterDis",SalesBill.TotalPrice.ToString("F1")),
+new ReportParameter("TotalAfterDis",purchaseBill.TotalPrice.ToString("F1")),
 new ReportParameter("Total",TotalPrice.ToString("F1")),
 new ReportParameter("Footer",Profile.Footer),
-new ReportParameter("OldTotal",(SalesBill.Supplier.CurrentWallet+Remain).ToString("F1")),
-new ReportParameter("RasedNow",SalesBill.Supplier.CurrentWalletRep)
+new ReportParameter("OldTotal",(purchaseBill.Supplier.CurrentWallet+Remain).ToString("F1")),
+new ReportParameter("RasedNow",purchaseBill.Supplier.CurrentWalletRep)
             };
 
             string rdlcFile = CHK_A4.IsChecked.Value ? "BillsA4.rdlc" : "Bills8Cm.rdlc";
 
-            new RDCLDirectPrint(rdlcFile, "DataSet1", SalesBill.BillItemSupliers, ReportParameterArray).Print();
+            new RDCLDirectPrint(rdlcFile, "DataSet1", purchaseBill.BillItemSupliers, ReportParameterArray).Print();
         }
         #endregion
         /// <summary>
