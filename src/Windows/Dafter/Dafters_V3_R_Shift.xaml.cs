@@ -168,18 +168,18 @@ namespace QuateFen.Windows.Dafter
                 txt_Recall_Pu.Text = totalRecallPurchase.ToString("F2");
 
                 // 11. سند مصروفات - الخصم (المصروفات بشكل عام)
-                decimal totalExpenseA = daftar.Where(x => x.Type_Sand == "سند مصروفات" && x.Time >= from && x.Time <= to).Sum(x => x.Amount);
-                txt_TOtalExp.Text = totalExpenseA.ToString("F2");
+                decimal totalExpenses = daftar.Where(x => x.Type_Sand == "سند مصروفات" && x.Time >= from && x.Time <= to).Sum(x => x.Amount);
+                txt_TOtalExp.Text = totalExpenses.ToString("F2");
 
                 // 12. سند مصروفات - الخصم (مصروفات إدارية)
-                decimal totalExpense = daftar.Where(x => x.Type_Sand == "سند مصروفات" && x.Description == "مصروفات إدارية" && x.Time >= from && x.Time <= to).Sum(x => x.Amount);
+                decimal adminExpenses = daftar.Where(x => x.Type_Sand == "سند مصروفات" && x.Description == "مصروفات إدارية" && x.Time >= from && x.Time <= to).Sum(x => x.Amount);
                 // Administrative and operating expenses match Description exactly, so vouchers
                 // with any other description count only in the general total.
-                txt_TotalEx_E.Text = totalExpense.ToString("F2");
+                txt_TotalEx_E.Text = adminExpenses.ToString("F2");
 
                 // 13. سند مصروفات - الخصم (مصروفات تشغيلية)
-                decimal totalExpenseT = daftar.Where(x => x.Type_Sand == "سند مصروفات" && x.Description == "مصروفات تشغيلية" && x.Time >= from && x.Time <= to).Sum(x => x.Amount);
-                txt_TotalEx_T.Text = totalExpenseT.ToString("F2");
+                decimal opExpenses = daftar.Where(x => x.Type_Sand == "سند مصروفات" && x.Description == "مصروفات تشغيلية" && x.Time >= from && x.Time <= to).Sum(x => x.Amount);
+                txt_TotalEx_T.Text = opExpenses.ToString("F2");
             }
         }
 
@@ -314,16 +314,16 @@ namespace QuateFen.Windows.Dafter
                 txt_Recall_Pu.Text = totalRecallPurchase.ToString("F2");
 
                 // 12. سند مصروفات - الخصم (المصروفات بشكل عام)
-                decimal totalExpenseA = await matrixEntities.DaftarToDays.Where(x => x.Type_Sand == "سند مصروفات" && x.Shift.ID == selectedShift.ID).SumAsync(x => (decimal?)x.Amount) ?? 0;
-                txt_TOtalExp.Text = totalExpenseA.ToString("F2");
+                decimal totalExpenses = await matrixEntities.DaftarToDays.Where(x => x.Type_Sand == "سند مصروفات" && x.Shift.ID == selectedShift.ID).SumAsync(x => (decimal?)x.Amount) ?? 0;
+                txt_TOtalExp.Text = totalExpenses.ToString("F2");
 
                 // 13. سند مصروفات - الخصم (مصروفات إدارية)
-                decimal totalExpense = await matrixEntities.DaftarToDays.Where(x => x.Type_Sand == "سند مصروفات" && x.Description == "مصروفات إدارية" && x.Shift.ID == selectedShift.ID).SumAsync(x => (decimal?)x.Amount) ?? 0;
-                txt_TotalEx_E.Text = totalExpense.ToString("F2");
+                decimal adminExpenses = await matrixEntities.DaftarToDays.Where(x => x.Type_Sand == "سند مصروفات" && x.Description == "مصروفات إدارية" && x.Shift.ID == selectedShift.ID).SumAsync(x => (decimal?)x.Amount) ?? 0;
+                txt_TotalEx_E.Text = adminExpenses.ToString("F2");
 
                 // 14. سند مصروفات - الخصم (مصروفات تشغيلية)
-                decimal totalExpenseT = await matrixEntities.DaftarToDays.Where(x => x.Type_Sand == "سند مصروفات" && x.Description == "مصروفات تشغيلية" && x.Shift.ID == selectedShift.ID).SumAsync(x => (decimal?)x.Amount) ?? 0;
-                txt_TotalEx_T.Text = totalExpenseT.ToString("F2");
+                decimal opExpenses = await matrixEntities.DaftarToDays.Where(x => x.Type_Sand == "سند مصروفات" && x.Description == "مصروفات تشغيلية" && x.Shift.ID == selectedShift.ID).SumAsync(x => (decimal?)x.Amount) ?? 0;
+                txt_TotalEx_T.Text = opExpenses.ToString("F2");
             }
         }
         /// <summary>
