@@ -254,13 +254,13 @@ namespace QuateFen.Windows
                     {
                         // Derive the recipient phone from chatId (the part
                         // before the '@').
-                        string senderPhone = ExtractPhone(chatId);
+                        string recipientPhone = ExtractPhone(chatId);
                         try
                         {
                             // Route auto-replies through the unified transport.
                             SendRequest aiReq = new SendRequest
                             {
-                                Phone  = senderPhone,
+                                Phone  = recipientPhone,
                                 Text   = aiResult.Text,
                                 Source = "ai-reply:" + provider.Name
                             };
