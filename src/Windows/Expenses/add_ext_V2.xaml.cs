@@ -425,8 +425,8 @@ namespace QuateFen.Windows.Expenses
             RadioButton m = sender as RadioButton;
             if (m != null)
             {
-                var dele = m.Name == "Byname";
-                if (dele) { if (Byid != null) Byid.IsChecked = false; } else if (Byname != null) Byname.IsChecked = false;
+                var isByName = m.Name == "Byname";
+                if (isByName) { if (Byid != null) Byid.IsChecked = false; } else if (Byname != null) Byname.IsChecked = false;
                 // Refresh only when text is present, because an empty filter already shows
                 // everything.
                 if (!string.IsNullOrEmpty(ExpensesFilterString))
@@ -448,17 +448,17 @@ namespace QuateFen.Windows.Expenses
 
             // The report uses the rows the grid currently shows, after text or period filtering.
             // Nothing prints when the grid is empty.
-            var xx = Expenss.Items.OfType<Expense>();
+            var expenses = Expenss.Items.OfType<Expense>();
 
-            if (xx.Count() == 0)
+            if (expenses.Count() == 0)
             {
                 return;
             }
 
             // A company profile is required, since its name, address, phone, logo path and footer
             // feed the report.
-            var pp = ProfileManagment.Load_My();
-            if (pp == null)
+            var profile = ProfileManagment.Load_My();
+            if (profile == null)
             {
                 System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"),
                     System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
@@ -469,28 +469,28 @@ namespace QuateFen.Windows.Expenses
             // render.
             ReportParameter[] parms = {
                 new("Title", title),
-                new("Cmp_Name", pp.Name),
-                new("ImagePath", @"file:///" + pp.ImagePath),
-                new("Cmp_Address", pp.Address),
+                new("Cmp_Name", profile.Name),
+                new("ImagePath", @"file:///" + profile.ImagePath),
+                new("Cmp_Address", profile.Address),
                 new("Cmp_City", ""),
-                new("Cmp_Phone", pp.Phone),
+                new("Cmp_Phone", profile.Phone),
                 new("FromDate", fromDate.SelectedDate.Value.ToShortDateString()),
                 new("ToDate", ToDate.SelectedDate.Value.ToShortDateString()),
                 new("BarCode", " "),
                 new("To_Address", My.Account.Username.ToString()),
                 
-                      new("Total", xx.Sum(i=>i.Amount).ToString("F1")),
-                        new("Footer",pp.Footer)
+                      new("Total", expenses.Sum(i=>i.Amount).ToString("F1")),
+                        new("Footer",profile.Footer)
             };
             RDCLDirectPrint p;
             // Both layouts use the dataset name "DataSet1"; only the report file differs.
             if (printbillA4.IsChecked == true)
             {
-                p = new RDCLDirectPrint("ExpensesA4.rdlc", "DataSet1", xx, parms);
+                p = new RDCLDirectPrint("ExpensesA4.rdlc", "DataSet1", expenses, parms);
             }
             else
             {
-                p = new RDCLDirectPrint("Expenses8Cm.rdlc", "DataSet1", xx, parms);
+                p = new RDCLDirectPrint("Expenses8Cm.rdlc", "DataSet1", expenses, parms);
 
             }
             p.Print();
@@ -581,9 +581,9 @@ namespace QuateFen.Windows.Expenses
             My.Entities.Expenses.Load();
 
 
-            var xx = WindowHelpers.ShowDialogOwned(new AddExt_V2(), this);
+            var dialogResult = WindowHelpers.ShowDialogOwned(new AddExt_V2(), this);
             // The list, view, filter and totals are rebuilt only when the dialog returns false.
-            if (xx == false)
+            if (dialogResult == false)
             {
                 this.Show();
                 using (new QuateFen.Helper.EfPerf.NoAutoDetect())
