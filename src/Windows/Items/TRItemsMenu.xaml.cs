@@ -167,16 +167,15 @@ namespace QuateFen.Windows.Items
             var Purches = foundRowsPurches.Sum(x => x.QTY);
             var RecallPurches = foundRowsRecallPurches.Sum(x => x.QTY);
             Lable_StartR.Content = $"{(My.MyLanguage == "ar-EG" ? "رصيد إفتتاحي" : "Opening Balance")} :  {Convert.ToDecimal(StartRensed).ToString("F2")}";
-            var TestRanse = (Products.Items.Count);
             label_Sales.Content = $"{(My.MyLanguage == "ar-EG" ? "المبيعات" : "Sales")} :  {Convert.ToDecimal(sales).ToString("F2")}";
 
             // Current quantity is opening balance minus sales, plus purchases, plus sales returns,
             // minus purchase returns. For example, 10 - 4 + 5 + 1 - 2 = 10.
-            var modi = ((StartRensed - sales) + Purches + RecallSales) - RecallPurches;
+            var currentQty = ((StartRensed - sales) + Purches + RecallSales) - RecallPurches;
             label_Pu.Content = $"{(My.MyLanguage == "ar-EG" ? "المشتريات" : "Purchases")} :  {Convert.ToDecimal(Purches).ToString("F2")}";
             label_RecallSales.Content = $"{(My.MyLanguage == "ar-EG" ? "مرتجع مبيعات" : "Sales Returns")} :  {Convert.ToDecimal(RecallSales).ToString("F2")}";
             label_RecallPu.Content = $"{(My.MyLanguage == "ar-EG" ? "مرتجع مشتريات" : "Purchase Returns")} :  {Convert.ToDecimal(RecallPurches).ToString("F2")}";
-            Lable_RasedNow.Content = $"{(My.MyLanguage == "ar-EG" ? "الكمية الحالية" : "Current Quantity")} :  {Convert.ToDecimal(modi).ToString("F2")}";
+            Lable_RasedNow.Content = $"{(My.MyLanguage == "ar-EG" ? "الكمية الحالية" : "Current Quantity")} :  {Convert.ToDecimal(currentQty).ToString("F2")}";
 
         }
 
