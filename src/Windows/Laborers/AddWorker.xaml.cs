@@ -114,7 +114,7 @@ namespace QuateFen.Windows.Laborers
             var acc = new Accountant()
             {
 
-                Username = txt_nameGro.Text,
+                Username = txt_Username.Text,
                 Name_Store = store.Name,
                 Password = txt_Pass.Text,
                 TypeU = txt_typeU.Text,
@@ -142,15 +142,15 @@ namespace QuateFen.Windows.Laborers
             My.Entities.Accountants.Add(acc);
             My.Entities.SaveChanges();          
 
-            txt_nameGro.Text = "";
+            txt_Username.Text = "";
             txt_Pass.Text = "";
             txt_typeU.Text = "";
 
         }
 
-        private void Btn_SaveGroups(object sender, RoutedEventArgs e)
+        private void Btn_SaveUser(object sender, RoutedEventArgs e)
         {
-            if (txt_nameGro.Text == "" || txt_Pass.Text == "")
+            if (txt_Username.Text == "" || txt_Pass.Text == "")
             {
                 System.Windows.MessageBox.Show(Loc.T("Msg.AddWorker.FillAllFields"), Loc.T("Msg.Users.CaptionUserManagement"), MessageBoxButton.OK, MessageBoxImage.Error);
                 return;

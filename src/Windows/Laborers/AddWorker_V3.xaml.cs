@@ -80,7 +80,7 @@ public partial class AddWorker_V3 : Window
 
         Accountant account = new Accountant
         {
-            Username = txt_nameGro.Text,
+            Username = txt_Username.Text,
             Name_Store = store.Name,
             Password = txt_Pass.Text,
             TypeU = txt_typeU.Text,
@@ -109,22 +109,22 @@ public partial class AddWorker_V3 : Window
 
         My.Entities.SaveChanges();
 
-        txt_nameGro.Text = "";
+        txt_Username.Text = "";
         txt_Pass.Text = "";
         txt_typeU.Text = "";
     }
 
-    private void Btn_SaveGroups(object sender, RoutedEventArgs e)
+    private void Btn_SaveUser(object sender, RoutedEventArgs e)
     {
         if (!PermissionGate.Require(PermissionGate.Fields.Perm_AddUser, this)) return;
-        if (txt_nameGro.Text == "" || txt_Pass.Text == "")
+        if (txt_Username.Text == "" || txt_Pass.Text == "")
         {
             MessageBox.Show(Loc.T("Msg.AddWorker.FillAllFields"), Loc.T("Msg.Users.CaptionUserManagement"), MessageBoxButton.OK, MessageBoxImage.Error);
             return;
         }
 
         insertAcc();
-        if (txt_nameGro.Text != "") return;
+        if (txt_Username.Text != "") return;
         Usernames.ItemsSource = My.Entities.Accountants.Local.OrderByDescending(i => i.LastLogin).Where(x => x.TypeU != "تم حذف المستخدم");
 
         MessageBox.Show(Loc.T("Msg.AddWorker_V3.Added"));
