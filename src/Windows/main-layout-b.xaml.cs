@@ -24,9 +24,9 @@ namespace QuateFen.Windows
             // A per-window override, when present, wins over the global theme setting and is
             // applied to this window only; without one the global theme (1 = dark) is assumed to
             // be in effect already.
-            bool? draft = ThemeOverrideStore.Get(typeof(MainLayoutB).FullName);   // in-window theme override still honoured
-            _isDarkTheme = draft ?? (My.Theme == 1);
-            if (draft.HasValue) App.ApplyThemeToWindow(this, _isDarkTheme);
+            bool? perFormDark = ThemeOverrideStore.Get(typeof(MainLayoutB).FullName);   // in-window theme override still honoured
+            _isDarkTheme = perFormDark ?? (My.Theme == 1);
+            if (perFormDark.HasValue) App.ApplyThemeToWindow(this, _isDarkTheme);
             // The icon shows the theme the button would switch to: sun while dark, moon while
             // light.
             ThemeToggleIcon.Kind = _isDarkTheme ? MaterialDesignThemes.Wpf.PackIconKind.WeatherSunny
