@@ -214,9 +214,6 @@ namespace QuateFen.Windows.Expenses
                 return;
             }
 
-            // Same text as parsed above, so this value equals xExpenseAmount.
-            _ = decimal.TryParse(ExpenseAmount.Text, out decimal dbMasarafy);
-
             /************************************************************/
             if (My.CurrentShift == null)
             {
@@ -229,7 +226,7 @@ namespace QuateFen.Windows.Expenses
             {
                 Description = ExpenseName.Text,
                 Type_Masrof = Type_SandMasrof.Text,
-                Amount = dbMasarafy,
+                Amount = xExpenseAmount,
                 Time = now,
                 Shift = My.CurrentShift,
                 NameStore = My.CurrentShift.Name_Store,
@@ -248,7 +245,7 @@ namespace QuateFen.Windows.Expenses
 
 
                 // بناء سطر يومية للمصروف بحيث يخصم من الخزنة اليومية ويظهر في حساب المصروفات
-                var dMasarfy = BuildDaftarRow(dbMasarafy);
+                var dMasarfy = BuildDaftarRow(xExpenseAmount);
 
                 // Both rows are added under a single scope so they reach SaveChanges together.
                 using (new EfPerf.NoAutoDetect())
