@@ -696,13 +696,12 @@ namespace QuateFen.Windows.Dafter
                 TXT_From.SelectedDate = DateTime.Today;
                 TXT_To.SelectedDate = DateTime.Now;
             }
-            DateTime dd = dt_1Day.SelectedDate.Value;
-            var from = dd;
-            var to = dd;
+            DateTime from = dt_1Day.SelectedDate.Value;
+            var to = from;
             to = to.AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(100);
             // Both pickers are set to the same day so LoadData computes the totals for that day.
-            TXT_From.SelectedDate = dd;
-            TXT_To.SelectedDate = dd;
+            TXT_From.SelectedDate = from;
+            TXT_To.SelectedDate = from;
             data2 = data.Where((DaftarToDay q) => q.Time.Date >= from && q.Time.Date <= to).ToList();
             MyBills.ItemsSource = CollectionViewSource.GetDefaultView(data2);
             LoadData();

@@ -997,13 +997,12 @@ new ReportParameter("RasedNow","")
 
 
             }
-            var ss = dt_1Day.SelectedDate.Value;
-            var from = ss;
-            var to = ss;
+            var from = dt_1Day.SelectedDate.Value;
+            var to = from;
             to = to.AddHours(23).AddMinutes(59).AddSeconds(59).AddMilliseconds(100);
-            TXT_From.SelectedDate = ss;
+            TXT_From.SelectedDate = from;
             // From and To are set equal so LoadData treats the range as a single day.
-            TXT_To.SelectedDate = ss;
+            TXT_To.SelectedDate = from;
             data2 = data.Where(q => q.Time.Date >= from && q.Time.Date <= to).ToList();
             MyBills.ItemsSource = CollectionViewSource.GetDefaultView(data2);
             LoadData();
