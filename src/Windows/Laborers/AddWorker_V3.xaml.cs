@@ -157,7 +157,7 @@ public partial class AddWorker_V3 : Window
                 userupdated.Password = Pass2.Text;
             }
 
-            // Mark the entity as modified to ensure changes are saved to DB (GDEF-074)
+            // Mark the entity as modified to ensure changes are saved to DB
             My.Entities.Entry(userupdated).State = EntityState.Modified;
 
             if (!My.Entities.TrySaveChangesWithMessageBox("تعديل المستخدم"))
@@ -184,7 +184,7 @@ public partial class AddWorker_V3 : Window
     {
         if (Pass2 != null) Pass2.Text = "";
 
-        // ARCH-004: drop staged (never-saved) FK edits on deselect so the next
+        // Drop staged (never-saved) FK edits on deselect so the next
         // selection sees a clean slate. Without this, closing the modal reopens
         // into a context that still carries unsaved admin/permission mutations.
         foreach (var removed in e.RemovedItems.OfType<Accountant>())
@@ -282,7 +282,7 @@ public partial class AddWorker_V3 : Window
 
             if (!My.Entities.TrySaveChangesWithMessageBox("حذف المستخدم"))
             {
-                // ARCH-004: drop staged changes on save failure.
+                // Drop staged changes on save failure.
                 try { My.Entities.Entry(userupdated).Reload(); } catch (Exception) { }
                 return;
             }
