@@ -22,13 +22,13 @@ namespace QuateFen.Windows.Shifts
         /// Set to true only after the shift close has been saved; callers can read it after the
         /// dialog closes to tell a completed close from a cancel.
         /// </summary>
-        public bool IsTxt_BBBCriteriaMet { get; private set; }
+        public bool IsEndShiftCriteriaMet { get; private set; }
 
         public End_Shift()
         {
             InitializeComponent();
 
-            IsTxt_BBBCriteriaMet = false;
+            IsEndShiftCriteriaMet = false;
             // Read without a null check, so the window must only be opened while a shift is
             // active.
             var sid      = My.CurrentShift.ID;
@@ -119,7 +119,7 @@ namespace QuateFen.Windows.Shifts
             iReport.Print();
         }
 
-        private void txt_BBB_Click(object sender, RoutedEventArgs e)
+        private void btn_EndShift_Click(object sender, RoutedEventArgs e)
         {
             if (MessageBox.Show(Loc.T("Msg.Shift.ConfirmEndShift"), "Question", MessageBoxButton.YesNo, MessageBoxImage.Exclamation) == MessageBoxResult.No)
             {
@@ -257,7 +257,7 @@ namespace QuateFen.Windows.Shifts
             My.CurrentShift = null;
 
             txt_Convert_Rased.Text = "0";
-            IsTxt_BBBCriteriaMet = true;
+            IsEndShiftCriteriaMet = true;
             DialogResult = true;
 
             // Reset the custom ID counter so the next invoice/quote/return starts at 001.
