@@ -36,8 +36,8 @@ namespace QuateFen.Windows.Stuff
             logsList = My.Entities.WorkerLogs.ToList();
             trackWorkerDG.ItemsSource = logsList;
 
-            ST_111111111.Visibility = Visibility.Visible;
-            ST_2222222222222.Visibility = Visibility.Hidden;
+            AttendancePanel.Visibility = Visibility.Visible;
+            LogPanel.Visibility = Visibility.Hidden;
 
             btn_Add_User.Style = (Style)this.FindResource("AddItemButton");
             btn_Edit_User.Style = (Style)this.FindResource("SecondaryButton");
@@ -258,15 +258,15 @@ namespace QuateFen.Windows.Stuff
         }
         private void btn_Add_User_Click(object sender, RoutedEventArgs e)
         {
-            ST_111111111.Visibility = Visibility.Visible;
-            ST_2222222222222.Visibility = Visibility.Hidden;
+            AttendancePanel.Visibility = Visibility.Visible;
+            LogPanel.Visibility = Visibility.Hidden;
             btn_Add_User.Style = (Style)this.FindResource("AddItemButton");
             btn_Edit_User.Style = (Style)this.FindResource("SecondaryButton");
         }
         private void btn_Tr(object sender, RoutedEventArgs e)
         {
-            ST_111111111.Visibility = Visibility.Hidden;
-            ST_2222222222222.Visibility = Visibility.Visible;
+            AttendancePanel.Visibility = Visibility.Hidden;
+            LogPanel.Visibility = Visibility.Visible;
             btn_Add_User.Style = (Style)this.FindResource("SecondaryButton");
             btn_Edit_User.Style = (Style)this.FindResource("AddItemButton");
             // The log is re-read from the database each time this view opens, so it includes

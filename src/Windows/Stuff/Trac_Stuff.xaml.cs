@@ -243,8 +243,8 @@ namespace QuateFen.Windows.Stuff
  
         private void btn_Add_User_Click(object sender, RoutedEventArgs e)
         {
-            ST_111111111.Visibility = Visibility.Visible;
-            ST_2222222222222.Visibility = Visibility.Hidden;
+            AttendancePanel.Visibility = Visibility.Visible;
+            LogPanel.Visibility = Visibility.Hidden;
             btn_Add_User.Style = (Style)FindResource("AddItemButton");
             btn_Edit_User.Style = (Style)FindResource("SecondaryButton");
         }
@@ -256,8 +256,8 @@ namespace QuateFen.Windows.Stuff
         }
         private void btn_Tr(object sender, RoutedEventArgs e)
         {
-            ST_111111111.Visibility = Visibility.Hidden;
-            ST_2222222222222.Visibility = Visibility.Visible;
+            AttendancePanel.Visibility = Visibility.Hidden;
+            LogPanel.Visibility = Visibility.Visible;
             btn_Add_User.Style = (Style)FindResource("SecondaryButton");
             btn_Edit_User.Style = (Style)FindResource("AddItemButton");
 
