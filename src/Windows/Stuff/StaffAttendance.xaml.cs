@@ -39,8 +39,8 @@ namespace QuateFen.Windows.Stuff
             AttendancePanel.Visibility = Visibility.Visible;
             LogPanel.Visibility = Visibility.Hidden;
 
-            btn_Add_User.Style = (Style)this.FindResource("AddItemButton");
-            btn_Edit_User.Style = (Style)this.FindResource("SecondaryButton");
+            btn_AttendanceView.Style = (Style)this.FindResource("AddItemButton");
+            btn_LogView.Style = (Style)this.FindResource("SecondaryButton");
 
             // The picker's value is the clock time written on check-ins, checkouts and log
             // entries. It starts at now, and staff may change it.
@@ -256,19 +256,19 @@ namespace QuateFen.Windows.Stuff
             My.Entities.WorkerLogs.Add(attendance);
             My.Entities.SaveChanges();
         }
-        private void btn_Add_User_Click(object sender, RoutedEventArgs e)
+        private void AttendanceView_Click(object sender, RoutedEventArgs e)
         {
             AttendancePanel.Visibility = Visibility.Visible;
             LogPanel.Visibility = Visibility.Hidden;
-            btn_Add_User.Style = (Style)this.FindResource("AddItemButton");
-            btn_Edit_User.Style = (Style)this.FindResource("SecondaryButton");
+            btn_AttendanceView.Style = (Style)this.FindResource("AddItemButton");
+            btn_LogView.Style = (Style)this.FindResource("SecondaryButton");
         }
-        private void btn_Tr(object sender, RoutedEventArgs e)
+        private void LogView_Click(object sender, RoutedEventArgs e)
         {
             AttendancePanel.Visibility = Visibility.Hidden;
             LogPanel.Visibility = Visibility.Visible;
-            btn_Add_User.Style = (Style)this.FindResource("SecondaryButton");
-            btn_Edit_User.Style = (Style)this.FindResource("AddItemButton");
+            btn_AttendanceView.Style = (Style)this.FindResource("SecondaryButton");
+            btn_LogView.Style = (Style)this.FindResource("AddItemButton");
             // The log is re-read from the database each time this view opens, so it includes
             // entries added since the window opened.
             logsList = My.Entities.WorkerLogs.ToList();

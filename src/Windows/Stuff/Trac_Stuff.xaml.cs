@@ -241,12 +241,12 @@ namespace QuateFen.Windows.Stuff
         }
 
  
-        private void btn_Add_User_Click(object sender, RoutedEventArgs e)
+        private void AttendanceView_Click(object sender, RoutedEventArgs e)
         {
             AttendancePanel.Visibility = Visibility.Visible;
             LogPanel.Visibility = Visibility.Hidden;
-            btn_Add_User.Style = (Style)FindResource("AddItemButton");
-            btn_Edit_User.Style = (Style)FindResource("SecondaryButton");
+            btn_AttendanceView.Style = (Style)FindResource("AddItemButton");
+            btn_LogView.Style = (Style)FindResource("SecondaryButton");
         }
 
         private void btn_Edit_User_Click(object sender, RoutedEventArgs e)
@@ -254,12 +254,12 @@ namespace QuateFen.Windows.Stuff
 
 
         }
-        private void btn_Tr(object sender, RoutedEventArgs e)
+        private void LogView_Click(object sender, RoutedEventArgs e)
         {
             AttendancePanel.Visibility = Visibility.Hidden;
             LogPanel.Visibility = Visibility.Visible;
-            btn_Add_User.Style = (Style)FindResource("SecondaryButton");
-            btn_Edit_User.Style = (Style)FindResource("AddItemButton");
+            btn_AttendanceView.Style = (Style)FindResource("SecondaryButton");
+            btn_LogView.Style = (Style)FindResource("AddItemButton");
 
 
 
