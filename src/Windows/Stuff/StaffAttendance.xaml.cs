@@ -109,17 +109,17 @@ namespace QuateFen.Windows.Stuff
             LeavesDG.ItemsSource = empDetails;
         }
 
-        private void RefreshGridData1()
+        private void RefreshLeavesGrid()
         {
             LeavesDG.ItemsSource = null;
             LeavesDG.ItemsSource = attendList;
         }
-        private void RefreshGridData2()
+        private void RefreshAttendanceGrid()
         {
             AttendanceDG.ItemsSource = null;
             AttendanceDG.ItemsSource = workerList;
         }
-        private void RefreshGridData3()
+        private void RefreshLogGrid()
         {
             trackWorkerDG.ItemsSource = null;
             trackWorkerDG.ItemsSource = logsList;
@@ -148,8 +148,8 @@ namespace QuateFen.Windows.Stuff
             attendList.Add(att);
             My.Entities.TRWorkerss.Add(att);
             My.Entities.SaveChanges();
-            RefreshGridData1();
-            RefreshGridData2();
+            RefreshLeavesGrid();
+            RefreshAttendanceGrid();
 
             InsertToWorkerLogs(w, "حضور", "حضور الي العمل");
 
@@ -172,7 +172,7 @@ namespace QuateFen.Windows.Stuff
             My.Entities.Absents.Add(absent);
             workerList.Remove(w);
             My.Entities.SaveChanges();
-            RefreshGridData2();
+            RefreshAttendanceGrid();
 
             InsertToWorkerLogs(w, "غياب", "غياب من العمل");
         }
@@ -188,8 +188,8 @@ namespace QuateFen.Windows.Stuff
             w.CheckoutDate = TXT_From.Value;
             My.Entities.SaveChanges();
             attendList.Remove(w);
-            RefreshGridData1();
-            RefreshGridData3();
+            RefreshLeavesGrid();
+            RefreshLogGrid();
             InsertToWorkerLogs(w.Worker, "انصراف", "انصراف من العمل");
         }
 

@@ -97,18 +97,18 @@ namespace QuateFen.Windows.Stuff
             LeavesDG.ItemsSource = list;
         }
 
-        void RefreshGridData1()
+        void RefreshLeavesGrid()
         {
             LeavesDG.ItemsSource = null;
             LeavesDG.ItemsSource = attendList;
         }
-        void RefreshGridData2()
+        void RefreshAttendanceGrid()
         {
             AttendanceDG.ItemsSource = null;
             AttendanceDG.ItemsSource = workerList;
         }
 
-        void RefreshGridData3()
+        void RefreshLogGrid()
         {
             trackWorkerDG.ItemsSource = null;
             trackWorkerDG.ItemsSource = logsList;
@@ -134,8 +134,8 @@ namespace QuateFen.Windows.Stuff
             attendList.Add(workerModel);
             My.Entities.TRWorkerss.Add(workerModel);
             My.Entities.SaveChanges();
-            RefreshGridData1();
-            RefreshGridData2();
+            RefreshLeavesGrid();
+            RefreshAttendanceGrid();
             InsertToWorkerLogs(worker, "حضور", "حضور الي العمل");
 
 
@@ -159,7 +159,7 @@ namespace QuateFen.Windows.Stuff
             // An absent worker leaves the check-in list but is not added to the check-out list.
             workerList.Remove(worker);
             My.Entities.SaveChanges();
-            RefreshGridData2();
+            RefreshAttendanceGrid();
             InsertToWorkerLogs(worker, "غياب", "غياب من العمل");
         }
 
@@ -174,8 +174,8 @@ namespace QuateFen.Windows.Stuff
             worker.CheckoutDate = TXT_From.Value;
             My.Entities.SaveChanges();
             attendList.Remove(worker);
-            RefreshGridData1();
-            RefreshGridData3();
+            RefreshLeavesGrid();
+            RefreshLogGrid();
             InsertToWorkerLogs(worker.Worker, "انصراف", "انصراف من العمل");
         }
         private void Filtertxt_KeyDown3(object sender, TextChangedEventArgs e)
