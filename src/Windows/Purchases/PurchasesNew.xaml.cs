@@ -143,7 +143,7 @@ namespace QuateFen.Windows.Purchases
                 FilterCollection(MyProductsCollection);
             }
         }
-        private void Checked11111111(object sender, RoutedEventArgs e)
+        private void SearchMode_Checked(object sender, RoutedEventArgs e)
         {
             RadioButton __sen = (RadioButton)sender;
             if (__sen != null)

@@ -475,7 +475,7 @@ namespace QuateFen.Windows.Sales
             return false;
         }
 
-        private void Checked11111111(object sender, RoutedEventArgs e)
+        private void SearchMode_Checked(object sender, RoutedEventArgs e)
         {
             var s = (RadioButton)sender;
             if (s != null)
