@@ -64,13 +64,12 @@ namespace QuateFen.Windows.Statistics
 
             // Only suppliers with a negative wallet count here. Multiplying by -1 turns the sum
             // into a positive amount, so wallets of -200 and -50 show as 250.
-            var custInDager = (from x in My.Entities.Suppliers.Local
+            var owedToSuppliers = (from x in My.Entities.Suppliers.Local
                                where x.CurrentWallet < 0
                                select x.CurrentWallet).Sum() * -1;
 
-            var ff = owedByCust * -1;
-            PRemain.Text = custInDager.ToString("F2");
-            salesRemain.Text = ff.ToString("F2");
+            PRemain.Text = owedToSuppliers.ToString("F2");
+            salesRemain.Text = (owedByCust * -1).ToString("F2");
 
             Language = XmlLanguage.GetLanguage(My.MyLanguage);
             DataContext = this;
@@ -817,7 +816,7 @@ namespace QuateFen.Windows.Statistics
             var rebahRs = (from x in localList.Where(x => x.Type_Sand == "مرتجع مبيعات" && x.Time >= TXT_From.Value && x.Time <= TXT_To.Value)
                            select x.Profit).Sum();
 
-            var Reabhui = (from x in localList.Where(x => x.Type_Sand == "سند مصروفات" && x.Time >= TXT_From.Value && x.Time <= TXT_To.Value)
+            var totalExpenses = (from x in localList.Where(x => x.Type_Sand == "سند مصروفات" && x.Time >= TXT_From.Value && x.Time <= TXT_To.Value)
                            select x.Amount).Sum();
 
             var totalRS = (from x in localList.Where(x => x.Type_Sand == "مرتجع مبيعات" && x.Time >= TXT_From.Value && x.Time <= TXT_To.Value)
@@ -834,7 +833,7 @@ namespace QuateFen.Windows.Statistics
 
             txt_D_TotalRs.Text = (totalRS).ToString("F1");
 
-            txt_D_TotalExp.Text = (Reabhui).ToString("F1");
+            txt_D_TotalExp.Text = (totalExpenses).ToString("F1");
 
             // Gross profit is sales profit minus the profit carried by sales returns. For example,
             // 500 - 80 = 420.
@@ -842,7 +841,7 @@ namespace QuateFen.Windows.Statistics
             txt_D_TotalReb7.Text = reb7.ToString("F1");
             // Net profit is gross profit minus all expenses in the range. For example, 420 - 120 =
             // 300.
-            decimal safyrebh = (reb7 - Reabhui);
+            decimal safyrebh = (reb7 - totalExpenses);
             txt_D_TotalSafyRebh.Text = safyrebh.ToString("F1");
 
             txt_TotalSafyPrefit.Text = safyrebh.ToString("F1");
