@@ -209,8 +209,8 @@ namespace QuateFen.Windows.Stores1
         public void UpdateCalculations()
         {
             var storeitems = MyItemsCollection.Cast<Store_Product_Connector>();
-            var cost = storeitems.Sum(x => x.Amount);
-            label2.Content = Convert.ToDecimal(cost).ToString("F1");
+            var totalQuantity = storeitems.Sum(x => x.Amount);
+            label2.Content = Convert.ToDecimal(totalQuantity).ToString("F1");
             var qrty = _BillSaleLog.Items.Count;
             label4.Content = Convert.ToDecimal(qrty).ToString("F1");
             var Shurai = storeitems.Sum(x => x.Product.FullExport * x.Amount);
