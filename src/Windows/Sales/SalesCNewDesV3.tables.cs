@@ -75,7 +75,7 @@ namespace QuateFen.Windows.Sales
                 if (SaveBillBtn.IsEnabled == false) { return; }
                 MessageBoxResult result = MessageBox.Show(Loc.T("Msg.Cashier.ConfirmCloseCheck"), "Confirmation", MessageBoxButton.YesNoCancel);
                 // The bill is saved only on Yes, for a takeaway order, while the form is visible
-                // and the group header still holds the takeaway label that Btn_31_Click sets.
+                // and the group header still holds the takeaway label that TakeawayMode_Click sets.
                 // Cancel, or Yes in any other state, leaves the bill untouched.
                 if (result == MessageBoxResult.Yes && CurrentBill.OrderType == OrderTypes.Takeaway
                     && grid_Form.Visibility == Visibility.Visible && Group_T.Header.ToString() == "تيك أواي")
@@ -123,7 +123,7 @@ namespace QuateFen.Windows.Sales
             }
         }
 
-        private void Btn_31_Click(object sender, RoutedEventArgs e)
+        private void TakeawayMode_Click(object sender, RoutedEventArgs e)
         {
             // The takeaway order type and the cash customer are set as the quick takeaway button
             // sets them, so the bill is not saved under the previous mode.

@@ -284,7 +284,7 @@ namespace QuateFen.Windows.Sales
 
         public void TriggerTakeAwayMode()
         {
-            try { Btn_31_Click(this, null); } catch (Exception) { }
+            try { TakeawayMode_Click(this, null); } catch (Exception) { }
         }
 
         public void TriggerTrackDeliveryMode()
