@@ -27,7 +27,7 @@ namespace QuateFen.Windows.Suppliers
             e.Handled = regex.IsMatch(e.Text);
         }
 
-        private void btn_SaveCust(object sender, RoutedEventArgs e)
+        private void btn_SaveSup(object sender, RoutedEventArgs e)
         {
             if (DebtorName.Text == "")
             {

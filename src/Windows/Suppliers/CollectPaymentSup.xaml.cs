@@ -488,7 +488,7 @@ public partial class CollectPaymentSup : Page
 		btn_Ta.Visibility = Visibility.Visible;
 	}
 
-	private void EditCustBtnClick(object sender, RoutedEventArgs e)
+	private void EditSupBtnClick(object sender, RoutedEventArgs e)
 	{
 		if (_Debtors.SelectedItem is QuateFen.Model.Supplier editingSupplier)
 		{

@@ -41,7 +41,7 @@ namespace QuateFen.Windows.Suppliers
            
         }
 
-        private void btn_AddCust(object sender, RoutedEventArgs e)
+        private void AddSupplier_Click(object sender, RoutedEventArgs e)
         {
             var converter = new System.Windows.Media.BrushConverter();
             // The AddItemButton style marks the active section, and the other section buttons get
@@ -73,7 +73,7 @@ namespace QuateFen.Windows.Suppliers
         {
         }
 
-        private void btn_AllCus(object sender, RoutedEventArgs e)
+        private void AllSuppliers_Click(object sender, RoutedEventArgs e)
         {
             fr_Main.Source = new Uri("CollectPaymentSup.xaml", UriKind.Relative);
 

@@ -30,7 +30,7 @@ namespace QuateFen.Windows.Suppliers
             InitialWallet.Text = Math.Abs(initialWallet).ToString();
         }
 
-        private void btn_SaveCust(object sender, RoutedEventArgs e)
+        private void btn_SaveSup(object sender, RoutedEventArgs e)
         {
             if (DebtorName.Text == "")
             {
