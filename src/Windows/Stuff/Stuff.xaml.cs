@@ -321,7 +321,7 @@ namespace QuateFen.Windows.Stuff
             Perm_TracM.Style = (Style)FindResource("SecondaryButton");
         }
 
-        private void btn_AllSup(object sender, RoutedEventArgs e)
+        private void ManageStaff_Click(object sender, RoutedEventArgs e)
         {
             gr_2.Visibility = Visibility.Collapsed;
             gr_1.Visibility = Visibility.Visible;
