@@ -526,24 +526,24 @@ namespace QuateFen.Windows.Sales
             My.Entities.Product_Log.Add(li);
             return li;
         }
-        private Product_Log InsertPRoductLog2(Store_Product_Connector store, decimal amount, string itemName, string sand = "مسحوبات تصنيع")
+        private Product_Log InsertPRoductLog2(Store_Product_Connector connector, decimal amount, string itemName, string sand = "مسحوبات تصنيع")
         {
             var li = new Product_Log
             {
-                Barcode = store.Product.Barcode,
-                Name = store.Product.Name,
+                Barcode = connector.Product.Barcode,
+                Name = connector.Product.Name,
                 Shift = My.CurrentShift,
-                ProID = store.Product.ID,
+                ProID = connector.Product.ID,
                 DateAdd = DateTime.Now,
-                Marka = store.Product.Marka,
-                Price = store.Product.FullExport,
-                PriceCash = store.Product.PriceCash,
+                Marka = connector.Product.Marka,
+                Price = connector.Product.FullExport,
+                PriceCash = connector.Product.PriceCash,
                 QTY = amount,
                 Description = itemName,
                 Issuer_Username = My.Account.Username,
                 SanedType = sand,
-                Store = store.Store,
-                Product = store.Product,
+                Store = connector.Store,
+                Product = connector.Product,
             };
             My.Entities.Product_Log.Add(li);
             return li;
