@@ -693,12 +693,10 @@ namespace QuateFen.Windows.Sales
             // shown on screen.
             if (My.MyLanguage == "ar-EG")
             {
-                var rreport = new PrintAr(My.Config, CurrentBill);
-                rreport.PrintReport();
+                new PrintAr(My.Config, CurrentBill).PrintReport();
                 return;
             }
-            var rreports = new PrintAr(My.Config, CurrentBill);
-            rreports.DisplayInvoice();
+            new PrintAr(My.Config, CurrentBill).DisplayInvoice();
         }
 
         /// <summary>
