@@ -121,14 +121,13 @@ namespace QuateFen.Windows.Sales
                         editPrice.AmountTxt.Text = billItem.Total.ToString();
                         if (editPrice.ShowDialogOwned(this) == true)
                         {
-                            var EditTxt = editPrice.AmountTxt.Text;
-                            decimal NewEditTxt = 0;
-                            // Unparsable input leaves NewEditTxt at 0, which sets the quantity to
+                            decimal newTotal = 0;
+                            // Unparsable input leaves newTotal at 0, which sets the quantity to
                             // 0.
-                            decimal.TryParse(EditTxt, out NewEditTxt);
+                            decimal.TryParse(editPrice.AmountTxt.Text, out newTotal);
                             // Editing the total sets quantity only. The total is expressed as a
                             // multiple of the menu item's list price.
-                            billItem.Amount = NewEditTxt / billItem.TheMenu.Price;
+                            billItem.Amount = newTotal / billItem.TheMenu.Price;
                         }
 
 
