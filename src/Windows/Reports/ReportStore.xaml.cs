@@ -34,7 +34,6 @@ namespace QuateFen.Windows.Reports
                 var productStores = My.Entities.Stores_Products.Local;
                 var productEl5zn = My.Entities.RasedEs.Local;
 
-                var prods = My.Entities.Products.Local.Where(x => x.ID >= 0);
                 datetimenow.Text = DateTime.Now.ToString();
                 // Sum of an empty selection is 0, so an empty table prints a total of 0.
                 sumRun.Text = products.Sum(x => x.Amount).ToString();
@@ -116,7 +115,6 @@ namespace QuateFen.Windows.Reports
                 var productStores = My.Entities.Stores_Products.Local.Where(x => x.Amount <= x.Product.Demandlimit);
 
                 var prods = My.Entities.Products.Local.Where(x => x.Amount < 1);
-                var products = My.Entities.Products.Local.Where(x => x.Amount >= 0);
 
                 sumRun.Text = productStores.Sum(x => x.Amount).ToString();
                 sumRasedEl5zna.Text = prods.Count().ToString();
