@@ -120,9 +120,9 @@ namespace QuateFen.Windows.Onboarding
             if (step == 2 && !ValidatePassword())
                 return;
 
-            // Step 4 is the summary, so Next on that step applies the settings instead of moving
-            // on.
-            if (step == 4) // Summary → apply
+            // The last step is the summary, so Next on that step applies the settings instead of
+            // moving on.
+            if (step == TotalSteps - 1) // Summary → apply
             {
                 if (!ValidatePassword()) { StepTabs.SelectedIndex = 2; return; }
                 if (ApplyAll())
@@ -132,9 +132,9 @@ namespace QuateFen.Windows.Onboarding
 
             // BuildSummary runs here on Next, not on tab selection, so clicking the summary tab
             // directly shows stale or empty text.
-            if (step < 4) StepTabs.SelectedIndex = step + 1;
+            if (step < TotalSteps - 1) StepTabs.SelectedIndex = step + 1;
             // When landing on summary page, build preview text
-            if (StepTabs.SelectedIndex == 4)
+            if (StepTabs.SelectedIndex == TotalSteps - 1)
                 BuildSummary();
         }
 
@@ -160,7 +160,7 @@ namespace QuateFen.Windows.Onboarding
             if (e.Source != StepTabs) return; // nested selectors (e.g. the language combo) bubble this too
             UpdateStepIndicator();
             BackBtn.IsEnabled = StepTabs.SelectedIndex > 0;
-            NextBtn.Content = StepTabs.SelectedIndex == 4 ? Loc.T("Ui.WelcomeWizard.StartButton") : Loc.T("Ui.WelcomeWizard.NextButton");
+            NextBtn.Content = StepTabs.SelectedIndex == TotalSteps - 1 ? Loc.T("Ui.WelcomeWizard.StartButton") : Loc.T("Ui.WelcomeWizard.NextButton");
         }
 
         private void UpdateStepIndicator()
