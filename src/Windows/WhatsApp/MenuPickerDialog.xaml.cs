@@ -24,7 +24,7 @@ namespace QuateFen.Windows.WhatsApp
         public MenuPickerDialog(WhatsAppOrderItem sourceItem)
         {
             InitializeComponent();
-            // B-95-6-7: تطبيق الشاشة المُختارة
+            // تطبيق الشاشة المُختارة
             try { App.ApplyScreenOverride(this); } catch (Exception) { }
             
 

@@ -14,7 +14,7 @@ namespace QuateFen.Windows.WhatsApp
         public TestPushDialog()
         {
             InitializeComponent();
-            // B-95-6-7: تطبيق الشاشة المُختارة
+            // تطبيق الشاشة المُختارة
             try { App.ApplyScreenOverride(this); } catch (Exception) { }
         }
 
