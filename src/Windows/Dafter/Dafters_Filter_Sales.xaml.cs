@@ -1700,7 +1700,7 @@ namespace QuateFen.Windows.Dafter
                     {
                         return;
                     }
-                    printSupplierPayment(daftar, sup);
+                    printPayment(daftar, sup.CurrentWallet, sup.CurrentWalletRep);
                     return;
                 }
                 if (daftar.Type_Sand == "تحصيل دفعة من عميل")
@@ -1710,7 +1710,7 @@ namespace QuateFen.Windows.Dafter
                     {
                         return;
                     }
-                    printCustomerPayment(daftar, cust);
+                    printPayment(daftar, cust.CurrentWallet, cust.CurrentWalletRep);
                     return;
                 }
                 // Sales and purchase invoices are reprinted from their bill by Bill_ID. Other row
@@ -1820,7 +1820,7 @@ namespace QuateFen.Windows.Dafter
             new RDCLDirectPrint(CHK_A4.IsChecked.Value ? "BillsA4.rdlc" : "Bills8Cm.rdlc", "DataSet1", bill.BillItemSupliers, ps).Print();
 
         }
-        private void printCustomerPayment(DaftarToDay daftar, Customer cust)
+        private void printPayment(DaftarToDay daftar, decimal wallet, string walletRep)
         {
             Model.Helper.Profile Profile = ProfileManagment.Load_My();
             if (Profile == null)
@@ -1837,36 +1837,13 @@ namespace QuateFen.Windows.Dafter
                 new ReportParameter("To_Name",daftar.NameX),
                 new ReportParameter("To_Address",daftar.Issuer.Name_Store),
                 new ReportParameter("To_Phone",""),
-                new ReportParameter("Code",(cust.CurrentWallet-daftar.Paid).ToString("F2")),
+                new ReportParameter("Code",(wallet-daftar.Paid).ToString("F2")),
                 new ReportParameter("Paid",daftar.Paid.ToString()),
-                new ReportParameter("Cmp_City",cust.CurrentWalletRep),
+                new ReportParameter("Cmp_City",walletRep),
             };
             // The report gets an empty data set, so only the parameters fill the receipt.
             new RDCLDirectPrint(CHK_A4.IsChecked.Value ? "PaymentA4.rdlc" : "Payment.rdlc", "Sales", new List<Bill>(), ps).Print();
 
-        }
-        private void printSupplierPayment(DaftarToDay daftar, Supplier sup)
-        {
-            Model.Helper.Profile Profile = ProfileManagment.Load_My();
-            if (Profile == null)
-            {
-                System.Windows.Forms.MessageBox.Show(Loc.T("Msg.Settings.SetupProfileFirst"), Loc.T("Msg.Common.Error"), System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
-                return;
-            }
-
-            ReportParameter[] ps = new ReportParameter[]
-            {
-                new ReportParameter("ImagePath","file:///"+Profile.ImagePath) ,
-                new ReportParameter("TaxNum",daftar.Bill_ID.ToString()),
-                new ReportParameter("Date",DateTime.Now.ToString()),
-                new ReportParameter("To_Name",daftar.NameX),
-                new ReportParameter("To_Address",daftar.Issuer.Name_Store),
-                new ReportParameter("To_Phone",""),
-                new ReportParameter("Code",(sup.CurrentWallet-daftar.Paid).ToString("F2")),
-                new ReportParameter("Paid",daftar.Paid.ToString()),
-                new ReportParameter("Cmp_City",sup.CurrentWalletRep),
-            };
-            new RDCLDirectPrint(CHK_A4.IsChecked.Value ? "PaymentA4.rdlc" : "Payment.rdlc", "Sales", new List<Bill>(), ps).Print();
         }
 
         private void Button_Click_17(object sender, RoutedEventArgs e)
