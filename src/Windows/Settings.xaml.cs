@@ -164,7 +164,7 @@ namespace QuateFen.Windows
             var account = new Accountant
             {
                 Username    = Username.Text,
-                Password    = Pass.Text,
+                Password    = PasswordHasher.Hash(Pass.Text),
                 Description = txt_Desription.Text,
                 Salary      = salas,
                 ID_Store    = 1,
@@ -226,7 +226,7 @@ namespace QuateFen.Windows
 
             if (!string.IsNullOrWhiteSpace(Pass2.Text))
             {
-                account.Password = Pass2.Text;
+                account.Password = PasswordHasher.Hash(Pass2.Text);
             }
             My.Entities.Entry(account).State = EntityState.Modified;
             My.Entities.SaveChanges();

@@ -116,7 +116,7 @@ namespace QuateFen.Windows.Laborers
 
                 Username = txt_Username.Text,
                 Name_Store = store.Name,
-                Password = txt_Pass.Text,
+                Password = PasswordHasher.Hash(txt_Pass.Text),
                 TypeU = txt_typeU.Text,
                 Description = "",
                 ID_Store = store.ID,
@@ -178,7 +178,7 @@ namespace QuateFen.Windows.Laborers
                 }
                 if (!string.IsNullOrWhiteSpace(Pass2.Text))
                 {
-                    find.Password = Pass2.Text;
+                    find.Password = PasswordHasher.Hash(Pass2.Text);
                 }
 
                 My.Entities.Entry(find).State = EntityState.Modified;

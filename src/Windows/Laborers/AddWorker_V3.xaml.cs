@@ -82,7 +82,7 @@ public partial class AddWorker_V3 : Window
         {
             Username = txt_Username.Text,
             Name_Store = store.Name,
-            Password = txt_Pass.Text,
+            Password = PasswordHasher.Hash(txt_Pass.Text),
             TypeU = txt_typeU.Text,
             Description = "",
             ID_Store = store.ID,
@@ -154,7 +154,7 @@ public partial class AddWorker_V3 : Window
 
             if (!string.IsNullOrWhiteSpace(Pass2.Text))
             {
-                userupdated.Password = Pass2.Text;
+                userupdated.Password = PasswordHasher.Hash(Pass2.Text);
             }
 
             // Mark the entity as modified to ensure changes are saved to DB
