@@ -68,7 +68,7 @@ namespace QuateFen.Windows.Dafter
         {
             using (var enti = new MatrixEntities())
             {
-                List<Customer> xx = await enti.Customers.Where(i => i.Deleted == false).ToListAsync();
+                List<Customer> xx = enti.Customers.Where(i => i.Deleted == false).ToList();
                 CMP_Customers.ItemsSource = xx;
                 CMP_Customers.DisplayMemberPath = "Name";
                 CMP_Customers.SelectedIndex = 0;
