@@ -295,10 +295,13 @@ namespace QuateFen.Windows
                     filtered = My.Entities.FixedAssetss.Local.Where(i => i.DateAdd < toDate.Date.AddDays(1)).ToList();
                 }
             }
-            // The source is cleared before it is reassigned, so the grid rebinds even to an equal
-            // list. When neither date is set, the list is null and the due grid empties.
-            dg_CHeck_FixedAssets.ItemsSource = null;
-            dg_CHeck_FixedAssets.ItemsSource = filtered;
+            // The results replace the main grid's rows, which the print reads. The source is
+            // cleared before it is reassigned, so the grid rebinds even to an equal list. When
+            // neither date is set, the main grid shows every asset again.
+            dg_FixedAssets.ItemsSource = null;
+            dg_FixedAssets.ItemsSource = (System.Collections.IEnumerable)filtered ?? MyFixedAssetssCollection;
+            dg_CHeck_FixedAssets.Visibility = Visibility.Hidden;
+            dg_FixedAssets.Visibility = Visibility.Visible;
 
         }
 
@@ -311,8 +314,8 @@ namespace QuateFen.Windows
                 return;
             }
 
-            // The report uses the rows currently passing the main grid's text filter, not the date
-            // search results.
+            // The report uses the rows the main grid shows: the date search results, or the rows
+            // passing its text filter.
             var list = dg_FixedAssets.Items.OfType<Model.FixedAssets>();
             if (list.Count() == 0)
                 return;
