@@ -19,9 +19,9 @@ namespace QuateFen.Windows
             if (desc != "")
                 DescriptionTextBlock.Text = desc;
 
-            // Parsing in Save uses the current culture, so this invariant text may not parse back
-            // where the decimal separator differs.
-            AmountTxt.Text = amount.ToString(CultureInfo.InvariantCulture);
+            // Written in the current culture, which Save parses with, so the amount reads back
+            // unchanged.
+            AmountTxt.Text = amount.ToString(CultureInfo.CurrentCulture);
             AmountTxt.Focus();
             AmountTxt.SelectAll();
         }
