@@ -52,12 +52,12 @@ namespace QuateFen.Windows.Sales
                 if (form.ShowDialog() == true)
                 {
 
+                    NewBillFromWaiting(form.ReturnedBill);
                     ReturnedBill = form.ReturnedBill;
                     LBL_ReturnedCusstName.Text = form.ReturnedBill.NameCust;
-                    // The reopened bill's items are copied here before NewBillFromWaiting loads
-                    // them into the current bill.
+                    // The reopened bill's items are copied here after NewBillFromWaiting has held
+                    // the cart and loaded them into the current bill.
                     returneditems = form.ReturnedBill.BillItems.ToList();
-                    NewBillFromWaiting(form.ReturnedBill);
                     Txt_ID_Table.Text = "0";
                     grid_Form.Visibility = Visibility.Visible;
                     // The cart is disabled inside this branch but enabled again unconditionally
@@ -405,12 +405,15 @@ namespace QuateFen.Windows.Sales
             if (cust.cust == null)
                 return;
 
+            // The phone is set first: its change handler clears the fields filled below.
+            Phone.Text = cust.cust.Numper_Phone;
             if (cust.cust != null)
             {
                 DebtorNames.Text = cust.cust.Name;
+                Address.Text = cust.cust.Company;
+                Customer = cust.cust;
             }
 
-            Phone.Text = cust.cust.Numper_Phone;
             Wallet.Text = cust.cust.Point.ToString();
         }
 
@@ -624,12 +627,12 @@ namespace QuateFen.Windows.Sales
                 remainingTime = remainingTime.Subtract(TimeSpan.FromSeconds(1));
                 UpdateRemainingTimeDisplay(currentSession);
 
-                // The timer is stopped when that session reaches zero. This also stops the tick
-                // handler that refreshes the other stations.
+                // When that session reaches zero it is notified once and no longer counted here. The
+                // shared timer keeps running, so the tick handler still refreshes the other stations.
                 if (remainingTime.TotalSeconds <= 0) // عندما ينتهي الوقت
                 {
-                    countdownTimer.Stop();
                     TriggerSessionEndNotification(currentSession);
+                    currentSession = null;
                 }
             }
         }

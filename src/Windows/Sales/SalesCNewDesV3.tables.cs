@@ -259,12 +259,12 @@ namespace QuateFen.Windows.Sales
                     {
                         CartProducts.IsEnabled = false;
                     }
-                    // ReturnedBill and returneditems are kept before NewBillFromWaiting, so later
-                    // printing can still reach the held bill.
+                    // NewBillFromWaiting holds the cart first, under the bill it was resumed
+                    // from; ReturnedBill then keeps the chosen bill, so later printing can reach it.
+                    NewBillFromWaiting(tableWindow.ReturnedBill);
                     ReturnedBill = tableWindow.ReturnedBill;
                     LBL_ReturnedCusstName.Text = tableWindow.ReturnedBill.NameCust;
                     returneditems = tableWindow.ReturnedBill.BillItems.ToList();
-                    NewBillFromWaiting(tableWindow.ReturnedBill);
                     Txt_ID_Table.Text = tableName;
 
                     grid_Form.Visibility = Visibility.Visible;

@@ -141,12 +141,13 @@ namespace QuateFen.Windows.Sales
             waitingWindow.Owner = this;
             if (waitingWindow.ShowDialog() == true)
             {
+                // The cart is held first, under the bill it was resumed from, if any.
+                NewBillFromWaiting(waitingWindow.ReturnedBill);
                 ReturnedBill = waitingWindow.ReturnedBill;
                 LBL_ReturnedCusstName.Text = waitingWindow.ReturnedBill.NameCust;
                 returneditems = waitingWindow.ReturnedBill.BillItems.ToList();
                 DeliveryMan.Text = waitingWindow.ReturnedBill.DeliveryMan;
                 Phone.Text = waitingWindow.ReturnedBill.PhoneCust;
-                NewBillFromWaiting(waitingWindow.ReturnedBill);
             }
             decimal totalvalue = 0;
             if (CurrentBill?.BillItems != null && CurrentBill.BillItems.Any())
@@ -525,9 +526,13 @@ namespace QuateFen.Windows.Sales
 
                                 CurrentBill.BillItems.Remove(item);
                                 // The line is removed from the resumed bill and deleted from the
-                                // context; it is only written on the next save.
-                                ReturnedBill.BillItems.Remove(waitingBiiItem); // يعنى شيل الصنف من الفاتورة المنتظرة
-                                My.Entities.WaitingBillItems.Remove(waitingBiiItem); // و شيل الصنف من الداتابيز
+                                // context; it is only written on the next save. A row added since
+                                // the resume has no saved line, so only the cart loses it.
+                                if (waitingBiiItem != null)
+                                {
+                                    ReturnedBill.BillItems.Remove(waitingBiiItem); // يعنى شيل الصنف من الفاتورة المنتظرة
+                                    My.Entities.WaitingBillItems.Remove(waitingBiiItem); // و شيل الصنف من الداتابيز
+                                }
                                 if (ReturnedBill != null)
                                 {
                                     CurrentBill.BillChanges.Add(new BillChanges()

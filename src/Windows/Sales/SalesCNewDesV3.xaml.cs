@@ -303,11 +303,11 @@ namespace QuateFen.Windows.Sales
 
                 if (win.ShowDialog() == true && win.ReturnedBill != null)
                 {
+                    NewBillFromWaiting(win.ReturnedBill);
                     ReturnedBill = win.ReturnedBill;
                     LBL_ReturnedCusstName.Text = win.ReturnedBill.NameCust;
-                    // The original waiting-bill items are copied here before the bill is rebuilt.
+                    // The original waiting-bill items are copied here after the cart is held.
                     returneditems = win.ReturnedBill.BillItems.ToList();
-                    NewBillFromWaiting(win.ReturnedBill);
                     // A waiting bill with no table is reopened as a delivery order with the
                     // customer and delivery man filled in.
                     if (win.ReturnedBill.TableID > 0)
