@@ -25,6 +25,8 @@ namespace QuateFen.Windows.WhatsApp
         /// </summary>
         private DispatcherTimer _pollTimer;
         private bool _connected;
+        // Numbers each probe. An answer older than the one already shown is dropped.
+        private int _probeSeq, _shownProbe;
         // Dedicated transport for the status polls.
         private readonly VpsWhatsAppTransport _transport = new VpsWhatsAppTransport();
 
@@ -95,6 +97,7 @@ namespace QuateFen.Windows.WhatsApp
         private async Task RefreshOnceAsync()
         {
             string json;
+            int probe = ++_probeSeq;
             try
             {
                 // Hard 20s ceiling so the checking state can never hang forever.
@@ -107,12 +110,16 @@ namespace QuateFen.Windows.WhatsApp
             catch (Exception ex)
             {
                 // ConfigureAwait(true) above keeps this code on the UI thread, which is needed to
-                // touch controls here.
+                // touch controls here. An answer older than the one shown is dropped.
+                if (probe < _shownProbe) return;
+                _shownProbe = probe;
                 StatusText.Text = DescribeConnectionError(ex);
                 ConnDot.Fill = new SolidColorBrush(Color.FromRgb(0xEF, 0x44, 0x44));
                 return;
             }
 
+            if (probe < _shownProbe) return;
+            _shownProbe = probe;
             JObject resp;
             // Unparsable JSON leaves the dot colour and QR as they were. Only the text changes.
             try { resp = JObject.Parse(json); } catch { StatusText.Text = Loc.T("Msg.WhatsApp.ZowofBadResponse"); return; }
