@@ -146,9 +146,10 @@ namespace QuateFen.Windows.Items {
         /// <param name="e"></param>
         protected override void OnClosed(EventArgs e) {
             // ToList takes a snapshot first, because changing entry states while iterating the
-            // change tracker would change the sequence being enumerated. Only Modified entries are
-            // reverted; Added and Deleted entries are left as they are.
-            foreach (var entry in My.Entities.ChangeTracker.Entries().Where(x => x.State != System.Data.Entity.EntityState.Unchanged).ToList()) {
+            // change tracker would change the sequence being enumerated. Only Modified log entries
+            // are reverted; other screens' pending work, and Added and Deleted entries, are left
+            // as they are.
+            foreach (var entry in My.Entities.ChangeTracker.Entries<Product_Log>().Where(x => x.State != System.Data.Entity.EntityState.Unchanged).ToList()) {
                 if (entry.State == System.Data.Entity.EntityState.Modified) {
                     entry.CurrentValues.SetValues(entry.OriginalValues);
                     entry.State = System.Data.Entity.EntityState.Unchanged;
