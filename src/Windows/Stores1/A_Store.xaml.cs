@@ -204,6 +204,7 @@ namespace QuateFen.Windows.Stores1
             }
             My.Entities.Stores.Add(Store1);
             My.Entities.SaveChanges();
+            MyStoresCollection.Refresh();
             MessageBox.Show(Loc.T("Msg.AddStores.StoreAdded"));
         }
         private void SaveStores_Click(object sender, RoutedEventArgs e)
@@ -420,6 +421,7 @@ namespace QuateFen.Windows.Stores1
             }
             My.Entities.Stores.Add(Store1);
             My.Entities.SaveChanges();
+            MyStoresCollection.Refresh();
             MessageBox.Show(Loc.T("Msg.Stores.AddedSuccessfully"), Loc.T("Msg.Stores.Title"), MessageBoxButton.OK, MessageBoxImage.Asterisk);
             txt_NameStore.Text = "";
             txt_Address.Text = "";

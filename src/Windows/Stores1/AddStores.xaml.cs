@@ -155,6 +155,7 @@ namespace QuateFen.Windows.Stores1
             My.Entities.Stores.Add(store);
 
             My.Entities.SaveChanges();
+            MyStoresCollection.Refresh();
             MessageBox.Show(Loc.T("Msg.AddStores.StoreAdded"));
         }
         private void SaveStores_Click(object sender, RoutedEventArgs e)

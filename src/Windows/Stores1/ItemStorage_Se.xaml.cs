@@ -185,6 +185,7 @@ namespace QuateFen.Windows.Stores1
             }
             My.Entities.Stores.Add(store);
             My.Entities.SaveChanges();
+            MyStoresCollection.Refresh();
             MessageBox.Show(Loc.T("Msg.AddStores.StoreAdded"));
         }
 
