@@ -34,9 +34,10 @@ namespace QuateFen.Windows.Stuff
      
         private void btn_SaveData_Click(object sender, RoutedEventArgs e)
         {
-            // An empty required field stops the save before anything is parsed or stored. A field
-            // with only spaces counts as filled.
-            if (StuffName.Text == "" || StuffId.Text == "" || Salary.Text == "" || Jop.Text == "" || com_TypeSalary.Text == "")
+            // An empty required field or date stops the save before anything is parsed or stored.
+            // A field with only spaces counts as filled.
+            if (StuffName.Text == "" || StuffId.Text == "" || Salary.Text == "" || Jop.Text == "" || com_TypeSalary.Text == ""
+                || joinDate.SelectedDate == null || End_Date.SelectedDate == null)
             {
                 MessageBox.Show(
                     Loc.T("Msg.AddStuff_V2.FillAllFields"),
@@ -96,8 +97,9 @@ namespace QuateFen.Windows.Stuff
             }
             My.Entities.Workerss.Add(worker);
             // The form is cleared only after a successful save, so a failed save keeps the user's
-            // input.
-            My.Entities.SaveChanges();
+            // input. The unsaved worker is detached, so a retry or a later save does not insert it.
+            try { My.Entities.SaveChanges(); }
+            catch { My.Entities.Entry(worker).State = System.Data.Entity.EntityState.Detached; throw; }
 
             MessageBox.Show(
                 Loc.T("Msg.AddStuff_V2.EmployeeAdded"));
@@ -108,6 +110,8 @@ namespace QuateFen.Windows.Stuff
 
         private void com_TypeSalary_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            // With the join date cleared there is nothing to count from.
+            if (joinDate.SelectedDate == null) return;
             if(com_TypeSalary.SelectedIndex==0)
             {
                 // Setting End_Date.Text replaces any date the user picked by hand whenever the pay
@@ -126,8 +130,8 @@ namespace QuateFen.Windows.Stuff
 
         private void joinDate_SelectedDateChanged(object sender, SelectionChangedEventArgs e)
         {
-            // This assumes a join date is selected. Clearing the picker leaves SelectedDate null,
-            // and .Value would then throw.
+            // Clearing the picker leaves SelectedDate null; the pay date is then left as it is.
+            if (joinDate.SelectedDate == null) return;
             if (com_TypeSalary.SelectedIndex == 0)
             {
                 End_Date.Text = joinDate.SelectedDate.Value.AddMonths(1).ToShortDateString();
