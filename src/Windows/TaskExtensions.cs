@@ -98,7 +98,6 @@ namespace QuateFen.Windows
             /// </summary>
             private readonly SemaphoreSlim _manualScanSemaphore = new SemaphoreSlim(1, 1);
             private readonly SemaphoreSlim _taskLock = new SemaphoreSlim(1, 1);
-            private readonly SemaphoreSlim _scanSemaphore = new SemaphoreSlim(1, 1);
             private readonly SemaphoreSlim _replySemaphore = new SemaphoreSlim(1, 1);
             private readonly SemaphoreSlim _filterLock = new SemaphoreSlim(1, 1);
             private readonly Dispatcher _dispatcher;
@@ -196,7 +195,7 @@ namespace QuateFen.Windows
                 // بدء مؤقت الفحص الذكي
                 int interval = _settings.ScanIntervalSeconds * 1000;
                 // The timer callback is async void in effect. Exceptions are caught in
-                // SmartScanTimerCallback, and overlapping ticks are dropped by the scan semaphore.
+                // SmartScanTimerCallback, and overlapping ticks are dropped by the task lock.
                 _smartScanTimer = new System.Threading.Timer(async _ =>
                 {
                     await SmartScanTimerCallback();
@@ -485,16 +484,18 @@ namespace QuateFen.Windows
                             if (elements.Count > 0)
                             {
                                 // تصفية للتأكد من أن العنصر يحتوي على نص
+                                // Any row matches this path, so only a row whose label or text
+                                // holds the name is taken.
                                 if (xpath == "//div[@role='row']")
                                 {
                                     var filtered = elements.Where(e => {
                                         try
                                         {
                                             var label = e.GetAttribute("aria-label");
-                                            if (!string.IsNullOrEmpty(label) && label.Length > 2)
+                                            if (!string.IsNullOrEmpty(label) && label.Contains(name))
                                                 return true;
                                             return e.FindElements(By.XPath(".//span[@dir='auto']"))
-                                                  .Any(s => !string.IsNullOrEmpty(s.Text) && s.Text.Length > 2);
+                                                  .Any(s => !string.IsNullOrEmpty(s.Text) && s.Text.Contains(name));
                                         }
                                         catch { return false; }
                                     }).ToList();
@@ -2306,7 +2307,9 @@ namespace QuateFen.Windows
 
             private async Task PerformQuickScanAsync()
             {
-                if (!await _scanSemaphore.WaitAsync(0))
+                // The task loop holds the same lock, so a scan never drives the browser or
+                // changes the snapshots while a task does.
+                if (!await _taskLock.WaitAsync(0))
                 {
                     Log("⏭️ الفحص السريع مشغول – تخطي");
                     return;
@@ -2355,10 +2358,10 @@ namespace QuateFen.Windows
                     Log($"✅ انتهى الفحص السريع – {_activeChatIds.Count} محادثة نشطة");
                     UpdateQueueStats();
 
-                    // Queue work is started in the background so that the scan semaphore is
-                    // released without waiting for sends.
+                    // Queue work runs before the lock is released, so no task starts on the
+                    // browser while sends are under way.
                     if (_messageQueue.GetPendingCount() > 0)
-                        Task.Run(async () => await ProcessMessageQueueAsync());
+                        await ProcessMessageQueueAsync();
                 }
                 catch (Exception ex)
                 {
@@ -2366,7 +2369,7 @@ namespace QuateFen.Windows
                 }
                 finally
                 {
-                    _scanSemaphore.Release();
+                    _taskLock.Release();
                 }
             }
 
@@ -2574,9 +2577,10 @@ namespace QuateFen.Windows
                     }
 
                     // الرسائل العادية
-                    bool needText = !message.TextSent && string.IsNullOrEmpty(message.TextErrorMessage);
-                    bool needVoice = !message.VoiceSent && string.IsNullOrEmpty(message.VoiceErrorMessage);
-                    bool needImage = !message.ImageSent && string.IsNullOrEmpty(message.ImageErrorMessage);
+                    // A part that failed before is still needed, so a retry sends it again.
+                    bool needText = !message.TextSent;
+                    bool needVoice = !message.VoiceSent;
+                    bool needImage = !message.ImageSent;
 
                     if (!needText && !needVoice && !needImage && message.HasReplied)
                     {
@@ -3011,8 +3015,9 @@ namespace QuateFen.Windows
 
                         // === الخطوة 4: التعامل مع النوافذ المنبثقة ===
                         bool needsRetry = await HandleMediaDialogAsync(cancellationToken);
-                        // True means a dialog button was clicked. If no preview remains
-                        // afterwards, the paste is retried once.
+                        // True means a cancel or continue button was clicked. If no preview
+                        // remains afterwards, the paste is retried once. A clicked send button
+                        // gives false, so the send step below finds the media already sent.
                         if (needsRetry)
                         {
                             bool fileReady = await IsFileReadyToSendAsync();
@@ -3104,7 +3109,7 @@ namespace QuateFen.Windows
 
                             await Task.Delay(400, ct);
                             Log($"  ✅ تم الضغط على: {dialog.actionType}");
-                            return true;
+                            return dialog.actionType != "send";
                         }
                     }
                     catch { }
