@@ -295,8 +295,8 @@ namespace QuateFen.Windows.Dafter
                 return;
             }
             // Parameter names must match those declared in the report file, or ReportViewer
-            // rejects the report. TotalBills, TotalPaid and RasedNow all reuse the sales-total
-            // text.
+            // rejects the report. TotalBills and RasedNow reuse the sales-total text; TotalPaid
+            // is the paid-from-sales text.
             ReportParameter[] reportParameters = new ReportParameter[16]
             {
                 new ReportParameter("Title",Loc.P("Print.Title.CustomerStatement")),
@@ -313,7 +313,7 @@ namespace QuateFen.Windows.Dafter
                 new ReportParameter("PaidReturn", ""),
                 new ReportParameter("TotalBills", txt_TotalSales.Text.ToString()),
                 new ReportParameter("PaidCust", txt_PaidSales.Text.ToString()),
-                new ReportParameter("TotalPaid", txt_TotalSales.Text.ToString()),
+                new ReportParameter("TotalPaid", txt_PaidSales.Text.ToString()),
                 new ReportParameter("RasedNow", txt_TotalSales.Text.ToString())
             };
             // "DafterToDaysDS" must be the dataset name the report expects for the DaftarToDay

@@ -346,7 +346,8 @@ namespace QuateFen.Windows.Dafter
             {
                 return;
             }
-            // TotalPaid and RasedNow are both filled with the total-sales text, as is TotalBills.
+            // TotalPaid is the paid-from-sales text; RasedNow is filled with the total-sales text,
+            // as is TotalBills.
             var ReportParameterArray = new ReportParameter[]
 {
 new ReportParameter("Title",Loc.P("Print.Title.CustomerStatement") ),
@@ -363,7 +364,7 @@ new ReportParameter("Return",txt_RecallSales.Text.ToString()),
 new ReportParameter("PaidReturn",""),
 new ReportParameter("TotalBills",txt_TotalSales.Text.ToString()),
 new ReportParameter("PaidCust",txt_PaidSales.Text.ToString()),
-new ReportParameter("TotalPaid",txt_TotalSales.Text.ToString()),
+new ReportParameter("TotalPaid",txt_PaidSales.Text.ToString()),
 new ReportParameter("RasedNow",txt_TotalSales.Text.ToString())
 };
             //للطباعة A4 او 8سم  
