@@ -717,7 +717,9 @@ namespace QuateFen.Windows
                     // 4: البحث في عناصر النص (اختيار أطول رقم صحيح)
                     try
                     {
-                        var textElements = driver.FindElements(By.XPath("//span[@data-testid='selectable-text']//span"));
+                        // Spans inside the chat's messages are skipped, so a number in a message,
+                        // such as an order number, is not taken for the contact's phone.
+                        var textElements = driver.FindElements(By.XPath("//span[@data-testid='selectable-text']//span[not(ancestor::div[contains(@class,'message-in') or contains(@class,'message-out')])]"));
                         var allMatches = new List<string>();
 
                         foreach (var element in textElements)
@@ -2996,14 +2998,23 @@ namespace QuateFen.Windows
                         }
 
                         // === الخطوة 2: نسخ إلى الحافظة ===
+                        // A clipboard held by another process throws on the copy thread; the
+                        // error is handed back and thrown here, so this attempt fails instead
+                        // of the whole application.
+                        Exception copyError = null;
                         var copyThread = new Thread(() =>
                         {
-                            System.Windows.Clipboard.SetFileDropList(
-                                new System.Collections.Specialized.StringCollection { mediaPath });
+                            try
+                            {
+                                System.Windows.Clipboard.SetFileDropList(
+                                    new System.Collections.Specialized.StringCollection { mediaPath });
+                            }
+                            catch (Exception ex) { copyError = ex; }
                         });
                         copyThread.SetApartmentState(ApartmentState.STA);
                         copyThread.Start();
                         copyThread.Join();
+                        if (copyError != null) throw copyError;
                         await Task.Delay(_settings.QuickWaitMilliseconds, cancellationToken);
 
                         // === الخطوة 3: لصق ===
